@@ -1,0 +1,20 @@
+using System;
+
+namespace TELVILIO.Addon.Obsato.Model
+{
+    public class Pendaftar : BaseDTO
+    {
+        [Dapper.Key]
+        public int PendaftarID { get; set; }
+        public string Nama { get; set; }
+        public string Email { get; set; }
+        public string Password { get; set; }
+        public string Token { get; set; }
+        public DateTime? ExpiredDate { get; set; }
+        public int? StatusID { get; set; }
+        public int? Tipe { get; set; }
+        public string Telepon { get; set; }
+        public string KodeReferensi { get; set; }
+        public string Sales { get; set; }
+    }
+}

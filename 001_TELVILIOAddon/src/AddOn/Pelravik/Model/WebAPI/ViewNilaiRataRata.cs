@@ -1,0 +1,9 @@
+namespace TELVILIO.Addon.Pelravik.Model
+{
+    public class ViewNilaiRataRata
+    {
+        public int JadwalUjianID { get; set; }
+        public int Sesi { get; set; }
+        public int Rate { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace TELVILIO.Addon.Pelravik.Model
+{
+    internal class keyAttribute : Attribute
+    {
+    }
+}

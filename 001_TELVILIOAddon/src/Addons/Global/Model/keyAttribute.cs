@@ -1,0 +1,8 @@
+using System;
+
+namespace TELVILIO.Addon.Global.Model
+{
+    internal class keyAttribute : Attribute
+    {
+    }
+}

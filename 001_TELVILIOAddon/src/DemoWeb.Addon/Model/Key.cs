@@ -1,0 +1,11 @@
+using System;
+
+namespace TELVILIO.Addon.Demo.Model
+{
+    class keyAttribute : Attribute
+    {
+        public keyAttribute()
+        {
+        }
+    }
+}

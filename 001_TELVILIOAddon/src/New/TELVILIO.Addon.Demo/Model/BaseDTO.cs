@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+using System;
+
+namespace TELVILIO.Addon.Demo.Model
+{
+    public class BaseDTO
+    {
+        public DateTime? CreatedDate { get; set; }
+
+        public DateTime? UpdatedDate { get; set; }
+
+        [JsonIgnore]
+        public int? CreatedBy { get; set; }
+
+        [JsonIgnore]
+        public int? UpdatedBy { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TELVILIO.Addon.Global.Dtos
+{
+    public class SertifikatReqDto
+    {
+        public string Html { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TELVILIO.Addon.Global.Model
+{
+    using System.Collections.Generic;
+
+    public class PaketProgramStreamingUpdate : PaketProgramStreaming
+    {
+        public List<PaketProgramStreamingMateri> DataMateri { get; set; }
+    }
+}

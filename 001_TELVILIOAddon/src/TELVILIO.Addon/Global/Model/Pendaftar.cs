@@ -1,0 +1,51 @@
+namespace TELVILIO.Addon.Global.Model
+{
+    using Dapper;
+    using TELVILIO.Common.Models;
+    using TELVILIO.Manager.Models;
+    using System;
+
+    public class Pendaftar : BaseDTO
+    {
+        public Pendaftar()
+        {
+        }
+
+        [Key]
+        public int PendaftarID { get; set; }
+
+        public string Nama { get; set; }
+
+        public string Email { get; set; }
+
+        public string Password { get; set; }
+
+        public string Token { get; set; }
+
+        public DateTime? ExpiredDate { get; set; }
+
+        public int? StatusID { get; set; }
+
+        public int? Tipe { get; set; }
+
+        public int MemberID { get; set; }
+
+        public string Telepon { get; set; }
+
+        public DateTime? TanggalLahir { get; set; }
+
+        public string NamaAyah { get; set; }
+
+        public string WaAyah { get; set; }
+
+        public string Prefix { get; set; }
+
+        public string PendidikanTerakhir { get; set; }
+
+        public string AsalSekolah { get; set; }
+
+        public int? ProvinsiID { get; set; }
+
+        public int? KabupatenID { get; set; }
+    }
+}

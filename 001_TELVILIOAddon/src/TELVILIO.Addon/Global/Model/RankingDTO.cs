@@ -1,0 +1,90 @@
+namespace TELVILIO.Addon.Global.Model
+{
+    using System;
+    using System.Collections.Generic;
+    using TELVILIO.Manager.Models;
+
+    public class RankingDTO
+    {
+        public int SiswaID { get; set; }
+
+        public long JadwalUjianID { get; set; }
+
+        public long JadwalUjianAbsensiID { get; set; }
+
+        public int Ranking { get; set; }
+
+        public string NamaSiswa { get; set; }
+
+        public string NamaUniversitas { get; set; }
+
+        public string Jurusan { get; set; }
+
+        public string HasilStatus { get; set; }
+
+        public double Nilai { get; set; }
+
+        public double Passing { get; set; }
+
+        public List<RankingDetailDTO> Details { get; set; }
+
+        public bool IsMine { get; set; }
+
+        public string UrlFoto { get; set; }
+
+        public List<NilaiDetailPassingDto> DetailPassing { get; set; }
+
+        public int Jenis { get; set; }
+
+        public double? NilaiTka { get; set; }
+    }
+
+    public class RankingDetailDTO
+    {
+        public long SiswaID { get; set; }
+
+        public int PelajaranID { get; set; }
+
+        public int PaketPelajaranID { get; set; }
+
+        public string NamaPelajaran { get; set; }
+
+        public double NilaiUTBK { get; set; }
+
+        public int Benar { get; set; }
+
+        public int Salah { get; set; }
+
+        public DateTime UjianDate { get; set; }
+
+        public int UjianSequence { get; set; }
+
+        public int JadwalUjianID { get; set; }
+
+        public double? NilaiTka { get; set; }
+    }
+
+    public class RankingRequestDTO
+    {
+        public int Id { get; set; }
+
+        public string Keyword { get; set; }
+
+        public bool WithDetail { get; set; }
+
+        public int Jenis { get; set; }
+
+        public int JadwalUjianID { get; set; }
+
+        public int SiswaID { get; set; }
+    }
+
+    public class LeaderboardResultDto
+    {
+        public List<RankingDTO> Records { get; set; }
+
+        public string NamaPaket { get; set; }
+
+        public int PaketID { get; set; }
+    }
+}

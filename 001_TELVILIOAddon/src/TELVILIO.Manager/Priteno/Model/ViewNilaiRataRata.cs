@@ -1,0 +1,14 @@
+using Dapper.Contrib.Extensions;
+using Newtonsoft.Json;
+using System.Net.Http;
+using TELVILIO.Addon.Priteno.Library.Helpers;
+
+namespace TELVILIO.Addon.Priteno.Model
+{
+    public class ViewNilaiRataRata
+    {
+        public int JadwalUjianID { get; set; }
+        public int Sesi { get; set; }
+        public int Rate { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace TELVILIO.Manager
+{
+    public class UserSessionManager
+    {
+
+        public UserSessionManager()
+        {
+        }
+    }
+}

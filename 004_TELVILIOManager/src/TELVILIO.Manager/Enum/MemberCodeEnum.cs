@@ -1,0 +1,9 @@
+using System;
+
+namespace TELVILIO.Manager.Enum
+{
+    public enum MemberCodeEnum
+    {
+        Max = 2
+    }
+}

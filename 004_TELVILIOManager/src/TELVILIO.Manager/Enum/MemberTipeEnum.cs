@@ -1,0 +1,10 @@
+using System;
+
+namespace TELVILIO.Manager.Enum
+{
+    public enum MemberTipeEnum : int
+    {
+        INTERNAL = 1,
+        EXSTERNAL = 2
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace TELVILIO.Manager.Enum
+{
+    public enum PaketPelajaranJenisEnum : int
+    {
+        None = 0,
+        Wajib = 1,
+        Pilihan = 2,
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace TELVILIO.Manager.Enum
+{
+    public enum AnswerStorageTypeEnum
+    {
+        SaveImmediately = 1,
+        OnSubmit
+    }
+
+}
