@@ -1,6 +1,5 @@
 using AutoMapper;
 using TELVILIO.Common.Exceptions;
-using TELVILIO.Common.Utility;
 using TELVILIO.Database;
 using TELVILIO.Manager.Models;
 using System;

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TELVILIO.Common.Helpers;
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using FluentValidation;
-using TELVILIO.Common.BLL;
 using TELVILIO.Database;
 using TELVILIO.Manager.Properties;
 using TELVILIO.Manager.Models;
-using TELVILIO.Common.Const;
 using TELVILIO.Common.Exceptions;
 using MongoDB.Driver;
 using MongoDB.Bson;
@@ -17,14 +14,11 @@ using System.Data.Entity.Infrastructure;
 using System.Data.Entity;
 using TELVILIO.Manager.Models.FileUpload;
 using System.Data;
-using static TELVILIO.Common.Const.NotificationType;
 using TELVILIO.Manager.Models.PushNotif;
 using System.Net.Http;
-using TELVILIO.Common.Extensions;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Web;
-using static TELVILIO.Common.Const.Constants;
 
 namespace TELVILIO.Manager
 {

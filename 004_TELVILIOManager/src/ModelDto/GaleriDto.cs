@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TELVILIO.Common.ApiClient;
 using TELVILIO.Database;
 
 namespace TELVILIO.Manager.Models

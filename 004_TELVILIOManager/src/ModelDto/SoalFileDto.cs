@@ -1,4 +1,3 @@
-using TELVILIO.Common.ApiClient;
 
 namespace TELVILIO.Manager.Models
 {

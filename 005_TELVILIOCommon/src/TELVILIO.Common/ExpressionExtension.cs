@@ -164,7 +164,7 @@ namespace TELVILIO.Common.Extension
 
         }
 
-       public static string EncodeForLike(string term)
+       public static string EncodeForLike(this string term)
         {
             term = term.Replace("[", "[[]").Replace("%", "[%]");
             return "%" + term + "%";

@@ -7,7 +7,7 @@ namespace TELVILIO.Common.Extension
 {
     public static class HtmlExtension
     {
-        public static string Convert(string text)
+        public static string Convert(this string text)
         {      
             return text.Replace("✓", "&#10003;");
         }

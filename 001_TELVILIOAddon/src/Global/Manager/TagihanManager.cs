@@ -3,7 +3,6 @@ using TELVILIO.Addon.Global.Dtos;
 using TELVILIO.Addon.Global.Enum;
 using TELVILIO.Addon.Global.Model;
 using TELVILIO.Common.Handlers;
-using TELVILIO.Common.Interface;
 using TELVILIO.Common.Models;
 using TELVILIO.Manager;
 using TELVILIO.Manager.Models;

@@ -1,6 +1,5 @@
 using Dapper;
 using TELVILIO.Addon.Global.Dtos;
-using TELVILIO.Common.Interface;
 using TELVILIO.Common.Models;
 using TELVILIO.Manager;
 using TELVILIO.Manager.Models;

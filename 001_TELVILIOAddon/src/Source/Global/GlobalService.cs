@@ -1,8 +1,6 @@
 using Dapper;
 using TELVILIO.Addon.Global.Dtos;
 using TELVILIO.Addon.Global.Model;
-using TELVILIO.Common.Core;
-using TELVILIO.Common.Helpers;
 using TELVILIO.Common.Models;
 using TELVILIO.Manager.Infrastructure;
 using System;

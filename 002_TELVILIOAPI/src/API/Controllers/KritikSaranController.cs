@@ -1,7 +1,6 @@
 using TELVILIO.API.Custom;
 using TELVILIO.Manager;
 using TELVILIO.Manager.Models;
-using TELVILIO.Common.Helpers;
 using TELVILIO.Common.Models;
 using TELVILIO.Common.Http;
 using System;

@@ -2,7 +2,6 @@ using TELVILIO.API.Custom;
 using TELVILIO.API.Handler;
 using TELVILIO.Manager;
 using TELVILIO.Manager.Models;
-using TELVILIO.Common.Helpers;
 using TELVILIO.Common.Models;
 using TELVILIO.Common.Http;
 using System;

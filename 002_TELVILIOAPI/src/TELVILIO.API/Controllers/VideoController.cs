@@ -4,7 +4,6 @@ using TELVILIO.Common.Exceptions;
 using TELVILIO.Common.Extension;
 using TELVILIO.Common.Http;
 using TELVILIO.Common.Models;
-using TELVILIO.Common.Utils;
 using TELVILIO.Manager;
 using TELVILIO.Manager.Models;
 using System;

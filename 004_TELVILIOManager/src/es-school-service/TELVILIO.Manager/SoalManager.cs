@@ -3,7 +3,6 @@ namespace TELVILIO.Manager
 	using AutoMapper;
 	using TELVILIO.Common.Exceptions;
 	using TELVILIO.Common.Models;
-	using TELVILIO.Common.Properties;
 	using TELVILIO.Database;
 	using TELVILIO.Manager.Models;
 	using System;

@@ -1,5 +1,4 @@
 using TELVILIO.Addon.Priteno.Library.Helpers;
-using TELVILIO.Common.ViewModels.Priteno;
 using Dapper.Contrib.Extensions;
 using Newtonsoft.Json;
 

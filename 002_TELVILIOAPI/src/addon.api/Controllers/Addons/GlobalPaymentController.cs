@@ -7,7 +7,6 @@ using TELVILIO.API.Custom;
 using TELVILIO.API.Handler;
 using TELVILIO.Common.Exceptions;
 using TELVILIO.Common.Handlers;
-using TELVILIO.Common.Helpers;
 using TELVILIO.Common.Http;
 using TELVILIO.Common.Models;
 using TELVILIO.Manager;

@@ -8,7 +8,6 @@ using TELVILIO.Addon.Global.FilterDTO;
 using TELVILIO.Addon.Global.Model;
 using TELVILIO.Common.Extension;
 using TELVILIO.Common.Models;
-using TELVILIO.Common.Utilities;
 using TELVILIO.Manager;
 using TELVILIO.Manager.Dtos;
 using TELVILIO.Manager.Models;
