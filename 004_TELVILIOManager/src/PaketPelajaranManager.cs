@@ -71,7 +71,7 @@ namespace TELVILIO.Manager
         {
             var paketID = context.JadwalUjians.Where(q => q.JadwalUjianID == jadwalUjianID).FirstOrDefault().PaketID;
 
-            var result = All(memberID).Where(c => c.PaketID == paketID && c.Jenis == (int)EnumJenisSoal.Soal).ToList();
+            var result = All(memberID).Where(c => c.PaketID == paketID && c.Jenis == (int)Enum.PaketPelajaranJenisEnum.Pilihan).ToList();
 
             return result;
         }

@@ -5,20 +5,19 @@ using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using FluentValidation;
 using TELVILIO.Database;
-using TELVILIO.Manager.Properties;
 using TELVILIO.Manager.Models;
+using TELVILIO.Common.Const;
 using TELVILIO.Common.Exceptions;
 using MongoDB.Driver;
 using MongoDB.Bson;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity;
-using TELVILIO.Manager.Models.FileUpload;
 using System.Data;
-using TELVILIO.Manager.Models.PushNotif;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using System.Web;
+using static TELVILIO.Common.Const.Constants;
 
 namespace TELVILIO.Manager
 {

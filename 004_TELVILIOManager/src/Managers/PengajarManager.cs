@@ -1,6 +1,7 @@
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using TELVILIO.Common.Exceptions;
+using TELVILIO.Common.Const;
 using TELVILIO.Database;
 using TELVILIO.Manager.Models;
 using System;

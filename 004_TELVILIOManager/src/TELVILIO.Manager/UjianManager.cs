@@ -91,7 +91,7 @@ namespace TELVILIO.Manager
         public async Task<UjianDTO> PutJawabanToSoal(UjianDTO ujian, CurrentUser currentUser, string telvilioKantongCon, int? absensiId = null)
         {
             var rawManager = new RawManager(telvilioKantongCon);
-            var kantongs = rawManager.GetAllJawabanSoalV2(ujian.SoalUjianID, currentUser.MemberID, absensiId);
+            var kantongs = rawManager.GetAllJawabanSoalV2(ujian.JadwalUjianID, currentUser.MemberID, absensiId, currentUser.UserID);
             GetDataSoal(ujian);
 
 

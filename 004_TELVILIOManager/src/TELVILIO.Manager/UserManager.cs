@@ -500,7 +500,7 @@ namespace TELVILIO.Manager
             var user = GetByUserID(userID);
             if (user != null)
             {
-                if (user.RoleID == (int)enumRole.Siswa)
+                if (user.RoleID == (int)Enum.RoleEnum.Siswa)
                 {
                     var entity = context.Siswas.FirstOrDefault(x => x.UserID == userID);
                     if (entity.Telepon != null && entity.AsalSekolah != null && entity.Nama != null
@@ -524,7 +524,7 @@ namespace TELVILIO.Manager
             var user = GetByUserID(userID);
             if (user != null)
             {
-                if (user.RoleID == (int)enumRole.Siswa)
+                if (user.RoleID == (int)Enum.RoleEnum.Siswa)
                 {
                     var entity = context.Siswas.FirstOrDefault(x => x.UserID == userID);
                     if (entity.Telepon != null && entity.AsalSekolah != null && entity.Nama != null

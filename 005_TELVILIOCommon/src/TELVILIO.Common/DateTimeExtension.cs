@@ -16,14 +16,14 @@ namespace TELVILIO.Common.Extension
             return DateTime.UtcNow;
         }
 
-        public static String GetWib(DateTime utcDateTime)
+        public static String GetWib(this DateTime utcDateTime)
         {
             var wib = 7; //+7 UTC
             var wibDateTime = utcDateTime.AddHours(wib);
             return wibDateTime.ToString("dd MMMM yyyy - HH:mm") + " WIB";
         }
 
-        public static String GetWib(DateTime utcDateTime, string format)
+        public static String GetWib(this DateTime utcDateTime, string format)
         {
             var wib = 7; //+7 UTC
             var wibDateTime = utcDateTime.AddHours(wib);

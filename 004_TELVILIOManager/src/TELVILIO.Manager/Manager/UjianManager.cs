@@ -9,7 +9,7 @@ using TELVILIO.Manager.Models;
 
 namespace TELVILIO.Manager
 {
-    public class UjianManager
+    public partial class UjianManager
     {
         private readonly TELVILIOEntities context;
 

@@ -9,19 +9,14 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Linq.Dynamic;
 using System.Threading.Tasks;
-using TELVILIO.Manager.Helpers;
 using TELVILIO.Common;
-using TELVILIO.Manager.Helpers.Utility;
 using TELVILIO.Manager.Validations;
 using TELVILIO.Common.Exceptions;
 using AutoMapper;
 using System.Net.Mail;
-using TELVILIO.Manager.Helpers.PaymentGateways;
 using Newtonsoft.Json;
 using TELVILIO.Mongo;
 using TELVILIO.Mongo.Entities;
-using TELVILIO.Mongo.Services;
-using TELVILIO.Manager.Helpers.PaymentGateways.Xendit;
 
 namespace TELVILIO.Manager
 {

@@ -1,6 +1,5 @@
 using TELVILIO.Common;
 using TELVILIO.Database;
-using TELVILIO.Manager.Helpers;
 using TELVILIO.Manager.Models;
 using FluentValidation;
 using FluentValidation.Internal;
@@ -11,18 +10,12 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Linq.Dynamic;
 using System.Threading.Tasks;
-using TELVILIO.Mongo.Services;
 using TELVILIO.Mongo.Entities;
-using TELVILIO.Manager.Helpers.Utility;
 
 using TELVILIO.Manager.Validations;
-using TELVILIO.Manager.Helpers.PaymentGateways;
-using TELVILIO.Manager.Helpers.PaymentGateways.Xendit;
 using TELVILIO.Common.Exceptions;
 using TELVILIO.Mongo;
 using AutoMapper;
-using TELVILIO.Manager.Helpers.Utility.Whatsapp;
-using TELVILIO.Mongo.Consolidated;
 
 namespace TELVILIO.Manager
 {

@@ -253,8 +253,8 @@ namespace TELVILIO.Manager
 
 			switch (soal.Jenis)
 			{
-				case (int)TipeSoal.PilganJamakGanjil:
-				case (int)TipeSoal.PilganJamakPenuh:
+				case (int)Enum.JenisSoalEnum.PGComplex:
+				case (int)Enum.JenisSoalEnum.JawabanGanda:
 					string[] jawabanPilgan = soal.JawabanEsai.Split(',');
 					break;
 			}

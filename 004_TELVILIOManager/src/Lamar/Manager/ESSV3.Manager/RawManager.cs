@@ -35,6 +35,15 @@ namespace TELVILIO.Manager
             context = new TELVILIOEntities();
             connectionString = context.Database.Connection.ConnectionString;
         }
+
+        /// <summary>
+        /// Intialization with another connection (e.g. TELVILIOKantongConn)
+        /// </summary>
+        public RawManager(string connectionString)
+        {
+            context = new TELVILIOEntities();
+            this.connectionString = connectionString;
+        }
         #endregion
 
         public void SpGenerateNilai(long jadwalUjianID, int jadwalUjianAbsensiId, int userID, int memberID)
@@ -308,6 +317,55 @@ namespace TELVILIO.Manager
         {
             var query = "update JadwalUjianAbsensi set IsFraud=0,UpdatedBy=@UserId,UpdatedDate=GETUTCDATE() where MemberID=@MemberID and JadwalUjianID=@JadwalUjianID and IsFraud=1";
             return QueryHandler.RunSQL("TELVILIOConnection", query, new { JadwalUjianID = jadwalUjianID, MemberID = currentUser.MemberID, UserId = currentUser.UserID });
+        }
+
+        public void SpGenerateNilaiV2(long jadwalUjianID, int? jadwalUjianAbsensiId)
+        {
+            QueryHandler.RunSQL("TELVILIOConnection"
+                , "EXEC dbo.SpGenerateNilaiV2 @JadwalUjianID, @JadwalUjianAbsensiID"
+                , new { JadwalUjianID = jadwalUjianID, JadwalUjianAbsensiID = jadwalUjianAbsensiId }
+                , 60);
+        }
+
+        public List<KantongDTO> GetAllJawabanSoalV2(int jadwalUjianID, int memberID, int? jadwalUjianAbsensiID, int? createdBy)
+        {
+            using (SqlConnection sqlCon = new SqlConnection(connectionString))
+            {
+                string query = " select k.KantongID,k.JadwalUjianID,k.SoalID,k.Jawaban,k.JawabanEsai,k.Nilai,k.Skor,k.Durasi,k.JadwalUJianAbsensiID from Kantong (nolock) as k where k.JadwalUjianID=@jadwalUjianID and k.MemberID=@memberID and k.CreatedBy=@createdBy";
+                if (jadwalUjianAbsensiID.HasValue)
+                {
+                    query += " and k.JadwalUjianAbsensiID = @jadwalUjianAbsensiID";
+                }
+                return sqlCon.Query<KantongDTO>(query + " order by k.KantongID desc", new { jadwalUjianID, memberID, jadwalUjianAbsensiID, createdBy }).AsList();
+            }
+        }
+
+        public ApiResponseList<SuspectKecuranganDTO> GetKandidatKecurangan(ApiRequestList request, int memberID)
+        {
+            using (SqlConnection sqlCon = new SqlConnection(connectionString))
+            {
+                var param = new DynamicParameters();
+                param.Add("MemberID", memberID);
+                string query = " from JadwalUjianAbsensi ja (nolock) join JadwalUjian j (nolock) on j.JadwalUjianID=ja.JadwalUjianID left join Paket p (nolock) on p.PaketID=j.PaketID left join Siswa s (nolock) on s.SiswaID=ja.SiswaID left join [User] u (nolock) on u.UserID=s.UserID where ja.MemberID=@MemberID and (ja.IsFraud=1 or ja.TotalFraud > 0)";
+                if (!string.IsNullOrEmpty(request?.Keyword))
+                {
+                    query += " and (s.Nama like @Keyword or u.Username like @Keyword or p.Nama like @Keyword)";
+                    param.Add("Keyword", "%" + request.Keyword + "%");
+                }
+                int total = sqlCon.ExecuteScalar<int>("select count(1)" + query, param);
+                param.Add("Skip", request?.Skip ?? 0);
+                param.Add("PageSize", request != null && request.PageSize > 0 ? request.PageSize : 10);
+                var records = sqlCon.Query<SuspectKecuranganDTO>("select ja.JadwalUjianAbsensiID,ja.JadwalUjianID,ja.SiswaID,s.Nama as SiswaNama,u.Username,p.Nama as PaketNama,ja.StartUjian,ja.EndUjian,ja.TotalFraud,ja.IsFraud"
+                    + query + " order by ja.TotalFraud desc, ja.JadwalUjianAbsensiID desc OFFSET @Skip ROWS FETCH NEXT @PageSize ROWS ONLY", param).AsList();
+                return new ApiResponseList<SuspectKecuranganDTO>
+                {
+                    Records = records,
+                    PageIndex = request?.PageIndex ?? 0,
+                    PageSize = request?.PageSize ?? 0,
+                    TotalRecords = total,
+                    TotalRecordsFiltered = total
+                };
+            }
         }
     }
 }

@@ -2,6 +2,7 @@ using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using TELVILIO.Common;
 using TELVILIO.Common.Models;
+using TELVILIO.Common.Const;
 using TELVILIO.Database;
 using TELVILIO.Manager.Models;
 using TELVILIO.Mongo;
@@ -19,7 +20,7 @@ namespace TELVILIO.Manager
         public JadwalUjianNilaiHitungCepatDTO GetNilaiHitungCepat(ReportHitungCepatRequestDto request, CurrentUser currentUser)
         {
             var currentTime = 60;
-            var jamKerja = context.AppSetting.FirstOrDefault(x => x.Description == Constants.JamKerjaSocratic);
+            var jamKerja = context.AppSettings.FirstOrDefault(x => x.Kode == Constants.JamKerjaSocratic);
 
             if (jamKerja != null)
             {
@@ -188,7 +189,7 @@ namespace TELVILIO.Manager
                 if (socratic.Jenis == (int)JadwalUjianTipe.Socratic)
                 {
                     var ids = new List<int?>() { absen.PilihanPelajaran1, absen.PilihanPelajaran2 };
-                    ujian.UjianPelajaran.RemoveAll(q => q.Jenis == (int)PaketPelajaranJenis.Pendalaman && !ids.Contains(q.PaketPelajaranID));
+                    ujian.UjianPelajaran.RemoveAll(q => q.Jenis == (int)Enum.PaketPelajaranJenisEnum.Pilihan && !ids.Contains(q.PaketPelajaranID));
                 }
             }
         }

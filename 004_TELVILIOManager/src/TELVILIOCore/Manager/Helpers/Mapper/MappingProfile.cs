@@ -1,7 +1,5 @@
 using AutoMapper;
 using TELVILIO.Database;
-using TELVILIO.Manager.Helpers.Security;
-using TELVILIO.Manager.Helpers.Utility;
 using TELVILIO.Manager.Models;
 using TELVILIO.Common;
 

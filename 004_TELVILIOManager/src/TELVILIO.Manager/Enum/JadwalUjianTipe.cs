@@ -1,0 +1,8 @@
+namespace TELVILIO.Manager
+{
+    // JadwalUjian.Jenis khusus di luar JenisUjianEnum
+    public enum JadwalUjianTipe : int
+    {
+        Socratic = 19,
+    }
+}
