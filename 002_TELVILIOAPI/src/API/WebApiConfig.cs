@@ -32,9 +32,9 @@ namespace TELVILIO.API
     {
         protected void Application_Start()
         {
-            GlobalConfiguration.Configure(WebApiConfig.Register);
+            System.Web.Http.GlobalConfiguration.Configure(WebApiConfig.Register);
             
-            Prometheus.AspNetMetricServer.RegisterRoutes(GlobalConfiguration.Configuration);           
+            Prometheus.AspNetMetricServer.RegisterRoutes(System.Web.Http.GlobalConfiguration.Configuration);           
         }
     }
 }

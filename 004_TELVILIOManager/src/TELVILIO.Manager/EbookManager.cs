@@ -19,6 +19,40 @@ namespace TELVILIO.Manager
 			context = new TELVILIOEntities();
 		}
 
+		public IQueryable<EbookViewDTO> All(int memberID)
+		{
+			return from c in context.Ebooks
+				   from t in context.TahunAjarans.Where(w => w.TahunAjaranID == c.TahunAjaranID).DefaultIfEmpty()
+				   from k in context.KelasSesis.Where(w => w.KelasSesiID == c.KelasSesiID).DefaultIfEmpty()
+				   where c.MemberID == memberID
+				   select new EbookViewDTO
+				   {
+					   EbookID = c.EbookID,
+					   PelajaranID = c.PelajaranID,
+					   KelasID = c.KelasID,
+					   Judul = c.Judul,
+					   Deskripsi = c.Deskripsi,
+					   Url = c.Url,
+					   TahunAjaranID = c.TahunAjaranID,
+					   MemberID = c.MemberID,
+					   KelasSesiID = c.KelasSesiID,
+					   NamaKelas = c.Kela.Nama,
+					   NamaPelajaran = c.Pelajaran.Nama,
+					   KodePelajaran = c.Pelajaran.Kode,
+					   NamaTahunAjaran = t.Tahun,
+					   Semester = (int?)t.Semester,
+					   NamaKelasSesi = k.Nama,
+					   NamaCover = c.EbookFiles.Where(f => f.Type == 1).Select(f => f.Nama).FirstOrDefault(),
+					   WebPathCover = c.EbookFiles.Where(f => f.Type == 1).Select(f => f.WebPath).FirstOrDefault(),
+					   NamaFile = c.EbookFiles.Where(f => f.Type == 2).Select(f => f.Nama).FirstOrDefault(),
+					   WebPathFile = c.EbookFiles.Where(f => f.Type == 2).Select(f => f.WebPath).FirstOrDefault(),
+					   CreatedBy = c.CreatedBy,
+					   CreatedDate = c.CreatedDate,
+					   UpdatedBy = c.UpdatedBy,
+					   UpdatedDate = c.UpdatedDate
+				   };
+		}
+
 		public IQueryable<EbookFileDTO> AllFile
 		{
 			get

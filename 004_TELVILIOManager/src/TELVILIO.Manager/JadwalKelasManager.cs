@@ -22,6 +22,46 @@ namespace TELVILIO.Manager
 			siswaManager = new SiswaManager();
 		}
 
+		public IQueryable<JadwalKelasDTO> All(int memberID)
+		{
+			return from c in context.JadwalKelas
+				   from s in context.Silabus.Where(w => w.SilabusID == c.SilabusID).DefaultIfEmpty()
+				   where c.MemberID == memberID
+				   select new JadwalKelasDTO
+				   {
+					   JadwalKelasID = c.JadwalKelasID,
+					   CabangID = c.CabangID,
+					   KelasSesiID = c.KelasSesiID,
+					   PelajaranID = c.PelajaranID,
+					   PengajarID = c.PengajarID,
+					   Durasi = c.Durasi,
+					   Tanggal = c.Tanggal,
+					   Ref = c.Ref,
+					   RevisiTanggal = c.RevisiTanggal,
+					   StatusID = c.StatusID,
+					   MetodeID = c.MetodeID,
+					   SilabusID = c.SilabusID,
+					   Catatan = c.Catatan,
+					   NamaPengajar = c.Pengajar.Nama,
+					   NamaCabang = c.Cabang.Nama,
+					   NamaPelajaran = c.Pelajaran.Nama,
+					   NamaKelas = c.KelasSesi.Kela.Nama,
+					   NamaSilabus = s.Nama,
+					   KodePelajaran = c.Pelajaran.Kode,
+					   PelajaranNama = c.Pelajaran.Nama,
+					   PelajaranKode = c.Pelajaran.Kode,
+					   PengajarNama = c.Pengajar.Nama,
+					   CabangNama = c.Cabang.Nama,
+					   KelasSesiNama = c.KelasSesi.Nama,
+					   SilabusNama = s.Nama,
+					   MemberID = c.MemberID,
+					   CreatedBy = c.CreatedBy,
+					   CreatedDate = c.CreatedDate,
+					   UpdatedBy = c.UpdatedBy,
+					   UpdatedDate = c.UpdatedDate
+				   };
+		}
+
 		public int Create(JadwalKelasDTO value)
 		{
 			var mapperConfiguration = new MapperConfiguration(cfg => { cfg.AddProfile(new MappingProfile()); });

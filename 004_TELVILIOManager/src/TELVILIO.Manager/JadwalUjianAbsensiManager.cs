@@ -21,6 +21,62 @@ namespace TELVILIO.Manager
             context = new TELVILIOEntities();
         }
 
+        public IQueryable<JadwalUjianAbsensiDTO> All(int memberID)
+        {
+            return from c in context.JadwalUjianAbsensis
+                   from s in context.Siswas.Where(w => w.SiswaID == c.SiswaID).DefaultIfEmpty()
+                   where c.MemberID == memberID
+                   select new JadwalUjianAbsensiDTO
+                   {
+                       JadwalUjianAbsensiID = c.JadwalUjianAbsensiID,
+                       JadwalUjianID = c.JadwalUjianID,
+                       PaketID = c.JadwalUjian.PaketID,
+                       StatusID = c.StatusID,
+                       Durasi = c.JadwalUjian.Durasi,
+                       LamaPengerjaan = c.LamaPengerjaan,
+                       StartUjian = c.StartUjian,
+                       EndUjian = c.EndUjian,
+                       SiswaID = c.SiswaID,
+                       SiswaNama = s.Nama,
+                       SiswaEmail = s.Email,
+                       PaketNama = c.JadwalUjian.Paket.Nama,
+                       KelasSesiNama = c.JadwalUjian.KelasSesi.Nama,
+                       Skor = c.Skor,
+                       RankingPaket = c.RankingPaket,
+                       RankingJadwal = c.RankingJadwal,
+                       PengajarID = c.JadwalUjian.PengajarID,
+                       CabangID = c.JadwalUjian.CabangID,
+                       PelajaranKe = c.PelajaranKe,
+                       JenisWaktu = c.JadwalUjian.JenisWaktu,
+                       PelajaranKeStart = c.PelajaranKeStart,
+                       TotalSiswa = c.JadwalUjian.TotalSiswa,
+                       Retry = c.Retry,
+                       Username = s.User.Username,
+                       Jenis = c.JadwalUjian.Jenis ?? 0,
+                       FotoSiswa = s.UrlFoto,
+                       Sequence = c.Sequence,
+                       LayoutUjian = c.JadwalUjian.LayoutUjian,
+                       Tipe = c.Tipe,
+                       IsFraud = c.IsFraud,
+                       TotalFraud = c.TotalFraud,
+                       PilihanPelajaran1 = c.PilihanPelajaran1,
+                       PilihanPelajaran2 = c.PilihanPelajaran2,
+                       UjianSesi = c.JadwalUjian.Sesi,
+                       MemberID = c.MemberID,
+                       CreatedBy = c.CreatedBy,
+                       CreatedDate = c.CreatedDate,
+                       UpdatedBy = c.UpdatedBy,
+                       UpdatedDate = c.UpdatedDate
+                   };
+        }
+
+        public IQueryable<JadwalUjianAbsensiDTO> AllJoin(int memberID)
+        {
+            return from c in All(memberID)
+                   join s in context.Siswas on c.SiswaID equals (int?)s.SiswaID
+                   select c;
+        }
+
         public JadwalUjianAbsensiDTO GetById(long id, int memberID)
         {
             return AllJoin(memberID).Where(c => c.JadwalUjianAbsensiID == id).FirstOrDefault();

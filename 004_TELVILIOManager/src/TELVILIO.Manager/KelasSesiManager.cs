@@ -22,6 +22,36 @@ namespace TELVILIO.Manager
             context = new TELVILIOEntities();
             siswaManager = new SiswaManager();
         }
+
+        public IQueryable<KelasSesiDTO> All(int memberID)
+        {
+            return context.KelasSesis.Where(w => w.MemberID == memberID).Select(c => new KelasSesiDTO
+            {
+                KelasSesiID = c.KelasSesiID,
+                CabangID = c.CabangID,
+                ProgramID = c.ProgramID,
+                KelasID = c.KelasID,
+                TahunAjaranID = c.TahunAjaranID,
+                PengajarID = c.PengajarID,
+                NamaPengajar = context.Pengajars.Where(p => p.PengajarID == c.PengajarID).Select(p => p.Nama).FirstOrDefault(),
+                Nomor = c.Nomor,
+                Nama = c.Nama,
+                Kapasitas = c.Kapasitas,
+                StatusID = c.StatusID,
+                NamaCabang = c.Cabang.Nama,
+                NamaProgram = c.Program.Nama,
+                NamaTahunAjar = c.TahunAjaran.Tahun,
+                NamaKelas = c.Kela.Nama,
+                Semester = c.TahunAjaran.Semester,
+                Kode = c.Kode,
+                MemberID = c.MemberID,
+                CreatedBy = c.CreatedBy,
+                CreatedDate = c.CreatedDate,
+                UpdatedBy = c.UpdatedBy,
+                UpdatedDate = c.UpdatedDate
+            });
+        }
+
         public int Create(KelasSesiDTO value)
         {
             var k = context.KelasSesis.FirstOrDefault(x => x.Kode == value.Kode && x.CabangID == value.CabangID

@@ -17,6 +17,36 @@ namespace TELVILIO.Manager
             context = new TELVILIOEntities();
         }
 
+        public IQueryable<AbsensiTokenViewDTO> All(int memberID)
+        {
+            return from c in context.AbsensiTokens
+                   from s in context.Siswas.Where(w => w.SiswaID == c.SiswaID).DefaultIfEmpty()
+                   from u in context.Users.Where(w => w.UserID == c.UserID).DefaultIfEmpty()
+                   where c.MemberID == memberID
+                   select new AbsensiTokenViewDTO
+                   {
+                       Id = c.Id,
+                       SiswaID = c.SiswaID,
+                       UserID = c.UserID,
+                       MemberID = c.MemberID,
+                       Token = c.Token,
+                       ExpiredDate = c.ExpiredDate,
+                       TypeID = c.TypeID,
+                       JadwalStreamingID = c.JadwalStreamingID,
+                       Nama = s.Nama,
+                       Username = u.Username,
+                       Email = s.Email,
+                       KelasNama = s.KelasSesi.Kela.Nama,
+                       UsedDate = c.UsedDate,
+                       CreatedDate = c.CreatedDate,
+                       CreatedBy = c.CreatedBy,
+                       UpdatedDate = c.UpdatedDate,
+                       UpdatedBy = c.UpdatedBy,
+                       IsExpired = c.ExpiredDate < DateTime.UtcNow,
+                       IsUsed = c.UsedDate.HasValue
+                   };
+        }
+
         public int Create(AbsensiTokenCreateDTO value)
         {
             var today = DateTime.UtcNow;

@@ -16,6 +16,26 @@ namespace TELVILIO.Manager
             this.context = new TELVILIOEntities();
         }
 
+        public IQueryable<SilabusDTO> All(int memberID)
+        {
+            return this.context.Silabus.Where(w => w.MemberID == memberID).Select(c => new SilabusDTO
+            {
+                SilabusID = c.SilabusID,
+                PelajaranID = c.PelajaranID,
+                KelasID = c.KelasID,
+                Nama = c.Nama,
+                Keterangan = c.Keterangan,
+                NamaKelas = this.context.Kelas.Where(k => k.KelasID == c.KelasID).Select(k => k.Nama).FirstOrDefault(),
+                NamaPelajaran = c.Pelajaran.Nama,
+                KodePelajaran = c.Pelajaran.Kode,
+                MemberID = c.MemberID,
+                CreatedBy = c.CreatedBy,
+                CreatedDate = c.CreatedDate,
+                UpdatedBy = c.UpdatedBy,
+                UpdatedDate = c.UpdatedDate
+            });
+        }
+
         public int Create(SilabusDTO value)
         {
             var data = new AutoMapper.MapperConfiguration(cfg =>

@@ -77,7 +77,7 @@ namespace TELVILIO.API.App_Start
         {
             string connOpenHangfire = ConfigurationManager.ConnectionStrings["HangfireConn"].ConnectionString;
 
-            GlobalConfiguration.Configuration
+            Hangfire.GlobalConfiguration.Configuration
                 .SetDataCompatibilityLevel(CompatibilityLevel.Version_180)
                 .UseSimpleAssemblyNameTypeSerializer()
                 .UseRecommendedSerializerSettings()

@@ -97,6 +97,33 @@ namespace TELVILIO.Manager
             return context.SaveChanges();
         }
 
+        /// <summary>
+        /// Get all data as queryable
+        /// </summary>
+        /// <param name="memberID">Member</param>
+        /// <returns></returns>
+        public IQueryable<VideoDTO> All(int memberID)
+        {
+            return context.Videos.Where(w => w.MemberID == memberID).Select(c => new VideoDTO
+            {
+                VideoID = c.VideoID,
+                PelajaranID = c.PelajaranID,
+                PelajaranKode = c.Pelajaran.Kode,
+                KelasID = c.KelasID,
+                Judul = c.Judul,
+                Deskripsi = c.Deskripsi,
+                UrlCover = c.UrlCover,
+                UrlFile = c.UrlFile,
+                NamaKelas = c.Kela.Nama,
+                NamaPelajaran = c.Pelajaran.Nama,
+                MemberID = c.MemberID,
+                CreatedBy = c.CreatedBy,
+                CreatedDate = c.CreatedDate,
+                UpdatedBy = c.UpdatedBy,
+                UpdatedDate = c.UpdatedDate
+            });
+        }
+
         public VideoDTO GetById(long id, int memberID)
         {
             var result = All(memberID).Where(c => c.VideoID == id).FirstOrDefault();

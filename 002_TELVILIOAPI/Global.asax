@@ -1,0 +1,1 @@
+<%@ Application Inherits="TELVILIO.API.WebApiApplication" Language="C#" %>
