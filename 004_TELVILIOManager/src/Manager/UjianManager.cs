@@ -124,7 +124,7 @@ namespace TELVILIO.Manager
                 .Select(s => new KantongSalahDto
                 {
                     Bab = s.Key.Bab,
-                    PaketPelajaranID = s.Key.PaketPelajaranID,
+                    PaketPelajaranID = s.Key.PaketPelajaranID ?? 0,
                 }).ToList();
             }
 

@@ -8,5 +8,8 @@ namespace TELVILIO.Manager.Enum
         UserNotFound = 1002,
         TooManyDevice = 1003,
         NotActive = 1004,
+        UsernamePasswordInvalid = UserNotFound,
+        MaxClientConnected = TooManyDevice,
+        UserIsNotActive = NotActive,
     }
 }

@@ -1,0 +1,15 @@
+namespace TELVILIO.Database
+{
+    using System;
+    
+    public partial class Wilayah
+    {
+        public int WilayahID { get; set; }
+        public string Kode { get; set; }
+        public string Nama { get; set; }
+        public byte Jenis { get; set; }
+        public string KodeProvinsi { get; set; }
+        public string KodeKabupaten { get; set; }
+        public string KodeKecamatan { get; set; }
+    }
+}
