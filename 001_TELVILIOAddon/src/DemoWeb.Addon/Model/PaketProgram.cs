@@ -27,6 +27,10 @@ namespace TELVILIO.Addon.Demo.Model
         public string TipeName { get { return ((DemoTipePaketProgramEnum)this.Tipe).ToString(); } }
 
         public string StatusName { get { return ((DemoStatusPaketEnum)this.StatusID.Value).ToString(); } }
+
+        public string NamaStatus { get; set; }
+        public string NamaJenis { get; set; }
+        public string NamaTipe { get; set; }
     }
     
     public class PaketProgramUpdate : PaketProgram

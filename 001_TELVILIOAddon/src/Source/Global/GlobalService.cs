@@ -2,7 +2,6 @@ using Dapper;
 using TELVILIO.Addon.Global.Dtos;
 using TELVILIO.Addon.Global.Model;
 using TELVILIO.Common.Models;
-using TELVILIO.Manager.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,5 @@
 using AutoMapper;
 using Dapper;
-using TELVILIO.Addon.Common.Extension;
 using TELVILIO.Addon.Obsato.Model;
 using TELVILIO.Common.Extension;
 using TELVILIO.Common.Models;

@@ -1,6 +1,5 @@
 using Dapper;
 using TELVILIO.Addon.Obsato.Dtos;
-using TELVILIO.Addon.Obsato.Helper;
 using TELVILIO.Addon.Obsato.Model;
 using TELVILIO.Common.Exceptions;
 using TELVILIO.Common.Extension;

@@ -2,7 +2,6 @@ using AutoMapper;
 using Dapper;
 using TELVILIO.Addon.Global.Dtos;
 using TELVILIO.Addon.Global.Enum;
-using TELVILIO.Addon.Global.Keranjang;
 using TELVILIO.Addon.Global.Model;
 using TELVILIO.Common;
 using TELVILIO.Common.Extension;

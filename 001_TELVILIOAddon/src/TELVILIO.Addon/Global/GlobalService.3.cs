@@ -212,6 +212,45 @@ namespace TELVILIO.Addon.Global
             }
         }
 
+        public async Task CreateBuktiByOrderId(string orderId, string atasNama)
+        {
+            int paketProgramBeliID;
+            using (IDbConnection connectionGlobal = GetOpenConnection("GLOBAL"))
+            {
+                paketProgramBeliID = connectionGlobal.QueryFirstOrDefault<int>("select PaketProgramBeliID from PaketProgramBeli where OrderTransaction=@orderId", new { orderId });
+            }
+
+            if (paketProgramBeliID > 0)
+            {
+                await CreateBuktiById(paketProgramBeliID, atasNama);
+            }
+        }
+
+        //bukti bayar dari pembayaran otomatis (midtrans, va, qris), lalu paket diberikan ke siswa
+        public async Task CreateBuktiById(int paketProgramBeliID, string atasNama)
+        {
+            using (IDbConnection connectionGlobal = GetOpenConnection("GLOBAL"))
+            {
+                var paketProgramBeli = connectionGlobal.QueryFirstOrDefault<Model.PaketProgramBeli>("select * from PaketProgramBeli where PaketProgramBeliID=@paketProgramBeliID", new { paketProgramBeliID });
+                if (paketProgramBeli == null)
+                {
+                    return;
+                }
+
+                //notifikasi bisa terkirim lebih dari sekali, bukti hanya dibuat sekali
+                var adaBukti = connectionGlobal.QueryFirst<int>("select count(1) from PaketProgramBeliBukti where PaketProgramBeliID=@paketProgramBeliID", new { paketProgramBeliID }) > 0;
+                if (adaBukti)
+                {
+                    return;
+                }
+
+                var query = "insert into PaketProgramBeliBukti (PaketProgramBeliID,AtasNama,MemberID,CreatedBy,CreatedDate) values (@PaketProgramBeliID,@AtasNama,@MemberID,@CreatedBy,@CreatedDate)";
+                connectionGlobal.Execute(query, new { PaketProgramBeliID = paketProgramBeliID, AtasNama = atasNama, paketProgramBeli.MemberID, CreatedBy = 99, CreatedDate = DateTimeExtension.GetUTC() });
+
+                await CheckBundle(paketProgramBeli, new CurrentUser { UserID = paketProgramBeli.CreatedBy, MemberID = paketProgramBeli.MemberID });
+            }
+        }
+
         public List<PaketProgramSummary> GetDetailPaketCount(List<int> paketprogramIds)
         {
             if (paketprogramIds.Count() == 0)
@@ -286,11 +325,11 @@ namespace TELVILIO.Addon.Global
         {
             switch (jenis)
             {
-                case (int)JenisPaket.Gratis:
+                case (int)GlobalJenisPaketProgramEnum.Free:
                     return new[] { summary.GratisTryout, summary.GratisVideos, summary.GratisStreaming };
-                case (int)JenisPaket.Reguler:
+                case (int)GlobalJenisPaketProgramEnum.Regular:
                     return new[] { summary.RegulerTryout, summary.RegulerVideos, summary.RegulerStreaming };
-                case (int)JenisPaket.Premium:
+                case (int)GlobalJenisPaketProgramEnum.Premium:
                     return new[] { summary.PremiumTryout, summary.PremiumVideos, summary.PremiumStreaming };
                 default:
                     return new int[0];
@@ -324,7 +363,7 @@ namespace TELVILIO.Addon.Global
                 {
                     paketProgramView.PaketProgramBeli = paketProgramBeli;
                     paketProgramView.PaketProgramBeli.Emails = connectionGlobal.GetList<PaketProgramBeliEmail>("where PaketProgramBeliID=@PaketProgramBeliID", new { PaketProgramBeliID = paketProgramView.PaketProgramBeli.PaketProgramBeliID }).ToList();
-                    if(paketProgramBeli.StatusID != (int)Enum.PaketProgramBeliStatus.Settlement)
+                    if(paketProgramBeli.StatusID != (int)Enum.GlobalDataStatusEnum.Ready)
                     {
                         foreach (var beli in paketProgramView.PaketProgramBeli.Emails) {
                             beli.KodeUnik = null;
@@ -357,7 +396,7 @@ namespace TELVILIO.Addon.Global
                 if (valuePaketProgramBeli == null)
                     throw new ApplicationException($"Kode tidak ditemukan!");
 
-                if(valuePaketProgramBeli.StatusID != (int)Enum.PaketProgramBeliStatus.Settlement)
+                if(valuePaketProgramBeli.StatusID != (int)Enum.GlobalDataStatusEnum.Ready)
                 {
                     var statusString = GlobalEnumHelper.GetNameTranslation(valuePaketProgramBeli.StatusID);
                     throw new ApplicationException($"Status masih {statusString}");

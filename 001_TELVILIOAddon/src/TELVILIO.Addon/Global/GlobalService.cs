@@ -13,17 +13,63 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Runtime.Caching;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Hosting;
-using static TELVILIO.Addon.Global.Model.RemindMeDTO;
 
 namespace TELVILIO.Addon.Global
 {
     public partial class GlobalService
     {
+        #region constructor
+        private readonly string TELVILIOConnectionString;
+        private readonly string GlobalConnectionString;
+        private readonly string dbName = "telvilio_obsato";
+        private readonly MemoryCache cache = MemoryCache.Default;
+        private readonly JadwalUjianManager jadwalUjianManager = new JadwalUjianManager();
+        private readonly JadwalUjianAbsensiManager jadwalUjianAbsensiManager = new JadwalUjianAbsensiManager();
+        private readonly JadwalUjianNilaiManager jadwalUjianNilaiManager = new JadwalUjianNilaiManager();
+        private readonly JadwalStreamingManager jadwalStreamingManager = new JadwalStreamingManager();
+        private readonly PaketManager paketManager = new PaketManager();
+        private readonly SiswaManager siswaManager = new SiswaManager();
+        private readonly MemberManager memberManager = new MemberManager();
+        private readonly UserManager userManager = new UserManager();
+        private readonly ReportManager reportManager = new ReportManager();
+        private readonly PromoManager promoManager;
+        private readonly TryoutKuManager tryoutKuManager;
+        private readonly DaftarResiManager daftarResiManager;
+
+        public GlobalService(string telvilioConnString, string globConnString, string kantongConnString)
+        {
+            this.TELVILIOConnectionString = telvilioConnString;
+            this.GlobalConnectionString = globConnString;
+            promoManager = new PromoManager(globConnString);
+            tryoutKuManager = new TryoutKuManager(globConnString);
+            daftarResiManager = new DaftarResiManager(globConnString);
+        }
+
+        private IDbConnection GetOpenConnection(string db)
+        {
+            IDbConnection connection;
+            if (db == "TELVILIO")
+                connection = new SqlConnection(TELVILIOConnectionString);
+            else
+                connection = new SqlConnection(GlobalConnectionString);
+            SimpleCRUD.SetDialect(SimpleCRUD.Dialect.SQLServer);
+            connection.Open();
+            return connection;
+        }
+
+        private List<SiswaWithPassingDTO> GetDataPassing(int memberID)
+        {
+            return reportManager.GetSiswaWithPassing(memberID);
+        }
+        #endregion
+
         public List<RankingDTO> GetRanking(RankingRequestDTO request,CurrentUser currentUser)
         {
             var Id = request.Id;
@@ -298,7 +344,7 @@ namespace TELVILIO.Addon.Global
                 Email = value.Email,
                 Password = Encryptor.ToMD5(value.Password),
                 Token = token,
-                StatusID = (int)GlobalStatusPendaftarEnum.Pending,
+                StatusID = (int)GlobalStatusPendaftarEnum.WaitingConfirm,
                 ExpiredDate = createdDate.AddDays(1),
                 Tipe = value.Tipe,
                 Telepon = value.Telepon,
@@ -403,7 +449,7 @@ namespace TELVILIO.Addon.Global
             bool emailStatus = false;
             using (IDbConnection db = GetOpenConnection("GLOBAL"))
             {
-                var query = string.Format(@"SELECT * FROM Pendaftar (nolock) where Token=@Token and StatusID={0} and MemberId={1} ", (int)GlobalStatusPendaftarEnum.Pending, memberID);
+                var query = string.Format(@"SELECT * FROM Pendaftar (nolock) where Token=@Token and StatusID={0} and MemberId={1} ", (int)GlobalStatusPendaftarEnum.WaitingConfirm, memberID);
                 pendaftar = db.QueryFirstOrDefault<PendaftarDTO>(query, new { Token = token });
                 
                 if (pendaftar != null)
@@ -451,7 +497,7 @@ namespace TELVILIO.Addon.Global
                         ProgramID = kelasSesi.ProgramID,
                         TahunAjaranID = kelasSesi.TahunAjaranID,
                         TanggalDaftar = createdDate,
-                        StatusID = (int)StatusEnum.Aktif,
+                        StatusID = (int)TELVILIO.Common.Const.Constants.Status.Aktif,
                         MemberID = memberID,
                         Telepon = pendaftar.Telepon,
                         Tipe = pendaftar.Tipe,

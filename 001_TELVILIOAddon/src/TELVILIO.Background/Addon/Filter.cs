@@ -9,7 +9,7 @@ namespace TELVILIO.Addon
 {
     public static class FilterExtension
     {
-        public static void SetFilter(ApiRequestList value, ref string sql, ref DynamicParameters parameters)
+        public static void SetFilter(this ApiRequestList value, ref string sql, ref DynamicParameters parameters)
         {
             if (value.Filters != null && value.Filters.Count > 0)
             {

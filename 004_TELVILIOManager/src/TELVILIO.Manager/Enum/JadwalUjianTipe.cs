@@ -3,6 +3,6 @@ namespace TELVILIO.Manager
     // JadwalUjian.Jenis khusus di luar JenisUjianEnum
     public enum JadwalUjianTipe : int
     {
-        Socratic = 19,
+        Socratic = 21,
     }
 }

@@ -22,5 +22,7 @@ namespace TELVILIO.Manager.Enum
         TPA = 16,
         TBI = 17,
         STIS = 18,
+        UTBKDetail = 19,
+        UTBKDetailRampung = 20,
     }
 }

@@ -16,5 +16,10 @@ namespace TELVILIO.Common.Exceptions
         public ApiException(string message, Exception innerException) : base(message, innerException)
         {
         }
+
+        public ApiException(string message, object detail) : base(message)
+        {
+            Data["Detail"] = detail;
+        }
     }
 }

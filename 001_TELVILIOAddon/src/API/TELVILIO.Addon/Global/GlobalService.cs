@@ -265,7 +265,7 @@ namespace TELVILIO.Addon.Global
 
                             item.DetailHasil = cn.Query<HasilTryoutDTO>(query, new { UserID = currentUser.UserID, jadwalUjianID = item.JadwalUjianID }).ToList();
                         }
-                        else if (item.JenisUjianId == (int)JenisUjianEnum.SIMULASIPERPEL)
+                        else if (item.JenisUjianId == (int)JenisUjianEnum.TKA)
                         {
                             List<HasilTryoutDTO> details = new();
                             List<int> excludeIds = new();

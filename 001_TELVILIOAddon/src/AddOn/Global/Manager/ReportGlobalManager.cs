@@ -1,12 +1,9 @@
 using AutoMapper;
 using Dapper;
-using TELVILIO.Addon.Global.Models;
 using TELVILIO.Addon.Global.Model;
 using TELVILIO.Common.Models;
-using TELVILIO.Data.Models;
 using TELVILIO.Manager;
 using TELVILIO.Manager.Models;
-using TELVILIO.Shared.Helpers;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;

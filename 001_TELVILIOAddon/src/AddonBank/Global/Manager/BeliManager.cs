@@ -7,7 +7,7 @@ using TELVILIO.Common.Handlers;
 using TELVILIO.Common.Models;
 using TELVILIO.Manager;
 using TELVILIO.Manager.Models;
-using TELVILIO.Manager.Services;
+using TELVILIO.Addon.Obsato;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

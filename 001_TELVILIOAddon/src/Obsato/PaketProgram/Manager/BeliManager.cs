@@ -11,9 +11,7 @@ using TELVILIO.Addon.Obsato.Model;
 using TELVILIO.Common.Extension;
 using TELVILIO.Manager.Models;
 using TELVILIO.Addon.Obsato.Enum;
-using TELVILIO.Manager.Mappers;
 using TELVILIO.Addon.Obsato.Dtos;
-using TELVILIO.Addon.Obsato.Mapper;
 
 namespace TELVILIO.Addon.Obsato.Manager
 {
@@ -57,11 +55,11 @@ namespace TELVILIO.Addon.Obsato.Manager
 
                     int harga = 0; 
 
-                    if (request.Jenis == (int)ObsatoJenisPaketProgramEnum.GRATIS)
+                    if (request.Jenis == (int)ObsatoJenisPaketProgramEnum.Gratis)
                     {
                         harga = 0;
                     }
-                    else if (request.Jenis == (int)ObsatoJenisPaketProgramEnum.Reguler)
+                    else if (request.Jenis == (int)ObsatoJenisPaketProgramEnum.Regular)
                     {
                         harga = paketProgram.HargaReguler;
                     }
@@ -77,8 +75,8 @@ namespace TELVILIO.Addon.Obsato.Manager
                             {
                                 PaketProgramID = request.PaketProgramID,
                                 SiswaID = item.SiswaID,
-                                StatusID = (int)ObsatoDataStatusEnum.newData,
-                                MetodeBayar = (int)ObsatoMetodePembayaranEnum.Klik,
+                                StatusID = (int)ObsatoDataStatusEnum.Ready,
+                                MetodeBayar = (int)ObsatoMetodeBayarEnum.Lainnya,
                                 Jenis = request.Jenis,
                                 Harga = harga,
                                 HargaAwal = harga,
@@ -91,7 +89,7 @@ namespace TELVILIO.Addon.Obsato.Manager
                             {
                                 PaketProgramID = request.PaketProgramID,
                                 SiswaID = item.SiswaID,
-                                StatusID = (int)ObsatoDataStatusEnum.newData,
+                                StatusID = (int)ObsatoDataStatusEnum.Ready,
                                 Jenis = paketProgramBeli.Jenis,
                                 Tipe = paketProgram.Tipe,
                                 Harga = harga,

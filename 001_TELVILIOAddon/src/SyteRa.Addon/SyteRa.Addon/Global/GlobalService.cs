@@ -28,7 +28,7 @@ namespace TELVILIO.Addon.Global
             
             using (IDbConnection cn = GetOpenConnection("GLOBAL"))
             {
-                var additionalFilter = string.Format("where siswaID={0} and pb.statusID!={1} and pb.memberID={2}", currentUser.SiswaID, (int)StatusPembelian.BatalTransaksi, currentUser.MemberID);
+                var additionalFilter = string.Format("where siswaID={0} and pb.statusID!={1} and pb.memberID={2}", currentUser.SiswaID, (int)Enum.GlobalDataStatusEnum.Canceled, currentUser.MemberID);
                 if (value.StatusIds != null && value.StatusIds.Count > 0)
                 {
                     additionalFilter += " and pb.StatusId in @statusIds ";
@@ -186,7 +186,7 @@ namespace TELVILIO.Addon.Global
                 {
                     PaketProgramID = value.PaketProgramID,
                     SiswaID = currentUser.SiswaID.GetValueOrDefault(),
-                    StatusID = (int)StatusPembelian.Proses,
+                    StatusID = (int)Enum.GlobalDataStatusEnum.WaitingPayment,
                     HargaAwal = hargaAwal,
                     Potongan = potongan,
                     Harga = harga,

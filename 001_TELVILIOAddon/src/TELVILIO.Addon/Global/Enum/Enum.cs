@@ -92,4 +92,11 @@ namespace TELVILIO.Addon.Global.Enum
         MandiriVa = 4,
         MandiriQris = 5
     }
+
+    public enum ResponseStatusEnum
+    {
+        Success = 200,
+        AlreadyRegisteredPendaftaran = 1005,
+        NotFound = 1006
+    }
 }

@@ -1,6 +1,5 @@
 using AutoMapper;
 using Dapper;
-using TELVILIO.Addon.Global.Extension;
 using TELVILIO.Addon.Global.Model;
 using TELVILIO.Common.Models;
 using TELVILIO.Manager;

@@ -1,4 +1,3 @@
-using TELVILIO.Addon.Priteno.Library.Helpers;
 using Dapper.Contrib.Extensions;
 using Newtonsoft.Json;
 

@@ -2,7 +2,6 @@ using Dapper.Contrib.Extensions;
 using Newtonsoft.Json;
 using System.Web;
 using System.Net.Http;
-using TELVILIO.Addon.Priteno.Library.Helpers;
 
 namespace TELVILIO.Addon.Priteno.Model
 {

@@ -1,7 +1,6 @@
 using Dapper.Contrib.Extensions;
 using Newtonsoft.Json;
 using System.Net.Http;
-using TELVILIO.Addon.Priteno.Library.Helpers;
 
 namespace TELVILIO.Addon.Priteno.Model
 {

@@ -25,7 +25,7 @@ namespace TELVILIO.Addon.Global.Dtos
         public int Value { get; set; }
     }
 
-    public class HasilTryoutDTO : BaseDTO
+    public class HasilTryoutDTO : TELVILIO.Manager.Models.BaseDTO
     {
         public int UserID { get; set; }
         public int SiswaID { get; set; }

@@ -49,9 +49,9 @@ namespace TELVILIO.Addon.Global
                     records = connection.Query<TryoutKuDTO>(query, args).ToList();
                     foreach (var item in records)
                     {
-                        if (item.Expired != null && item.StatusID == (int)PaketBeliSiswaStatus.AKTIF && item.Expired < DateTime.UtcNow)
+                        if (item.Expired != null && item.StatusID == (int)Enum.GlobalDataStatusEnum.WaitingPayment && item.Expired < DateTime.UtcNow)
                         {
-                            item.StatusID = (int)PaketBeliSiswaStatus.EXPIRED;
+                            item.StatusID = (int)Enum.GlobalDataStatusEnum.Expired;
                         }
                         SetStatusPaketBeli(item.StatusID, out var sts1, out var sts2, out var sts3);
                         item.StatusName = sts1;
@@ -76,9 +76,9 @@ namespace TELVILIO.Addon.Global
                     records = connection.Query<TryoutKuDTO>(query, args).ToList();
                     foreach (var item in records)
                     {
-                        if (item.Expired != null && item.StatusID == (int)PaketBeliSiswaStatus.AKTIF && item.Expired < DateTime.UtcNow)
+                        if (item.Expired != null && item.StatusID == (int)Enum.GlobalDataStatusEnum.WaitingPayment && item.Expired < DateTime.UtcNow)
                         {
-                            item.StatusID = (int)PaketBeliSiswaStatus.EXPIRED;
+                            item.StatusID = (int)Enum.GlobalDataStatusEnum.Expired;
                         }
                         SetStatusPaketBeli(item.StatusID, out var sts1, out var sts2, out var sts3);
                         item.StatusName = sts1;
@@ -119,9 +119,9 @@ namespace TELVILIO.Addon.Global
                     records = connection.Query<TryoutKuDTO>(query, args).ToList();
                     foreach (var item in records)
                     {
-                        if (item.Expired != null && item.StatusID == (int)PaketBeliSiswaStatus.AKTIF && item.Expired < DateTime.UtcNow)
+                        if (item.Expired != null && item.StatusID == (int)Enum.GlobalDataStatusEnum.WaitingPayment && item.Expired < DateTime.UtcNow)
                         {
-                            item.StatusID = (int)PaketBeliSiswaStatus.EXPIRED;
+                            item.StatusID = (int)Enum.GlobalDataStatusEnum.Expired;
                         }
                         SetStatusPaketBeli(item.StatusID, out var sts1, out var sts2, out var sts3);
                         item.StatusName = sts1;
@@ -129,11 +129,11 @@ namespace TELVILIO.Addon.Global
                         item.StatusCode = sts3;
                         item.IsLock = false;
                         item.ShowRegular = false;
-                        if (item.Jenis == (int)JenisTryOut.TRYOUT)
+                        if (item.Jenis == (int)Enum.GlobalJenisPaketProgramEnum.Free)
                         {
                             item.IsLock = true;
                         }
-                        if (item.Jenis == (int)JenisTryOut.TRYOUT || item.Jenis == (int)JenisTryOut.PAKET_READY)
+                        if (item.Jenis == (int)Enum.GlobalJenisPaketProgramEnum.Free || item.Jenis == (int)Enum.GlobalJenisPaketProgramEnum.Regular)
                         {
                             var q = "select * from VTryoutKuPaket where createdBy=@createdBy and TryoutKuID=@TryoutKuID and JadwalUjianAbsensiID>0 OPTION (RECOMPILE)";
                             var ada = connection.QueryFirstOrDefault<TryoutKuPaketDTO>(q, new { createdBy = item.CreatedBy, TryoutKuID = item.TryoutKuID });
@@ -192,15 +192,15 @@ namespace TELVILIO.Addon.Global
                 if (q.Any())
                 {
                     var jenis = tryoutKu.Jenis;
-                    if (jenis == (int)PaketProgramVideoLevel.GRATIS)
+                    if (jenis == (int)Enum.GlobalJenisPaketProgramEnum.Free)
                     {
                         q = q.Where(x => x.IniGratis || (!x.IniGratis && !x.IniReguler && !x.IniPremium)).ToList();
                     }
-                    else if (jenis == (int)PaketProgramVideoLevel.REGULER)
+                    else if (jenis == (int)Enum.GlobalJenisPaketProgramEnum.Regular)
                     {
                         q = q.Where(x => x.IniReguler || (!x.IniGratis && !x.IniReguler && !x.IniPremium)).ToList();
                     }
-                    else if (jenis == (int)PaketProgramVideoLevel.PREMIUM)
+                    else if (jenis == (int)Enum.GlobalJenisPaketProgramEnum.Premium)
                     {
                         q = q.Where(x => x.IniPremium || (!x.IniGratis && !x.IniReguler && !x.IniPremium)).ToList();
                     }

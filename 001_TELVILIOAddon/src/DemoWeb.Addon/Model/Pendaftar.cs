@@ -1,0 +1,17 @@
+using System;
+
+namespace TELVILIO.Addon.Demo.Model
+{
+    public class Pendaftar : BaseDTO
+    {
+        [keyAttribute]
+        public int PendaftarID { get; set; }
+        public string Nama { get; set; }
+        public string Email { get; set; }
+        public string Password { get; set; }
+        public string Token { get; set; }
+        public DateTime? ExpiredDate { get; set; }
+        public int? StatusID { get; set; }
+        public int? Tipe { get; set; }
+    }
+}
