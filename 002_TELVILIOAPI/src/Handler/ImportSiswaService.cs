@@ -1,3 +1,4 @@
+using TELVILIO.Common;
 using TELVILIO.Common.Handlers;
 using TELVILIO.Common.Models;
 using TELVILIO.Manager;

@@ -348,6 +348,23 @@ namespace TELVILIO.API.Handler
             cache.KeyDelete(cacheKey);
         }
 
+        public void DeleteCacheUjian(int memberID)
+        {
+            var cache = GetDatabase();
+            var conn = GetConnection();
+            foreach (var endPoint in conn.GetEndPoints())
+            {
+                var server = conn.GetServer(endPoint);
+                foreach (var prefix in new[] { CacheEnum.Ujian, CacheEnum.Pembahasan, CacheEnum.Soal })
+                {
+                    foreach (var key in server.Keys(cache.Database, $"{prefix}:{memberID}:*"))
+                    {
+                        cache.KeyDelete(key);
+                    }
+                }
+            }
+        }
+
         public void DeleleteCachePembahasan(long jadwalUjianID, int memberID)
         {
             var cache = GetDatabase();

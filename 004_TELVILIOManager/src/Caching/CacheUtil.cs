@@ -5,20 +5,20 @@ namespace TELVILIO.Manager.Enum
     public enum CacheEnum
     {
         Member = 1,
-        UjianWithID,
-        PembahasanWithID,
+        Ujian,
+        Pembahasan,
         Ranking,
         JadwalStreaming,
-        PaketProgramAktiv,
+        PaketProgramAktif,
         LastCounterEndPoint,
         OtherFileType,
-        SoalPaket,
-        TryoutKu,
+        Soal,
+        Tryoutku,
         PaketProgram,
         TotalSiswa,
-        Kantong,
+        KantongJawaban,
         Testimoni,
         Info,
-        SoalByID
+        Soal2
     }
 }

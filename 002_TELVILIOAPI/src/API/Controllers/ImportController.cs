@@ -1,4 +1,3 @@
-using TELVILIO.API.ActionFilter;
 using TELVILIO.API.Handler;
 using TELVILIO.Common.Models;
 using TELVILIO.Manager.Models;
@@ -10,15 +9,7 @@ namespace TELVILIO.API.Controllers
 {
     public partial class ImportController : ApiController
     {
-        private readonly ImportService service;
-
-        /// <summary>
-        /// inisialisasi controller import
-        /// </summary>
-        public ImportController()
-        {
-            service = new ImportService();
-        }
+        private readonly ImportService service = new ImportService();
 
         /// <summary>
         /// lakukan import excel soal bedasarkan ujianid

@@ -1,5 +1,4 @@
 using TELVILIO.API.Custom;
-using TELVILIO.API.Filters;
 using TELVILIO.Addon.Global;
 using TELVILIO.Addon.Global.Manager;
 using TELVILIO.Addon.Global.Model;

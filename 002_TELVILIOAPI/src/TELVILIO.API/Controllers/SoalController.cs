@@ -259,7 +259,6 @@ namespace TELVILIO.API.Controllers
             ApiRequestList value = new ApiRequestList
             {
                 PageSize = 10000,
-                Skip = 0,
                 SortCol = "soalID",
                 SortDir = "ASC"
             };

@@ -1,5 +1,4 @@
 using TELVILIO.API.Custom;
-using TELVILIO.API.Filters;
 using TELVILIO.Common.Exceptions;
 using TELVILIO.Common.Extension;
 using TELVILIO.Common.Http;

@@ -49,7 +49,7 @@ namespace TELVILIO.API.Handler
             return await response.Content.ReadAsStringAsync();
         }
 
-        public async Task<string> TelegramSendMemberAsync(string memberKode, string message, object data)
+        public async Task<string> TelegramSendMemberAsync(string memberKode, string message, object data = null)
         {
             var url = ConfigurationManager.AppSettings["UrlUtilityApp"] + "telegram/sendtomember";
             var token = ConfigurationManager.AppSettings["TokenTelegramApp"];

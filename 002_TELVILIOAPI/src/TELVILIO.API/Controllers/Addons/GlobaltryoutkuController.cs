@@ -2,7 +2,6 @@ using Dapper;
 using TELVILIO.Addon.Global;
 using TELVILIO.Addon.Global.Dtos;
 using TELVILIO.Addon.Global.Manager;
-using TELVILIO.API.Controllers.Manager;
 using TELVILIO.API.Custom;
 using TELVILIO.API.Handler;
 using TELVILIO.Common.Exceptions;

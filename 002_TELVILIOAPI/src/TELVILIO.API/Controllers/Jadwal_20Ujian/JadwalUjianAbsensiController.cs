@@ -3,7 +3,6 @@ using TELVILIO.Common.Exceptions;
 using TELVILIO.Common.Extension;
 using TELVILIO.Common.Models;
 using TELVILIO.Manager;
-using TELVILIO.Manager.Helpers;
 using TELVILIO.Manager.Models;
 using System;
 using System.Linq;

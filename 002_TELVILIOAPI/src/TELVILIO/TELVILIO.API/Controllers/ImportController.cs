@@ -10,7 +10,7 @@ using System.Web.Http;
 namespace TELVILIO.API.Controllers
 {
     [Authorize]
-    public class ImportController : ApiController
+    public partial class ImportController : ApiController
     {
         private readonly ImportService importService;
         private readonly CacheService cacheService;

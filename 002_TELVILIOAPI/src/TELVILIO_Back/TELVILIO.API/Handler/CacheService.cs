@@ -268,6 +268,21 @@ namespace TELVILIO.API.Handler
             }
         }
 
+        public bool ClearCache(bool usingCache)
+        {
+            if (!usingCache)
+            {
+                return false;
+            }
+
+            var keys = cache.Select(x => x.Key).ToList();
+            foreach (var key in keys)
+            {
+                cache.Remove(key);
+            }
+            return true;
+        }
+
         #endregion Delete Cache
     }
 }

@@ -458,8 +458,8 @@ namespace TELVILIO.API.Handler
                         Username = username,
                         MemberID = currentUser.MemberID,
                         Password = Encryptor.ToMD5(userPassword),
-                        RoleID = (int)Enums.Role.Siswa,
-                        StatusID = (int)Enums.UserStatus.Active,
+                        RoleID = (int)TELVILIO.Manager.Enum.RoleEnum.Siswa,
+                        StatusID = (int)Common.Const.Constants.Status.Aktif,
                         CreatedBy = currentUser.UserID,
                         CreatedDate = utc
                     };
@@ -612,8 +612,8 @@ namespace TELVILIO.API.Handler
                         Username = username,
                         MemberID = currentUser.MemberID,
                         Password = Encryptor.ToMD5(defaultPass),
-                        RoleID = (int)Enums.Role.Pengajar,
-                        StatusID = (int)Enums.UserStatus.Active,
+                        RoleID = (int)TELVILIO.Manager.Enum.RoleEnum.Pengajar,
+                        StatusID = (int)Common.Const.Constants.Status.Aktif,
                         CreatedBy = currentUser.UserID,
                         CreatedDate = utc
                     };

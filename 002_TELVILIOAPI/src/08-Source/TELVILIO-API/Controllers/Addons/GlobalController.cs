@@ -11,7 +11,6 @@ using TELVILIO.Common.Models;
 using TELVILIO.Manager;
 using TELVILIO.Manager.Models;
 using Dapper;
-using DapperExtensions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

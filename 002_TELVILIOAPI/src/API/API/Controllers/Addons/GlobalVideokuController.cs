@@ -2,7 +2,6 @@ using TELVILIO.Addon.Global;
 using TELVILIO.Addon.Global.Dtos;
 using TELVILIO.Addon.Global.Manager;
 using TELVILIO.Addon.Global.Model;
-using TELVILIO.API.Controllers.base_;
 using TELVILIO.API.Custom;
 using TELVILIO.Common.Http;
 using TELVILIO.Common.Models;

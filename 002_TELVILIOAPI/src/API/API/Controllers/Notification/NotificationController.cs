@@ -1,4 +1,3 @@
-using TELVILIO.API.Controllers.base_;
 using System;
 using TELVILIO.Common.Exceptions;
 using TELVILIO.Common.Http;

@@ -6,7 +6,7 @@ using TELVILIO.Common.Exceptions;
 using TELVILIO.Common.Http;
 using TELVILIO.Common.Models;
 using TELVILIO.Manager;
-using TELVILIO.Manager.Common;
+using JenisPelajaran = TELVILIO.Manager.Enum.PaketPelajaranJenisEnum;
 using TELVILIO.Manager.Models;
 using System;
 using System.Collections.Generic;
