@@ -25,6 +25,7 @@ wait_port() { for i in $(seq 1 240); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/n
 stop_pid() { [ -f "$1" ] && kill "$(cat "$1")" 2>/dev/null || true; rm -f "$1"; }
 
 # SQL Server stand-in over PostgreSQL
+pkill -f "SqlServerStub.dll" 2>/dev/null || true
 TDS_OUT="$run/sqlserver" bash "$root/stubs/SqlServer/start.sh"
 
 # Redis
@@ -39,6 +40,7 @@ bash "$root/stubs/Mongo/start.sh" "$run/mongo"
 # Outside services stand-in (Midtrans, BNI gateway over https, QRIS, WhatsApp, WA-Blast, utility app)
 bash "$root/stubs/Services/setup-tls.sh" "$run/tls" >/dev/null 2>&1
 stop_pid "$run/services.pid"
+pkill -f "stubs/Services/services.py" 2>/dev/null || true
 nohup python3 "$root/stubs/Services/services.py" --port 8091 --https-port 443 \
   --cert "$run/tls/host.crt" --key "$run/tls/host.key" --log "$run/services-messages.jsonl" >"$run/services.log" 2>&1 &
 echo $! >"$run/services.pid"
@@ -52,7 +54,7 @@ nohup fastcgi-mono-server4 /applications=/:"$root/002_TELVILIOAPI" /socket=tcp:1
 echo $! >"$run/fastcgi.pid"
 wait_port 9000
 sed "s#@ROOT@#$root/002_TELVILIOAPI#g; s#@RUN@#$run#g" "$root/nginx.conf" >"$run/nginx.conf"
-[ -f "$run/nginx.pid" ] && nginx -c "$run/nginx.conf" -s stop 2>/dev/null || true
+pkill -f "nginx: master process nginx -c .*/.run/nginx.conf" 2>/dev/null || true
 sleep 0.5
 nginx -c "$run/nginx.conf"
 wait_port 8080

@@ -67,7 +67,7 @@ namespace TELVILIO.Addon.Obsato.Manager
             }
         }
 
-        public async Task<ApiResponseList<PaketProgramView>> GetPage(ApiRequestList value, CurrentUser currentUser, int adaTryout = 0, int adaVideo = 0, int adaKelasOnline = 0)
+        public async Task<ApiResponseList<PaketProgramView>> GetPage(ApiRequestList value, CurrentUser currentUser, int isListHome = 0, int isVideo = 0, int isKelasOnline = 0)
         {
             using (IDbConnection connection = GetOpenConnection())
             {
@@ -95,15 +95,15 @@ namespace TELVILIO.Addon.Obsato.Manager
                     }
                 }
 
-                if (adaKelasOnline > 0)
+                if (isKelasOnline > 0)
                 {
                     data = data.Where(c => c.AdaKelasOnline.GetValueOrDefault()).ToList();
                 }
-                else if (adaVideo > 0)
+                else if (isVideo > 0)
                 {
                     data = data.Where(c => c.AdaVideo.GetValueOrDefault() && !c.AdaKelasOnline.GetValueOrDefault()).ToList();
                 }
-                else if (adaTryout > 0)
+                else if (isListHome > 0)
                 {
                     data = data.Where(c => c.AdaTryout.GetValueOrDefault() && !c.AdaVideo.GetValueOrDefault() && !c.AdaKelasOnline.GetValueOrDefault()).ToList();
                 }

@@ -12,7 +12,8 @@ namespace TELVILIO.Addon.Global.Enum
         Canceled = 4,
         Hidden = 5,
         Upgrade = 6,
-        Expired = 7
+        Expired = 7,
+        DiTerimaSementara = WaitingPayment // pesanan diterima, pembayaran (midtrans) belum dikonfirmasi
     }
 
     public enum GlobalJenisPaketProgramEnum
@@ -91,6 +92,15 @@ namespace TELVILIO.Addon.Global.Enum
         BsiVa = 3,
         MandiriVa = 4,
         MandiriQris = 5
+    }
+
+    // GlobalEnum.MetodeBayarEnum: nilai MetodeBayar (int) untuk dibandingkan langsung; midtrans = 0 (Lainnya)
+    public static class GlobalEnum
+    {
+        public static class MetodeBayarEnum
+        {
+            public const int MidTrans = (int)GlobalMetodeBayarEnum.Lainnya;
+        }
     }
 
     public enum ResponseStatusEnum

@@ -14,6 +14,15 @@ namespace TELVILIO.Addon.Obsato.Enum
         Upgrade = 6
     }
 
+    // status PaketProgramBeli seperti dibaca ObsatoController (SetStatusPaketBeli): nilai ObsatoDataStatusEnum
+    public enum StatusPaketProgramBeliEnum
+    {
+        Pending = (int)ObsatoDataStatusEnum.WaitingPayment,
+        WaitingForConf = (int)ObsatoDataStatusEnum.OnChecking,
+        Active = (int)ObsatoDataStatusEnum.Ready,
+        UnActive = (int)ObsatoDataStatusEnum.Canceled
+    }
+
     public enum ObsatoJenisPaketProgramEnum
     {
         None = 0,

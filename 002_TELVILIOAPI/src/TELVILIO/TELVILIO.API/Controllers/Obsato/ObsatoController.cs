@@ -24,6 +24,8 @@ using StackExchange.Redis;
 using TELVILIO.Manager;
 using TELVILIO.Manager.Models;
 using TELVILIO.Addon.Global.Manager;
+using PaketProgramManager = TELVILIO.Addon.Obsato.Manager.PaketProgramManager;
+using BeliManager = TELVILIO.Addon.Obsato.Manager.BeliManager;
 
 namespace TELVILIO.API.Controllers.Addons
 {
