@@ -341,7 +341,7 @@ namespace SqlServerStub
 
         void Rpc(byte[] d)
         {
-            var r = new Reader(d) { P = Headers(d) };
+            var r = new Reader(d) { P = Headers(d), Rpc = true };
             while (r.P < d.Length)
             {
                 string name;
@@ -370,7 +370,7 @@ namespace SqlServerStub
 
         public class Reader
         {
-            readonly byte[] d; public int P;
+            readonly byte[] d; public int P; public bool Rpc;
             public Reader(byte[] data) { d = data; }
             public byte U8() => d[P++];
             public int U16() { int v = BitConverter.ToUInt16(d, P); P += 2; return v; }
@@ -457,8 +457,10 @@ namespace SqlServerStub
                         { if (ti.len == 0xFFFF) return Plp(); int n = U16(); return n == 0xFFFF ? null : Take(n); }
                     case 0x23: case 0x63: case 0x22:
                         {
-                            int tp = U8(); if (tp == 0) return null;
-                            P += tp + 8; int n = I32(); var b = Take(n);
+                            int n;
+                            if (Rpc) { n = I32(); if (n == -1) return null; } // RPC parameter: LONGLEN + data
+                            else { int tp = U8(); if (tp == 0) return null; P += tp + 8; n = I32(); } // bulk row: textptr, timestamp
+                            var b = Take(n);
                             return t == 0x22 ? b : t == 0x63 ? Encoding.Unicode.GetString(b) : (object)Encoding.Latin1.GetString(b);
                         }
                 }
