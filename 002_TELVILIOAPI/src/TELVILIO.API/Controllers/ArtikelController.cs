@@ -121,6 +121,7 @@ namespace TELVILIO.API.Controllers
 
             using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
+                value.Id = id;
                 await Task.Run(() => manager.Update(value,currentUser));
 
                 scope.Complete();
