@@ -24,8 +24,10 @@ GO
 -- Members the code names by id: 1 default tenant, 2 Obsato storefront (MemberEnum.MAX), 35 PSD psychotest.
 SET IDENTITY_INSERT [dbo].[Member] ON;
 GO
-INSERT INTO [dbo].[Member] ([MemberID], [Kode], [Nama], [Jenis], [CreatedBy], [CreatedDate]) VALUES (1, N'DEMO', N'Demo', 1, 1, GETUTCDATE());
-INSERT INTO [dbo].[Member] ([MemberID], [Kode], [Nama], [Jenis], [CreatedBy], [CreatedDate]) VALUES (2, N'MAX', N'Obsato', 1, 1, GETUTCDATE());
+-- Payment settings point at the stand-ins in stubs/Services: MidtransToken is sent as Basic auth as it stands
+-- ("serverKey:"), the BNI virtual account is BNIPrefix + BNIClientID + SiswaID, Mandiri VA invoices start with MandiriBiller.
+INSERT INTO [dbo].[Member] ([MemberID], [Kode], [Nama], [Jenis], [MidtransToken], [BNIPrefix], [BNIClientID], [MandiriBiller], [WaBlasToken], [CreatedBy], [CreatedDate]) VALUES (1, N'DEMO', N'Demo', 1, N'SB-Mid-server-STANDIN:', N'988', N'12345', N'89012', N'wablas-standin-token', 1, GETUTCDATE());
+INSERT INTO [dbo].[Member] ([MemberID], [Kode], [Nama], [Jenis], [MidtransToken], [CreatedBy], [CreatedDate]) VALUES (2, N'MAX', N'Obsato', 1, N'SB-Mid-server-STANDIN:', 1, GETUTCDATE());
 INSERT INTO [dbo].[Member] ([MemberID], [Kode], [Nama], [Jenis], [CreatedBy], [CreatedDate]) VALUES (35, N'PSD', N'PSD', 1, 1, GETUTCDATE());
 GO
 SET IDENTITY_INSERT [dbo].[Member] OFF;
