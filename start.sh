@@ -33,6 +33,8 @@ if ! (exec 3<>/dev/tcp/127.0.0.1/6379) 2>/dev/null; then
   redis-server --bind 127.0.0.1 --port 6379 --daemonize yes --dir "$run" --logfile "$run/redis.log"
   wait_port 6379
 fi
+# Redis caches rows of the databases: empty it when the stand-in has just built them anew
+if grep -q '^\[sqlserver\] applying ' "$run/sqlserver/server.log"; then redis-cli -p 6379 flushall >/dev/null; fi
 
 # MongoDB stand-in
 bash "$root/stubs/Mongo/start.sh" "$run/mongo"

@@ -1206,7 +1206,7 @@ BEGIN
     DELETE FROM dbo.JadwalUjianNilai
     WHERE JadwalUjianAbsensiID IN (SELECT JadwalUjianAbsensiID FROM dbo.JadwalUjianAbsensi WHERE JadwalUjianID = @JadwalUjianID AND JadwalUjianAbsensiID = @JadwalUjianAbsensiID AND CreatedBy = @UserID AND MemberID = @MemberID);
 
-    -- one row per subject of the package: right/wrong/empty answers and the score from Kantong
+    -- one row per subject of the package: right/wrong/empty answers and the score from the answers in the Kantong database (TELVILIOKantongConn)
     INSERT INTO dbo.JadwalUjianNilai (JadwalUjianAbsensiID, PaketPelajaranID, Benar, Salah, Kosong, Skor, Passing, Hasil, Durasi, MemberID, CreatedBy, CreatedDate)
     SELECT x.JadwalUjianAbsensiID, x.PaketPelajaranID, x.Benar, x.Salah, x.JumlahSoal - x.Benar - x.Salah, x.Skor, x.NilaiPassing,
         CASE WHEN x.Skor >= ISNULL(x.NilaiPassing, 0) THEN 1 ELSE 0 END, x.Durasi, x.MemberID, x.CreatedBy, @Now
@@ -1222,7 +1222,7 @@ BEGIN
         INNER JOIN dbo.PaketPelajaran pp ON pp.PaketID = ju.PaketID
         INNER JOIN dbo.Pelajaran p ON p.PelajaranID = pp.PelajaranID
         LEFT JOIN dbo.Soal so ON so.PaketPelajaranID = pp.PaketPelajaranID
-        LEFT JOIN dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
+        LEFT JOIN TELVILIO_KANTONG.dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
             AND k.CreatedBy = jua.CreatedBy AND k.JadwalUjianAbsensiID = jua.JadwalUjianAbsensiID
         WHERE jua.JadwalUjianID = @JadwalUjianID AND jua.JadwalUjianAbsensiID = @JadwalUjianAbsensiID AND jua.CreatedBy = @UserID AND jua.MemberID = @MemberID
             AND (ISNULL(pp.Jenis, 0) <> 2 OR pp.PaketPelajaranID = jua.PilihanPelajaran1 OR pp.PaketPelajaranID = jua.PilihanPelajaran2)
@@ -1261,7 +1261,7 @@ BEGIN
     DELETE FROM dbo.JadwalUjianNilai
     WHERE JadwalUjianAbsensiID IN (SELECT JadwalUjianAbsensiID FROM dbo.JadwalUjianAbsensi WHERE JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR JadwalUjianAbsensiID = @JadwalUjianAbsensiID));
 
-    -- one row per subject of the package: right/wrong/empty answers and the score from Kantong
+    -- one row per subject of the package: right/wrong/empty answers and the score from the answers in the Kantong database (TELVILIOKantongConn)
     INSERT INTO dbo.JadwalUjianNilai (JadwalUjianAbsensiID, PaketPelajaranID, Benar, Salah, Kosong, Skor, Passing, Hasil, Durasi, MemberID, CreatedBy, CreatedDate)
     SELECT x.JadwalUjianAbsensiID, x.PaketPelajaranID, x.Benar, x.Salah, x.JumlahSoal - x.Benar - x.Salah, x.Skor, x.NilaiPassing,
         CASE WHEN x.Skor >= ISNULL(x.NilaiPassing, 0) THEN 1 ELSE 0 END, x.Durasi, x.MemberID, x.CreatedBy, @Now
@@ -1277,7 +1277,7 @@ BEGIN
         INNER JOIN dbo.PaketPelajaran pp ON pp.PaketID = ju.PaketID
         INNER JOIN dbo.Pelajaran p ON p.PelajaranID = pp.PelajaranID
         LEFT JOIN dbo.Soal so ON so.PaketPelajaranID = pp.PaketPelajaranID
-        LEFT JOIN dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
+        LEFT JOIN TELVILIO_KANTONG.dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
             AND k.CreatedBy = jua.CreatedBy AND k.JadwalUjianAbsensiID = jua.JadwalUjianAbsensiID
         WHERE jua.JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR jua.JadwalUjianAbsensiID = @JadwalUjianAbsensiID)
             AND (ISNULL(pp.Jenis, 0) <> 2 OR pp.PaketPelajaranID = jua.PilihanPelajaran1 OR pp.PaketPelajaranID = jua.PilihanPelajaran2)
@@ -1315,7 +1315,7 @@ BEGIN
     DELETE FROM dbo.JadwalUjianNilai
     WHERE JadwalUjianAbsensiID IN (SELECT JadwalUjianAbsensiID FROM dbo.JadwalUjianAbsensi WHERE JadwalUjianID = @JadwalUjianID);
 
-    -- one row per subject of the package: right/wrong/empty answers and the score from Kantong
+    -- one row per subject of the package: right/wrong/empty answers and the score from the answers in the Kantong database (TELVILIOKantongConn)
     INSERT INTO dbo.JadwalUjianNilai (JadwalUjianAbsensiID, PaketPelajaranID, Benar, Salah, Kosong, Skor, Passing, Hasil, Durasi, MemberID, CreatedBy, CreatedDate)
     SELECT x.JadwalUjianAbsensiID, x.PaketPelajaranID, x.Benar, x.Salah, x.JumlahSoal - x.Benar - x.Salah, x.Skor, x.NilaiPassing,
         CASE WHEN x.Skor >= ISNULL(x.NilaiPassing, 0) THEN 1 ELSE 0 END, x.Durasi, x.MemberID, x.CreatedBy, @Now
@@ -1331,7 +1331,7 @@ BEGIN
         INNER JOIN dbo.PaketPelajaran pp ON pp.PaketID = ju.PaketID
         INNER JOIN dbo.Pelajaran p ON p.PelajaranID = pp.PelajaranID
         LEFT JOIN dbo.Soal so ON so.PaketPelajaranID = pp.PaketPelajaranID
-        LEFT JOIN dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
+        LEFT JOIN TELVILIO_KANTONG.dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
             AND k.CreatedBy = jua.CreatedBy AND k.JadwalUjianAbsensiID = jua.JadwalUjianAbsensiID
         WHERE jua.JadwalUjianID = @JadwalUjianID
             AND (ISNULL(pp.Jenis, 0) <> 2 OR pp.PaketPelajaranID = jua.PilihanPelajaran1 OR pp.PaketPelajaranID = jua.PilihanPelajaran2)
@@ -1383,7 +1383,7 @@ BEGIN
     DELETE FROM dbo.JadwalUjianNilai
     WHERE JadwalUjianAbsensiID IN (SELECT JadwalUjianAbsensiID FROM dbo.JadwalUjianAbsensi WHERE JadwalUjianID = @JadwalUjianID);
 
-    -- one row per subject of the package: right/wrong/empty answers and the score from Kantong
+    -- one row per subject of the package: right/wrong/empty answers and the score from the answers in the Kantong database (TELVILIOKantongConn)
     INSERT INTO dbo.JadwalUjianNilai (JadwalUjianAbsensiID, PaketPelajaranID, Benar, Salah, Kosong, Skor, Passing, Hasil, Durasi, MemberID, CreatedBy, CreatedDate)
     SELECT x.JadwalUjianAbsensiID, x.PaketPelajaranID, x.Benar, x.Salah, x.JumlahSoal - x.Benar - x.Salah, x.Skor, x.NilaiPassing,
         CASE WHEN x.Skor >= ISNULL(x.NilaiPassing, 0) THEN 1 ELSE 0 END, x.Durasi, x.MemberID, x.CreatedBy, @Now
@@ -1399,7 +1399,7 @@ BEGIN
         INNER JOIN dbo.PaketPelajaran pp ON pp.PaketID = ju.PaketID
         INNER JOIN dbo.Pelajaran p ON p.PelajaranID = pp.PelajaranID
         LEFT JOIN dbo.Soal so ON so.PaketPelajaranID = pp.PaketPelajaranID
-        LEFT JOIN dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
+        LEFT JOIN TELVILIO_KANTONG.dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
             AND k.CreatedBy = jua.CreatedBy AND k.JadwalUjianAbsensiID = jua.JadwalUjianAbsensiID
         WHERE jua.JadwalUjianID = @JadwalUjianID
             AND (ISNULL(pp.Jenis, 0) <> 2 OR pp.PaketPelajaranID = jua.PilihanPelajaran1 OR pp.PaketPelajaranID = jua.PilihanPelajaran2)

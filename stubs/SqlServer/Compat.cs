@@ -5,7 +5,7 @@ namespace SqlServerStub
 {
     static class Compat
     {
-        public const string Version = "10";
+        public const string Version = "11";
         public const string Sql = @"
 CREATE SCHEMA IF NOT EXISTS tds;
 CREATE SCHEMA IF NOT EXISTS sys;
@@ -86,6 +86,9 @@ CREATE OR REPLACE FUNCTION tds.space(n integer) RETURNS text IMMUTABLE LANGUAGE 
 CREATE OR REPLACE FUNCTION tds.square(x double precision) RETURNS double precision IMMUTABLE LANGUAGE sql AS 'SELECT $1 * $1';
 CREATE OR REPLACE FUNCTION tds.stuff(s text, st integer, len integer, ins text) RETURNS text IMMUTABLE LANGUAGE sql AS 'SELECT overlay($1 placing $4 from $2 for $3)';
 CREATE OR REPLACE FUNCTION tds.datefromparts(y integer, m integer, d integer) RETURNS date IMMUTABLE LANGUAGE sql AS 'SELECT make_date($1, $2, $3)';
+-- a value as SQL Server's datetime holds it: whole 1/300 s (as Session reads datetime parameters)
+CREATE OR REPLACE FUNCTION tds.dt(t timestamp) RETURNS timestamp IMMUTABLE LANGUAGE sql AS $f$
+SELECT date_trunc('second', t) + round(round((extract(microseconds FROM t) % 1000000) * 0.0003) * 10000 / 3.0) * interval '1 microsecond' $f$;
 CREATE OR REPLACE FUNCTION tds.rand() RETURNS double precision VOLATILE LANGUAGE sql AS 'SELECT random()';
 CREATE OR REPLACE FUNCTION tds.serverproperty(p text) RETURNS text STABLE LANGUAGE sql AS $f$
 SELECT CASE lower(p) WHEN 'productversion' THEN '13.0.5026.0' WHEN 'engineedition' THEN '3' WHEN 'edition' THEN 'Developer Edition (64-bit)'
@@ -144,6 +147,15 @@ CREATE OR REPLACE VIEW sys.indexes AS
   FROM pg_index i JOIN pg_class c ON c.oid = i.indexrelid JOIN sys.objects o ON o.object_id = i.indrelid::int AND o.type IN ('U', 'V');
 CREATE OR REPLACE VIEW sys.key_constraints AS SELECT * FROM sys.objects WHERE type IN ('PK', 'UQ');
 CREATE OR REPLACE VIEW sys.foreign_keys AS SELECT * FROM sys.objects WHERE type = 'F';
+CREATE OR REPLACE VIEW sys.sysprocesses AS
+  SELECT a.pid AS spid, 1 AS dbid, (CASE a.state WHEN 'active' THEN 'runnable' WHEN 'idle' THEN 'sleeping' ELSE 'background' END)::text COLLATE tds.ci AS status,
+    (CASE WHEN a.state LIKE 'idle in transaction%' OR a.xact_start IS NOT NULL AND a.state = 'active' THEN 1 ELSE 0 END)::smallint AS open_tran
+  FROM pg_stat_activity a WHERE a.datname = current_database() AND a.backend_type = 'client backend';
+-- one data file (type 0) and one log file per database; FILEPROPERTY(name, 'SpaceUsed') in 8 KB pages of its tables
+CREATE OR REPLACE VIEW sys.database_files AS SELECT 1 AS file_id, tds.db()::text COLLATE tds.ci AS name, 0 AS type UNION ALL SELECT 2, tds.db() || '_log', 1;
+CREATE OR REPLACE FUNCTION tds.fileproperty(f text, p text) RETURNS integer STABLE LANGUAGE sql AS $f$
+SELECT CASE WHEN lower(p) <> 'spaceused' THEN NULL WHEN right(f, 4) = '_log' THEN 0 ELSE (SELECT (coalesce(sum(pg_total_relation_size(c.oid)), 0) / 8192)::int
+  FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace WHERE c.relkind = 'r' AND (n.nspname = tds.db() OR n.nspname LIKE tds.db() || '\_\_%')) END $f$;
 CREATE OR REPLACE FUNCTION tds.quotename(s text, q text DEFAULT '[') RETURNS text IMMUTABLE LANGUAGE sql AS $f$
 SELECT CASE WHEN q = '[' OR q = ']' THEN '[' || pg_catalog.replace(s, ']', ']]') || ']' ELSE q || pg_catalog.replace(s, q, q || q) || q END $f$;
 CREATE OR REPLACE FUNCTION tds.schema_name(id integer) RETURNS text STABLE LANGUAGE sql AS 'SELECT name::text FROM sys.schemas WHERE schema_id = $1';

@@ -497,7 +497,7 @@ namespace SqlServerStub
             {
                 if (len == 4) { int days = U16(), mins = U16(); return D1900.AddDays(days).AddMinutes(mins); }
                 int dd = I32(); uint ticks = (uint)I32();
-                return D1900.AddDays(dd).AddMilliseconds((int)(ticks / 0.3 + 0.5));
+                return D1900.AddDays(dd).AddTicks((long)Math.Round(ticks * 10000.0 / 3) * 10);   // 1/300 s, to the microsecond PostgreSQL keeps
             }
             decimal Money(int len)
             {

@@ -178,7 +178,7 @@ namespace SqlServerStub
                 case IIfCall i: W("CASE WHEN "); Bool(i.Predicate); W(" THEN "); E(i.ThenExpression); W(" ELSE "); E(i.ElseExpression); W(" END"); return;
                 case ScalarSubquery q: W("("); Query(q.QueryExpression); W(")"); return;
                 case ParameterlessCall p:
-                    W(p.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? "statement_timestamp()::timestamp"
+                    W(p.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? "tds.dt(statement_timestamp()::timestamp)"
                       : p.ParameterlessCallType == ParameterlessCallType.CurrentDate ? "current_date" : "'dbo'"); return;
             }
             throw new SqlErr(102, "Not supported by this SQL Server stand-in: " + e.GetType().Name);
@@ -293,8 +293,10 @@ namespace SqlServerStub
             switch (name)
             {
                 case "isnull": W("coalesce("); E(a[0]); W(", "); E(a[1]); W(")"); return;
-                case "getdate": case "sysdatetime": case "current_timestamp": W("statement_timestamp()::timestamp"); return;
-                case "getutcdate": case "sysutcdatetime": W("(statement_timestamp() AT TIME ZONE 'UTC')"); return;
+                case "getdate": case "current_timestamp": W("tds.dt(statement_timestamp()::timestamp)"); return;   // datetime: 1/300 s
+                case "getutcdate": W("tds.dt(statement_timestamp() AT TIME ZONE 'UTC')"); return;
+                case "sysdatetime": W("statement_timestamp()::timestamp"); return;
+                case "sysutcdatetime": W("(statement_timestamp() AT TIME ZONE 'UTC')"); return;
                 case "sysdatetimeoffset": W("statement_timestamp()"); return;
                 case "newid": W("gen_random_uuid()"); return;
                 case "len": W("length(rtrim("); E(a[0]); W("))"); return;
@@ -382,7 +384,11 @@ namespace SqlServerStub
                     E(t.FirstExpression, true); W(t.TernaryExpressionType == BooleanTernaryExpressionType.NotBetween ? " NOT BETWEEN " : " BETWEEN ");
                     E(t.SecondExpression, !Plain(t.FirstExpression)); W(" AND "); E(t.ThirdExpression, !Plain(t.FirstExpression)); return;
                 case InPredicate i:
-                    E(i.Expression, i.Subquery != null); W(i.NotDefined ? " NOT IN (" : " IN (");
+                    // IN (SELECT @text ...), as Dapper writes an empty list: compare as text, as SQL Server converts implicitly
+                    if (i.Subquery?.QueryExpression is QuerySpecification qs && qs.FromClause == null && qs.SelectElements.Count == 1 && qs.SelectElements[0] is SelectScalarExpression se && IsStr(se.Expression))
+                    { W("CAST("); E(i.Expression); W(" AS text)"); }
+                    else E(i.Expression, i.Subquery != null);
+                    W(i.NotDefined ? " NOT IN (" : " IN (");
                     if (i.Subquery != null) Query(i.Subquery.QueryExpression);
                     else { bool f = true; foreach (var v in i.Values) { if (!f) W(", "); f = false; E(v, !Plain(i.Expression)); } }
                     W(")"); return;
