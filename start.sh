@@ -49,7 +49,7 @@ echo $! >"$run/services.pid"
 wait_port 8091
 
 # The application: fastcgi-mono-server4 + nginx
-mkdir -p "$root/002_TELVILIOAPI/Logs" "$root/002_TELVILIOAPI/App_Data"
+mkdir -p "$root/002_TELVILIOAPI/Logs" "$root/002_TELVILIOAPI/App_Data/Export/ExcelSoal"
 stop_pid "$run/fastcgi.pid"
 pkill -f "fastcgi-mono-server4.exe.*127.0.0.1:9000" 2>/dev/null || true
 nohup fastcgi-mono-server4 /applications=/:"$root/002_TELVILIOAPI" /socket=tcp:127.0.0.1:9000 /printlog=True >"$run/fastcgi.log" 2>&1 &

@@ -1421,9 +1421,9 @@ BEGIN
             WHERE jb.PaketID = @PaketID AND b.Skor IS NOT NULL AND ISNULL(b.Sequence, 1) = 1 AND b.Skor > JadwalUjianAbsensi.Skor)
     WHERE Skor IS NOT NULL AND JadwalUjianID IN (SELECT JadwalUjianID FROM dbo.JadwalUjian WHERE PaketID = @PaketID);
 
-    DELETE FROM dbo.TempNilaiPsikotestPsd WHERE JadwalUjianID = @JadwalUjianID;
+    DELETE FROM TELVILIO_GLOBAL.dbo.TempNilaiPsikotestPsd WHERE JadwalUjianID = @JadwalUjianID;
 
-    INSERT INTO dbo.TempNilaiPsikotestPsd (SiswaID, JadwalUjianID, UserID, CabangID, MemberID, JadwalUjianAbsensiID, NamaSiswa, Username, AsalSekolah,
+    INSERT INTO TELVILIO_GLOBAL.dbo.TempNilaiPsikotestPsd (SiswaID, JadwalUjianID, UserID, CabangID, MemberID, JadwalUjianAbsensiID, NamaSiswa, Username, AsalSekolah,
         [Visual], [Audio], [Kinestetik], [Dominance], [Influence], [Steadiness], [Conscientiousness], [Extrovert], [Introvert], [Sensorik], [Intuisif], [Thinking], [Feeling], [Judging], [Percelving], [OtakKanan], [OtakKiri], [Marah], [Cemas], [MerasaBersalah], [KepercayaanDiri], [Penalaran], [DayaTangkap], [BerfikirLogis], [AbstraksiBahasa], [DayaIngat], [PraktisBerhitung], [TeoritisBerhitung], [Sintesa], [Analisa], [DayaBangunRuang], [Aesthetic], [Medical], [Practical], [Outdoor], [Scientific], [Mecanical], [Literary], [SocialService], [Clerical], [PersonilContact], [Computational], [Musical], [SkorKuantitatif], [SkorVerbal], [SkorPenalaran], [IndexKuantitatif], [IndexVerbal], [IndexPenalaran],
         IQ, CreatedBy, CreatedDate)
     SELECT s.SiswaID, jua.JadwalUjianID, s.UserID, s.CabangID, ISNULL(jua.MemberID, ISNULL(s.MemberID, 0)), jua.JadwalUjianAbsensiID, s.Nama, u.Username, s.AsalSekolah,

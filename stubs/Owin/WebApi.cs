@@ -37,7 +37,7 @@ namespace Microsoft.Owin.StubHost
             var message = new HttpRequestMessage(new HttpMethod(req.Method), req.Uri);
             try
             {
-                if (req.Body != null && !(req.Method == "GET" || req.Method == "HEAD"))
+                if (req.Body != null && (req.ContentType != null || !(req.Method == "GET" || req.Method == "HEAD")))
                     message.Content = new StreamContent(req.Body);
                 foreach (var h in req.Headers)
                     if (!message.Headers.TryAddWithoutValidation(h.Key, h.Value) && message.Content != null)

@@ -12,13 +12,13 @@ namespace TELVILIO.Tests.Jobs
         public string Siswa;
         public int[] Soal;
 
-        public static Ujian Mulai()
+        public static Ujian Mulai(int jenis = 1)
         {
             var nama = Api.Unique("Paket Ujian ");
             var paket = Api.Call(HttpMethod.Post, "/api/paket", new { Nama = nama, DataPaketPelajaran = new[] { new { PelajaranID = Bahan.Pelajaran(), Durasi = 60, TipeSkor = 1 } } })["data"];
             int paketPelajaranId = (int)paket["dataPaketPelajaran"][0]["paketPelajaranID"];
             Api.Call(HttpMethod.Post, "/api/soal/bulk", new[] { 1, 2, 3, 1 }.Select((kunci, i) => new { PaketPelajaranID = paketPelajaranId, Jenis = 1, TipeSkor = 1, Pertanyaan = "Soal " + i, Pilihan1 = "a", Pilihan2 = "b", Pilihan3 = "c", Jawaban = kunci }));
-            Api.Call(HttpMethod.Post, "/api/jadwalujian", new { KelasSesiID = 1, PaketID = (int)paket["paketID"], PengajarID = Bahan.Pengajar(), Sesi = 1, Durasi = 120, Tanggal = System.DateTime.UtcNow.AddMinutes(-5), Jenis = 1, JenisWaktu = 1 });
+            Api.Call(HttpMethod.Post, "/api/jadwalujian", new { CabangID = 1, KelasSesiID = 1, PaketID = (int)paket["paketID"], PengajarID = Bahan.Pengajar(), Sesi = 1, Durasi = 120, Tanggal = System.DateTime.UtcNow.AddMinutes(-5), Jenis = jenis, JenisWaktu = 1 });
             var u = new Ujian { Siswa = Bahan.Siswa(out _), PaketID = (int)paket["paketID"] };
             u.JadwalUjianID = (int)Api.Call(HttpMethod.Post, "/api/jadwalUjian/get", new { PageIndex = 1, PageSize = 5, Keyword = nama, Filters = new object[0] })["data"]["records"].Single()["jadwalUjianID"];
             u.AbsensiID = (int)Api.Call(HttpMethod.Post, "/api/ujian/mulai", new { u.JadwalUjianID }, u.Siswa)["data"]["jadwalUjianAbsensiID"];

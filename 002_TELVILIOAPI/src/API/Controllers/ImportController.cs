@@ -30,7 +30,7 @@ namespace TELVILIO.API.Controllers
         /// <param name="model"></param>
         /// <returns></returns>
         [HttpPost]
-        [Route("api/import/siswa")]
+        [Route("api/import/siswa", Order = 1)]
         public async Task<ApiResponse<string>> ImportSiswa(CurrentUser model)
         {
             return await service.ImportSiswa(model);
@@ -42,7 +42,7 @@ namespace TELVILIO.API.Controllers
         /// <param name="currentUser"></param>
         /// <returns></returns>
         [HttpPost]
-        [Route("api/import/pengajar")]
+        [Route("api/import/pengajar", Order = 1)]
         public async Task<ApiResponse<string>> ImportPengajar(CurrentUser currentUser)
         {
             return await service.ImportPengajar(currentUser);
@@ -54,7 +54,7 @@ namespace TELVILIO.API.Controllers
         /// <param name="currentUser"></param>
         /// <returns></returns>
         [HttpPost]
-        [Route("api/import/jadwal-kelas")]
+        [Route("api/import/jadwal-kelas", Order = 1)]
         public async Task<ApiResponse<string>> ImportJadwalKelas(CurrentUser currentUser)
         {
             return await service.ImportJadwalKelas(currentUser);

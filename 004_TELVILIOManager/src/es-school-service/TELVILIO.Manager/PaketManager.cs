@@ -53,6 +53,7 @@ namespace TELVILIO.Manager
             foreach (var item in value.DataPaketPelajaran)
             {
                 var mappingpelajaran = mapper.Map<PaketPelajaran>(item);
+                mappingpelajaran.MemberID = data.MemberID;
                 mappingpelajaran.CreatedBy = data.CreatedBy;
                 mappingpelajaran.CreatedDate = datetimeNow;
                 mappingpelajaran.UpdatedBy = data.UpdatedBy;

@@ -1,0 +1,27 @@
+using System.Linq;
+using System.Net.Http;
+using Xunit;
+
+namespace TELVILIO.Tests.Jobs
+{
+    // J52 sellable program packages: created, listed, filled with a try-out, a video and an online class, read and deleted
+    public class PaketProgramTests
+    {
+        [Fact]
+        public void ThePackageIsFilledWithItsContentReadAndDeleted()
+        {
+            var nama = Api.Unique("Paket Lengkap ");
+            int id = Toko.Paket(nama, video: true, kelasOnline: true);
+
+            var paket = Api.Call(HttpMethod.Get, "/api/global/paket-program/" + id)["data"];
+            Assert.Equal(new[] { true, true, true }, new[] { (bool)paket["adaTryout"], (bool)paket["adaVideo"], (bool)paket["adaKelasOnline"] });
+            Assert.Equal("Ujian " + nama, (string)paket["dataPaketProgramDetail"].Single()["paketNama"]);
+            Assert.Equal("Ringkasan", (string)paket["dataPaketProgramVideo"].Single()["dataMateri"].Single()["nama"]);
+            Assert.Equal("Live " + nama, (string)paket["dataPaketProgramStreaming"].Single()["judul"]);
+            Assert.Equal("Modul", (string)paket["dataMateri"].Single()["nama"]);
+
+            Api.Call(HttpMethod.Delete, "/api/global/paket-program?id=" + id);
+            Assert.Null(Api.Call(HttpMethod.Get, "/api/global/paket-program/" + id)["data"]);
+        }
+    }
+}
