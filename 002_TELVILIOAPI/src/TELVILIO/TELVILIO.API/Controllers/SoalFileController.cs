@@ -134,7 +134,7 @@ namespace TELVILIO.API.Controllers
                             TargetUrl = formData.Get("TargetUrl"),
                             UniqueID = uniqueId,
                             FilePath = fileSavePath,
-                            WebPath = ConfigurationManager.AppSettings["UriSoalFile"] + newFileName,
+                            WebPath = ConfigurationManager.AppSettings["UriSoalFile"] + uniqueId,
                             CreatedBy = currentUser.UserID,
                             UpdatedBy = currentUser.UserID,
                             MemberID = currentUser.MemberID
@@ -145,7 +145,7 @@ namespace TELVILIO.API.Controllers
                     {
                         Nama = newFileName,
                         UniqueID = uniqueId,
-                        WebPath = ConfigurationManager.AppSettings["UriSoalFile"] + newFileName
+                        WebPath = ConfigurationManager.AppSettings["UriSoalFile"] + uniqueId
                     };
 
                     files.Add(fileDto);
