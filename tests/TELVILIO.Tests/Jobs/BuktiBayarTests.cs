@@ -16,7 +16,14 @@ namespace TELVILIO.Tests.Jobs
             var pembeli = new Pembeli();
             int id = (int)Api.Call(HttpMethod.Post, "/api/global/paket-program/beli", new { PaketProgramID = paketId, Jenis = 2, MetodeBayar = 1 }, pembeli.Login)["data"]["paketProgramBeliID"];
             Api.Call(HttpMethod.Post, "/api/global/paket-program/bukti", new { PaketProgramBeliID = id, AtasNama = "Budi Transfer", UrlImage1 = "https://bukti.example/1.jpg" }, pembeli.Login);
-            Assert.Contains(Pembeli.StandIn(HttpMethod.Get, "/_test/messages?channel=telegram&to=DEMO"), m => ((string)m["message"]).StartsWith("Pembelian : " + nama));
+            // the controller sends the Telegram message without waiting for it
+            bool terkirim = false;
+            for (int i = 0; i < 50 && !terkirim; i++)
+            {
+                terkirim = Pembeli.StandIn(HttpMethod.Get, "/_test/messages?channel=telegram&to=DEMO").Any(m => ((string)m["message"]).StartsWith("Pembelian : " + nama));
+                if (!terkirim) System.Threading.Thread.Sleep(100);
+            }
+            Assert.True(terkirim);
 
             var filter = new[] { new { Field = "NamaSiswa", Operator = "=", Value = pembeli.Nama } };
             var daftar = Api.Call(HttpMethod.Post, "/api/global/pembelian-paket", new { PageIndex = 1, PageSize = 10, Filters = filter })["data"]["records"].Single();
