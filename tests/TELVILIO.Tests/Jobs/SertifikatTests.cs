@@ -1,16 +1,20 @@
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Xunit;
 
 namespace TELVILIO.Tests.Jobs
 {
-    // J70 the TOEFL/EA certificate of an attempt: its number (issued once) and its PDF drawn on the background template
+    // J70 the TOEFL/EA certificate of an attempt: its number (issued once) and its PDF drawn on the background template;
+    // once finished, the TKA certificate of the try-out package scores each subject by its share of right answers
     public class SertifikatTests
     {
         [Fact]
         public void TheCertificateOfAnAttemptKeepsItsNumberAndIsDownloadedAsPdf()
         {
-            int jadwalUjianId = Bahan.JadwalUjian(Api.Unique("Paket TOEFL "));
+            var nama = Api.Unique("Paket TOEFL ");
+            int paketProgramId = Toko.Paket(nama);
+            int jadwalUjianId = (int)Api.Call(HttpMethod.Post, "/api/jadwalUjian/get", new { PageIndex = 1, PageSize = 5, Keyword = "Ujian " + nama, Filters = new object[0] })["data"]["records"].Single()["jadwalUjianID"];
             var pembeli = new Pembeli();
             int absenId = (int)Api.Call(HttpMethod.Post, "/api/ujian/mulai", new { JadwalUjianID = jadwalUjianId }, pembeli.Login)["data"]["jadwalUjianAbsensiID"];
 
@@ -23,6 +27,12 @@ namespace TELVILIO.Tests.Jobs
             Assert.Equal("application/pdf", pdf.Content.Headers.ContentType.MediaType);
             Assert.Equal("SERTIFIKAT-TOEFL-" + absenId + ".pdf", pdf.Content.Headers.ContentDisposition.FileName);
             Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf.Content.ReadAsByteArrayAsync().Result, 0, 4));
+
+            int soalId = (int)Api.Call(HttpMethod.Get, "/api/ujian/" + jadwalUjianId, null, pembeli.Login)["data"]["ujianPelajaran"][0]["dataSoal"][0]["soalID"];
+            Api.Call(HttpMethod.Post, "/api/ujian", new { JadwalUjianID = jadwalUjianId, SoalID = soalId, Jawaban = 2, JadwalUJianAbsensiID = absenId }, pembeli.Login);
+            Api.Call(HttpMethod.Post, "/api/ujian/selesai", new { JadwalUjianID = jadwalUjianId, JadwalUjianAbsensiID = absenId }, pembeli.Login);
+            var mapel = Api.Call(HttpMethod.Get, "/api/global/hasil/sertifikat-tka?PaketProgramID=" + paketProgramId, null, pembeli.Login)["data"]["pelajaranWajib"].Single();
+            Assert.Equal("100:ISTIMEWA", (double)mapel["skor"] + ":" + (string)mapel["kategori"]);
         }
     }
 }
