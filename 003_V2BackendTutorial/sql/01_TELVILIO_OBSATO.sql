@@ -1189,7 +1189,7 @@ LEFT JOIN (SELECT JadwalUjianAbsensiID, SUM(Skor) AS Skor FROM dbo.JadwalUjianNi
 WHERE (jua.StatusID = 3 OR jua.StatusID = 5) AND ISNULL(jua.Sequence, 1) = 1;
 GO
 
--- Scores one attempt (called when a student finishes: RawManager.SpGenerateNilai).
+-- Scores one attempt of the user (called when a student finishes: RawManager.SpGenerateNilai).
 CREATE PROCEDURE [dbo].[SpGenerateNilai]
     @JadwalUjianID INT,
     @UserID INT,
@@ -1198,51 +1198,8 @@ CREATE PROCEDURE [dbo].[SpGenerateNilai]
 AS
 BEGIN
     SET NOCOUNT ON;
-    DECLARE @Now DATETIME;
-    DECLARE @PaketID INT;
-    SET @Now = GETUTCDATE();
-    SET @PaketID = (SELECT PaketID FROM dbo.JadwalUjian WHERE JadwalUjianID = @JadwalUjianID);
-
-    DELETE FROM dbo.JadwalUjianNilai
-    WHERE JadwalUjianAbsensiID IN (SELECT JadwalUjianAbsensiID FROM dbo.JadwalUjianAbsensi WHERE JadwalUjianID = @JadwalUjianID AND JadwalUjianAbsensiID = @JadwalUjianAbsensiID AND CreatedBy = @UserID AND MemberID = @MemberID);
-
-    -- one row per subject of the package: right/wrong/empty answers and the score from the answers in the Kantong database (TELVILIOKantongConn)
-    INSERT INTO dbo.JadwalUjianNilai (JadwalUjianAbsensiID, PaketPelajaranID, Benar, Salah, Kosong, Skor, Passing, Hasil, Durasi, MemberID, CreatedBy, CreatedDate)
-    SELECT x.JadwalUjianAbsensiID, x.PaketPelajaranID, x.Benar, x.Salah, x.JumlahSoal - x.Benar - x.Salah, x.Skor, x.NilaiPassing,
-        CASE WHEN x.Skor >= ISNULL(x.NilaiPassing, 0) THEN 1 ELSE 0 END, x.Durasi, x.MemberID, x.CreatedBy, @Now
-    FROM (
-        SELECT jua.JadwalUjianAbsensiID, pp.PaketPelajaranID, p.NilaiPassing, jua.MemberID, jua.CreatedBy,
-            COUNT(so.SoalID) AS JumlahSoal,
-            SUM(CASE WHEN k.Nilai = 1 THEN 1 ELSE 0 END) AS Benar,
-            SUM(CASE WHEN k.KantongID IS NOT NULL AND ISNULL(k.Nilai, 0) <> 1 AND (k.Jawaban <> 0 OR ISNULL(k.JawabanEsai, '') <> '') THEN 1 ELSE 0 END) AS Salah,
-            ISNULL(SUM(k.Skor), 0) AS Skor,
-            ISNULL(SUM(k.Durasi), 0) AS Durasi
-        FROM dbo.JadwalUjianAbsensi jua
-        INNER JOIN dbo.JadwalUjian ju ON ju.JadwalUjianID = jua.JadwalUjianID
-        INNER JOIN dbo.PaketPelajaran pp ON pp.PaketID = ju.PaketID
-        INNER JOIN dbo.Pelajaran p ON p.PelajaranID = pp.PelajaranID
-        LEFT JOIN dbo.Soal so ON so.PaketPelajaranID = pp.PaketPelajaranID
-        LEFT JOIN TELVILIO_KANTONG.dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
-            AND k.CreatedBy = jua.CreatedBy AND k.JadwalUjianAbsensiID = jua.JadwalUjianAbsensiID
-        WHERE jua.JadwalUjianID = @JadwalUjianID AND jua.JadwalUjianAbsensiID = @JadwalUjianAbsensiID AND jua.CreatedBy = @UserID AND jua.MemberID = @MemberID
-            AND (ISNULL(pp.Jenis, 0) <> 2 OR pp.PaketPelajaranID = jua.PilihanPelajaran1 OR pp.PaketPelajaranID = jua.PilihanPelajaran2)
-        GROUP BY jua.JadwalUjianAbsensiID, pp.PaketPelajaranID, p.NilaiPassing, jua.MemberID, jua.CreatedBy
-    ) x;
-
-    UPDATE dbo.JadwalUjianAbsensi
-    SET Skor = (SELECT CAST(FLOOR(ISNULL(SUM(n.Skor), 0) + 0.5) AS INT) FROM dbo.JadwalUjianNilai n WHERE n.JadwalUjianAbsensiID = JadwalUjianAbsensi.JadwalUjianAbsensiID)
-    WHERE JadwalUjianID = @JadwalUjianID AND JadwalUjianAbsensiID = @JadwalUjianAbsensiID AND CreatedBy = @UserID AND MemberID = @MemberID;
-
-    -- ranking among the scored first attempts of the schedule and of the package
-    UPDATE dbo.JadwalUjianAbsensi
-    SET RankingJadwal = 1 + (SELECT COUNT(1) FROM dbo.JadwalUjianAbsensi b
-            WHERE b.JadwalUjianID = JadwalUjianAbsensi.JadwalUjianID AND b.Skor IS NOT NULL AND ISNULL(b.Sequence, 1) = 1 AND b.Skor > JadwalUjianAbsensi.Skor)
-    WHERE JadwalUjianID = @JadwalUjianID AND Skor IS NOT NULL;
-
-    UPDATE dbo.JadwalUjianAbsensi
-    SET RankingPaket = 1 + (SELECT COUNT(1) FROM dbo.JadwalUjianAbsensi b INNER JOIN dbo.JadwalUjian jb ON jb.JadwalUjianID = b.JadwalUjianID
-            WHERE jb.PaketID = @PaketID AND b.Skor IS NOT NULL AND ISNULL(b.Sequence, 1) = 1 AND b.Skor > JadwalUjianAbsensi.Skor)
-    WHERE Skor IS NOT NULL AND JadwalUjianID IN (SELECT JadwalUjianID FROM dbo.JadwalUjian WHERE PaketID = @PaketID);
+    IF EXISTS (SELECT 1 FROM dbo.JadwalUjianAbsensi WHERE JadwalUjianID = @JadwalUjianID AND JadwalUjianAbsensiID = @JadwalUjianAbsensiID AND CreatedBy = @UserID AND MemberID = @MemberID)
+        EXEC dbo.SpGenerateNilaiV2 @JadwalUjianID, @JadwalUjianAbsensiID;
 END
 GO
 
@@ -1307,51 +1264,10 @@ CREATE PROCEDURE [dbo].[SpGenerateNilaiCentral]
 AS
 BEGIN
     SET NOCOUNT ON;
-    DECLARE @Now DATETIME;
     DECLARE @PaketID INT;
-    SET @Now = GETUTCDATE();
     SET @PaketID = (SELECT PaketID FROM dbo.JadwalUjian WHERE JadwalUjianID = @JadwalUjianID);
 
-    DELETE FROM dbo.JadwalUjianNilai
-    WHERE JadwalUjianAbsensiID IN (SELECT JadwalUjianAbsensiID FROM dbo.JadwalUjianAbsensi WHERE JadwalUjianID = @JadwalUjianID);
-
-    -- one row per subject of the package: right/wrong/empty answers and the score from the answers in the Kantong database (TELVILIOKantongConn)
-    INSERT INTO dbo.JadwalUjianNilai (JadwalUjianAbsensiID, PaketPelajaranID, Benar, Salah, Kosong, Skor, Passing, Hasil, Durasi, MemberID, CreatedBy, CreatedDate)
-    SELECT x.JadwalUjianAbsensiID, x.PaketPelajaranID, x.Benar, x.Salah, x.JumlahSoal - x.Benar - x.Salah, x.Skor, x.NilaiPassing,
-        CASE WHEN x.Skor >= ISNULL(x.NilaiPassing, 0) THEN 1 ELSE 0 END, x.Durasi, x.MemberID, x.CreatedBy, @Now
-    FROM (
-        SELECT jua.JadwalUjianAbsensiID, pp.PaketPelajaranID, p.NilaiPassing, jua.MemberID, jua.CreatedBy,
-            COUNT(so.SoalID) AS JumlahSoal,
-            SUM(CASE WHEN k.Nilai = 1 THEN 1 ELSE 0 END) AS Benar,
-            SUM(CASE WHEN k.KantongID IS NOT NULL AND ISNULL(k.Nilai, 0) <> 1 AND (k.Jawaban <> 0 OR ISNULL(k.JawabanEsai, '') <> '') THEN 1 ELSE 0 END) AS Salah,
-            ISNULL(SUM(k.Skor), 0) AS Skor,
-            ISNULL(SUM(k.Durasi), 0) AS Durasi
-        FROM dbo.JadwalUjianAbsensi jua
-        INNER JOIN dbo.JadwalUjian ju ON ju.JadwalUjianID = jua.JadwalUjianID
-        INNER JOIN dbo.PaketPelajaran pp ON pp.PaketID = ju.PaketID
-        INNER JOIN dbo.Pelajaran p ON p.PelajaranID = pp.PelajaranID
-        LEFT JOIN dbo.Soal so ON so.PaketPelajaranID = pp.PaketPelajaranID
-        LEFT JOIN TELVILIO_KANTONG.dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
-            AND k.CreatedBy = jua.CreatedBy AND k.JadwalUjianAbsensiID = jua.JadwalUjianAbsensiID
-        WHERE jua.JadwalUjianID = @JadwalUjianID
-            AND (ISNULL(pp.Jenis, 0) <> 2 OR pp.PaketPelajaranID = jua.PilihanPelajaran1 OR pp.PaketPelajaranID = jua.PilihanPelajaran2)
-        GROUP BY jua.JadwalUjianAbsensiID, pp.PaketPelajaranID, p.NilaiPassing, jua.MemberID, jua.CreatedBy
-    ) x;
-
-    UPDATE dbo.JadwalUjianAbsensi
-    SET Skor = (SELECT CAST(FLOOR(ISNULL(SUM(n.Skor), 0) + 0.5) AS INT) FROM dbo.JadwalUjianNilai n WHERE n.JadwalUjianAbsensiID = JadwalUjianAbsensi.JadwalUjianAbsensiID)
-    WHERE JadwalUjianID = @JadwalUjianID;
-
-    -- ranking among the scored first attempts of the schedule and of the package
-    UPDATE dbo.JadwalUjianAbsensi
-    SET RankingJadwal = 1 + (SELECT COUNT(1) FROM dbo.JadwalUjianAbsensi b
-            WHERE b.JadwalUjianID = JadwalUjianAbsensi.JadwalUjianID AND b.Skor IS NOT NULL AND ISNULL(b.Sequence, 1) = 1 AND b.Skor > JadwalUjianAbsensi.Skor)
-    WHERE JadwalUjianID = @JadwalUjianID AND Skor IS NOT NULL;
-
-    UPDATE dbo.JadwalUjianAbsensi
-    SET RankingPaket = 1 + (SELECT COUNT(1) FROM dbo.JadwalUjianAbsensi b INNER JOIN dbo.JadwalUjian jb ON jb.JadwalUjianID = b.JadwalUjianID
-            WHERE jb.PaketID = @PaketID AND b.Skor IS NOT NULL AND ISNULL(b.Sequence, 1) = 1 AND b.Skor > JadwalUjianAbsensi.Skor)
-    WHERE Skor IS NOT NULL AND JadwalUjianID IN (SELECT JadwalUjianID FROM dbo.JadwalUjian WHERE PaketID = @PaketID);
+    EXEC dbo.SpGenerateNilaiV2 @JadwalUjianID;
 
     UPDATE dbo.JadwalUjian
     SET TotalSiswa = (SELECT COUNT(1) FROM dbo.JadwalUjianAbsensi a WHERE a.JadwalUjianID = @JadwalUjianID AND a.Skor IS NOT NULL AND ISNULL(a.Sequence, 1) = 1),
@@ -1376,50 +1292,9 @@ AS
 BEGIN
     SET NOCOUNT ON;
     DECLARE @Now DATETIME;
-    DECLARE @PaketID INT;
     SET @Now = GETUTCDATE();
-    SET @PaketID = (SELECT PaketID FROM dbo.JadwalUjian WHERE JadwalUjianID = @JadwalUjianID);
 
-    DELETE FROM dbo.JadwalUjianNilai
-    WHERE JadwalUjianAbsensiID IN (SELECT JadwalUjianAbsensiID FROM dbo.JadwalUjianAbsensi WHERE JadwalUjianID = @JadwalUjianID);
-
-    -- one row per subject of the package: right/wrong/empty answers and the score from the answers in the Kantong database (TELVILIOKantongConn)
-    INSERT INTO dbo.JadwalUjianNilai (JadwalUjianAbsensiID, PaketPelajaranID, Benar, Salah, Kosong, Skor, Passing, Hasil, Durasi, MemberID, CreatedBy, CreatedDate)
-    SELECT x.JadwalUjianAbsensiID, x.PaketPelajaranID, x.Benar, x.Salah, x.JumlahSoal - x.Benar - x.Salah, x.Skor, x.NilaiPassing,
-        CASE WHEN x.Skor >= ISNULL(x.NilaiPassing, 0) THEN 1 ELSE 0 END, x.Durasi, x.MemberID, x.CreatedBy, @Now
-    FROM (
-        SELECT jua.JadwalUjianAbsensiID, pp.PaketPelajaranID, p.NilaiPassing, jua.MemberID, jua.CreatedBy,
-            COUNT(so.SoalID) AS JumlahSoal,
-            SUM(CASE WHEN k.Nilai = 1 THEN 1 ELSE 0 END) AS Benar,
-            SUM(CASE WHEN k.KantongID IS NOT NULL AND ISNULL(k.Nilai, 0) <> 1 AND (k.Jawaban <> 0 OR ISNULL(k.JawabanEsai, '') <> '') THEN 1 ELSE 0 END) AS Salah,
-            ISNULL(SUM(k.Skor), 0) AS Skor,
-            ISNULL(SUM(k.Durasi), 0) AS Durasi
-        FROM dbo.JadwalUjianAbsensi jua
-        INNER JOIN dbo.JadwalUjian ju ON ju.JadwalUjianID = jua.JadwalUjianID
-        INNER JOIN dbo.PaketPelajaran pp ON pp.PaketID = ju.PaketID
-        INNER JOIN dbo.Pelajaran p ON p.PelajaranID = pp.PelajaranID
-        LEFT JOIN dbo.Soal so ON so.PaketPelajaranID = pp.PaketPelajaranID
-        LEFT JOIN TELVILIO_KANTONG.dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
-            AND k.CreatedBy = jua.CreatedBy AND k.JadwalUjianAbsensiID = jua.JadwalUjianAbsensiID
-        WHERE jua.JadwalUjianID = @JadwalUjianID
-            AND (ISNULL(pp.Jenis, 0) <> 2 OR pp.PaketPelajaranID = jua.PilihanPelajaran1 OR pp.PaketPelajaranID = jua.PilihanPelajaran2)
-        GROUP BY jua.JadwalUjianAbsensiID, pp.PaketPelajaranID, p.NilaiPassing, jua.MemberID, jua.CreatedBy
-    ) x;
-
-    UPDATE dbo.JadwalUjianAbsensi
-    SET Skor = (SELECT CAST(FLOOR(ISNULL(SUM(n.Skor), 0) + 0.5) AS INT) FROM dbo.JadwalUjianNilai n WHERE n.JadwalUjianAbsensiID = JadwalUjianAbsensi.JadwalUjianAbsensiID)
-    WHERE JadwalUjianID = @JadwalUjianID;
-
-    -- ranking among the scored first attempts of the schedule and of the package
-    UPDATE dbo.JadwalUjianAbsensi
-    SET RankingJadwal = 1 + (SELECT COUNT(1) FROM dbo.JadwalUjianAbsensi b
-            WHERE b.JadwalUjianID = JadwalUjianAbsensi.JadwalUjianID AND b.Skor IS NOT NULL AND ISNULL(b.Sequence, 1) = 1 AND b.Skor > JadwalUjianAbsensi.Skor)
-    WHERE JadwalUjianID = @JadwalUjianID AND Skor IS NOT NULL;
-
-    UPDATE dbo.JadwalUjianAbsensi
-    SET RankingPaket = 1 + (SELECT COUNT(1) FROM dbo.JadwalUjianAbsensi b INNER JOIN dbo.JadwalUjian jb ON jb.JadwalUjianID = b.JadwalUjianID
-            WHERE jb.PaketID = @PaketID AND b.Skor IS NOT NULL AND ISNULL(b.Sequence, 1) = 1 AND b.Skor > JadwalUjianAbsensi.Skor)
-    WHERE Skor IS NOT NULL AND JadwalUjianID IN (SELECT JadwalUjianID FROM dbo.JadwalUjian WHERE PaketID = @PaketID);
+    EXEC dbo.SpGenerateNilaiV2 @JadwalUjianID;
 
     DELETE FROM TELVILIO_GLOBAL.dbo.TempNilaiPsikotestPsd WHERE JadwalUjianID = @JadwalUjianID;
 
