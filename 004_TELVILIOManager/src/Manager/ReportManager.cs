@@ -22,42 +22,7 @@ namespace TELVILIO.Manager
 
         public IQueryable<JadwalUjianDTO> All(int memberID)
         {
-            return context.JadwalUjians.Where(w => w.MemberID == memberID).Select(s => new JadwalUjianDTO
-            {
-                MemberID = s.MemberID,
-                JadwalUjianID = s.JadwalUjianID,
-                CabangID = s.CabangID,
-                KelasSesiID = s.KelasSesiID,
-                PaketID = s.PaketID,
-                PengajarID = s.PengajarID,
-                Sesi = s.Sesi,
-                KodeKelas = s.KodeKelas,
-                Program = s.Program,
-                Durasi = s.Durasi,
-                Tanggal = s.Tanggal,
-                TanggalSelesai = s.TanggalSelesai,
-                Jenis = s.Jenis,
-                JenisWaktu = s.JenisWaktu,
-                IsFullDay = s.IsFullDay,
-                HideTimer = s.HideTimer,
-                NamaPengajar = s.Pengajar.Nama,
-                NamaPaket = s.Paket.Nama,
-                NamaCabang = s.Cabang.Nama,
-                NamaKelas = s.KelasSesi.Kela.Nama,
-                PengajarNama = s.Pengajar.Nama,
-                PaketNama = s.Paket.Nama,
-                CabangNama = s.Cabang.Nama,
-                KelasSesiNama = s.KelasSesi.Nama,
-                TotalSiswa = s.Paket.TotalSiswa,
-                Token = s.Token,
-                LayoutUjian = s.LayoutUjian,
-                UsePreventFraud = s.UsePreventFraud,
-                UseRandomQuestion = s.UseRandomQuestion,
-                CreatedBy = s.CreatedBy,
-                CreatedDate = s.CreatedDate,
-                UpdatedBy = s.UpdatedBy,
-                UpdatedDate = s.UpdatedDate
-            });
+            return new JadwalUjianManager().All(memberID);
         }
 
         public JadwalUjianDTO GetById(long id, int memberID)
