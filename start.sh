@@ -40,7 +40,7 @@ if grep -q '^\[sqlserver\] applying ' "$run/sqlserver/server.log"; then redis-cl
 bash "$root/stubs/Mongo/start.sh" "$run/mongo"
 
 # Outside services stand-in (Midtrans, BNI gateway over https, QRIS, WhatsApp, WA-Blast, utility app)
-bash "$root/stubs/Services/setup-tls.sh" "$run/tls" >/dev/null 2>&1
+bash "$root/stubs/Services/setup-tls.sh" "$run/tls" >/dev/null
 stop_pid "$run/services.pid"
 pkill -f "stubs/Services/services.py" 2>/dev/null || true
 nohup python3 "$root/stubs/Services/services.py" --port 8091 --https-port 443 \
