@@ -37,6 +37,7 @@ fi
 if grep -q '^\[sqlserver\] applying ' "$run/sqlserver/server.log"; then redis-cli -p 6379 flushall >/dev/null; fi
 
 # MongoDB stand-in
+pkill -f "MongoStub.dll" 2>/dev/null || true
 bash "$root/stubs/Mongo/start.sh" "$run/mongo"
 
 # Outside services stand-in (Midtrans, BNI gateway over https, QRIS, WhatsApp, WA-Blast, utility app)
