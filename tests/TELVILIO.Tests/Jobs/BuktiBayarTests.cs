@@ -35,6 +35,19 @@ namespace TELVILIO.Tests.Jobs
             Api.Call(HttpMethod.Put, "/api/global/pembelian-paket", new { PaketProgramBeliID = id, StatusID = 3 });
             var tryoutku = Api.Call(HttpMethod.Post, "/api/global/tryoutku", new { PageIndex = 1, PageSize = 10 }, pembeli.Login)["data"]["records"].Single();
             Assert.Equal(new[] { nama, "3" }, new[] { (string)tryoutku["nama"], (string)tryoutku["statusID"] });
+
+            // the Obsato storefront (member MAX) lists and shows the purchases of its own database, which has no MemberID
+            const string max = "admin#MAX";
+            var kode = Api.Unique("ob");
+            Api.Call(HttpMethod.Post, "/api/obsato/paket-program", new { Nama = "Paket " + kode, Tipe = 1, StatusID = 1, PaketReguler = true, HargaReguler = 50000 }, max);
+            int paketObsato = (int)Api.Call(HttpMethod.Post, "/api/obsato/master-paket-program", new { PageIndex = 1, PageSize = 1, Keyword = "Paket " + kode }, max)["data"]["records"].Single()["paketProgramID"];
+            Api.Call(HttpMethod.Post, "/api/siswa", new { UserName = kode, Nama = "Siswa " + kode, CabangID = 2, KelasSesiID = 2, ProgramID = 2 }, max);
+            Api.Login(kode + "#MAX", "telvilio123");
+            int beli = (int)Api.Call(HttpMethod.Post, "/api/obsato/paket-program/beli", new { PaketProgramID = paketObsato, Jenis = 2, MetodeBayar = 1 }, kode + "#MAX")["data"]["paketProgramBeliID"];
+            Api.Call(HttpMethod.Post, "/api/obsato/paket-program/bukti", new { PaketProgramBeliID = beli, AtasNama = "Ani Transfer", UrlImage1 = "https://bukti.example/2.jpg" }, kode + "#MAX");
+            filter = new[] { new { Field = "NamaSiswa", Operator = "=", Value = "Siswa " + kode } };
+            Assert.Equal("Paket " + kode, (string)Api.Call(HttpMethod.Post, "/api/obsato/pembelian-paket", new { PageIndex = 1, PageSize = 10, Filters = filter }, max)["data"]["records"].Single()["namaPaket"]);
+            Assert.Equal("Ani Transfer", (string)Api.Call(HttpMethod.Get, "/api/obsato/pembelian-paket/" + beli, null, max)["data"]["atasNama"]);
         }
     }
 }

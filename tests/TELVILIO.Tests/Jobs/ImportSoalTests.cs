@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TELVILIO.Tests.Jobs
 {
-    // J23 import questions from Excel: ImportService.ImportSoal reads the sheet (header row) and bulk-copies it into Soal
+    // J23 import questions from Excel or a ZIP (the template of soal/upload2): ImportService.ImportSoal reads the sheet (header row) and bulk-copies it into Soal
     public class ImportSoalTests
     {
         static byte[] Excel(params object[][] baris)
@@ -39,8 +39,17 @@ namespace TELVILIO.Tests.Jobs
             var hasil = Bahan.Unggah("/api/soal/upload/" + id, "soal.xlsx", xlsx, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", "Type", "0");
             Assert.Equal(200, (int)hasil["statusCode"]);
 
-            var soal = Api.Call(HttpMethod.Post, "/api/soal/get", new { PageIndex = 1, PageSize = 10, SortCol = "SoalID", SortDir = "asc", Filters = new[] { new { Field = "PaketPelajaranID", Operator = "=", Value = id } } })["data"]["records"];
+            var cari = new { PageIndex = 1, PageSize = 10, SortCol = "SoalID", SortDir = "asc", Filters = new[] { new { Field = "PaketPelajaranID", Operator = "=", Value = id } } };
+            var soal = Api.Call(HttpMethod.Post, "/api/soal/get", cari)["data"]["records"];
             Assert.Equal(new[] { "1:Ibu kota Jawa Barat?:Bogor:1", "1:2 + 2 = ?:4:2" }, soal.Select(s => (int)s["jenis"] + ":" + (string)s["pertanyaan"] + ":" + (string)s["pilihan2"] + ":" + (int)s["jawaban"]));
+
+            // the template of soal/upload2 (the question sheet and the image it names) imports as a ZIP as it stands
+            var upload = Path.Combine(Path.GetDirectoryName(typeof(ImportSoalTests).Assembly.Location), "../../../../../002_TELVILIOAPI/App_Data/Upload/");
+            var folder = Api.Unique("Format");
+            Api.Send(HttpMethod.Get, "/api/soal/upload2/" + folder);
+            Assert.Equal(new[] { "Format_Soal.xlsx", "gambar1.png" }, Directory.GetFiles(upload + folder).Select(Path.GetFileName).OrderBy(f => f));
+            Assert.Equal(200, (int)Bahan.Unggah("/api/soal/upload/" + id, "Format_Soal_Batch.zip", File.ReadAllBytes(upload + "Format_Soal_Batch.zip"), "application/zip", "Type", "2")["statusCode"]);
+            Assert.Matches("^Perhatikan <img src=\"[^\"]+/s/file/\\w+\" /> berikut", (string)Api.Call(HttpMethod.Post, "/api/soal/get", cari)["data"]["records"].Last()["pertanyaan"]);
         }
     }
 }

@@ -15,6 +15,7 @@ namespace TELVILIO.Tests.Jobs
             Api.Call(HttpMethod.Post, "/api/video", new { PelajaranID = pelajaranId, KelasID = 1, Judul = judul, UrlFile = "https://video.example/1.mp4" });
             var sesi = new[] { new { Field = "kelasSesiID", Operator = "==", Value = 1 } };
             int id = (int)Api.Call(HttpMethod.Post, "/api/video/get", new { PageIndex = 1, PageSize = 5, Keyword = judul, Filters = sesi })["data"]["records"].Single()["videoID"];
+            Assert.Equal(id, (int)Api.Call(HttpMethod.Get, "/api/video?PageIndex=1&PageSize=5&Keyword=" + judul)["data"]["records"].Single()["videoID"]);
 
             int siswaId;
             var siswa = Bahan.Siswa(out siswaId);

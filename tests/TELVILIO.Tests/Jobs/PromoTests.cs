@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TELVILIO.Tests.Jobs
 {
-    // J57 promo codes: made for a package, checked and applied at checkout, then deleted
+    // J57 promo codes: made for a package, checked and applied at checkout (a wrong code is not found), then deleted
     public class PromoTests
     {
         [Fact]
@@ -19,6 +19,9 @@ namespace TELVILIO.Tests.Jobs
             Assert.Equal(paketId, (int)Api.Call(HttpMethod.Get, "/api/global/promo/" + id)["data"]["promoDetails"].Single()["paketProgramID"]);
 
             var pembeli = new Pembeli();
+            Assert.Null(Api.Call(HttpMethod.Get, "/api/global/promo/kode?kode=SALAH" + kode + "&id=" + paketId + "&jenis=2&hargaPaketSebelumnya=0", null, pembeli.Login)["data"]);
+            var salah = Api.Send(HttpMethod.Post, "/api/global/paket-program/beli", new { PaketProgramID = paketId, Jenis = 2, MetodeBayar = 1, PromoKode = "SALAH" + kode }, Api.Login(pembeli.Login));
+            Assert.Equal("Kode Promo tidak ditemukan!", (string)Newtonsoft.Json.Linq.JObject.Parse(salah.Content.ReadAsStringAsync().Result)["message"]);
             var cek = Api.Call(HttpMethod.Get, "/api/global/promo/kode?kode=" + kode + "&id=" + paketId + "&jenis=2&hargaPaketSebelumnya=0", null, pembeli.Login)["data"];
             Assert.Equal(new[] { 9000.0, 81000.0 }, new[] { (double)cek["potongan"], (double)cek["hargaAkhir"] });
             var beli = Api.Call(HttpMethod.Post, "/api/global/paket-program/beli", new { PaketProgramID = paketId, Jenis = 2, MetodeBayar = 1, PromoKode = kode }, pembeli.Login)["data"];

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TELVILIO.Tests.Jobs
 {
-    // J22 write the questions of a package section, list them (full and simple), edit and delete by the default route (?id=), export to Excel
+    // J22 write the questions of a package section, list them (full, simple and by GET), edit and delete by the default route (?id=), export to Excel
     public class SoalTests
     {
         [Fact]
@@ -20,6 +20,7 @@ namespace TELVILIO.Tests.Jobs
             var soal = Api.Call(HttpMethod.Post, "/api/soal/get", cari)["data"]["records"];
             Assert.Equal(new[] { "Semarang", "Semarang" }, soal.Select(s => (string)s["pilihan1"]));
             Assert.Equal(new[] { "Ibu kota Jawa Tengah?", "3 x 3 = ?" }, Api.Call(HttpMethod.Post, "/api/soal/get-simple", cari)["data"]["records"].Select(s => (string)s["pertanyaan"]));
+            Assert.Equal(2, (int)Api.Call(HttpMethod.Get, "/api/soal?PageIndex=1&PageSize=10&Filters[0].Field=PaketPelajaranID&Filters[0].Operator=%3D&Filters[0].Value=" + bagian)["data"]["totalRecords"]);
 
             int pertama = (int)soal[0]["soalID"], kedua = (int)soal[1]["soalID"];
             Api.Call(HttpMethod.Put, "/api/soal?id=" + kedua, new { SoalID = kedua, PaketPelajaranID = bagian, Jenis = 1, TipeSkor = 1, Pertanyaan = "3 x 3 = ?", Pilihan1 = "6", Pilihan2 = "9", Jawaban = 2 });

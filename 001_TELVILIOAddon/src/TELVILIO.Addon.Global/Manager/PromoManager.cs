@@ -327,7 +327,8 @@ namespace TELVILIO.Addon.Global.Manager
                     {
                         SlidingExpiration = TimeSpan.FromMinutes(1)
                     };
-                    cache.Add(cacheKey, rslt, policy);
+                    if (rslt != null)
+                        cache.Add(cacheKey, rslt, policy);
                 }
             }            
             return rslt;

@@ -819,7 +819,7 @@ namespace TELVILIO.Addon.Obsato
 
             if (value.WithDetail && rankings.Any())
             {
-                var nilais = jadwalUjianNilaiManager.GetByAbsensiIds(rankings.Select(x => (int)x.JadwalUjianAbsensiID).ToList(), memberID);
+                var nilais = jadwalUjianNilaiManager.GetByPaketPelajaranIds(pelajarans.Select(x => x.PaketPelajaranID).ToList(), memberID, rankings.Select(x => (int)x.SiswaID).ToList());
                 foreach (var ranking in rankings)
                 {
                     ranking.Details = pelajarans.Select(p =>

@@ -95,7 +95,7 @@ namespace TELVILIO.API.Controllers
             };
             return new IDEActionResult<ApiResponse<ApiResponseList<SoalDTO>>>(Request, resp, HttpStatusCode.OK);
         }
-        public async Task<IHttpActionResult> GetSoal(ApiRequestList value)
+        private async Task<IHttpActionResult> GetSoal(ApiRequestList value)
         {
             ApiResponse<ApiResponseList<SoalDTO>> resp = new ApiResponse<ApiResponseList<SoalDTO>>();
             #region Filter

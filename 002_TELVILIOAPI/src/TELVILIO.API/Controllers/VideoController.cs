@@ -27,7 +27,7 @@ namespace TELVILIO.API.Controllers
             this.siswaManager = new SiswaManager();
         }
 
-        public async Task<IHttpActionResult> GetVideo(ApiRequestList value)
+        private async Task<IHttpActionResult> GetVideo(ApiRequestList value)
         {
             ApiResponse<ApiResponseList<VideoDTO>> resp = new ApiResponse<ApiResponseList<VideoDTO>>();
 

@@ -9,7 +9,7 @@ namespace TELVILIO.Addon.Obsato
             get
             {
                 return "select * from ( " +
-                    "select b.MetodeBayar,b.MemberID,b.PaketProgramBeliID,b.PaketProgramID, " +
+                    "select b.MetodeBayar,b.PaketProgramBeliID,b.PaketProgramID, " +
                     "c.Nama NamaPaket, s.Nama NamaSiswa, b.StatusID,b.CreatedBy,b.CreatedDate,b.Harga,b.hargaAwal, " +
                     "b.PromoID,b.PromoKode,0 as Persentase,0 as Nominal,b.Potongan,s.Email,s.Telepon " +
                     "from PaketProgramBeli b (nolock) " +
@@ -25,7 +25,7 @@ namespace TELVILIO.Addon.Obsato
             get
             {
                 return "select count(*) from ( " +
-                    "select b.MetodeBayar,b.MemberID,b.PaketProgramBeliID, " +
+                    "select b.PaketProgramBeliID, " +
                     "c.Nama NamaPaket, s.Nama NamaSiswa, b.StatusID,b.CreatedBy,b.CreatedDate,b.Harga, " +
                     "b.PromoID,b.PromoKode,0 as Persentase,0 as Nominal,b.Potongan,s.Email,s.Telepon " +
                     "from PaketProgramBeli b (nolock) " +
@@ -37,6 +37,36 @@ namespace TELVILIO.Addon.Obsato
         }
 
 
+
+        public static string PembelianPaketGlobal
+        {
+            get
+            {
+                return "select * from ( " +
+                    "select b.MetodeBayar,b.MemberID,b.PaketProgramBeliID,b.PaketProgramID, " +
+                    "c.Nama NamaPaket, s.Nama NamaSiswa, b.StatusID,b.CreatedBy,b.CreatedDate,b.Harga,b.hargaAwal, " +
+                    "b.PromoID,b.PromoKode,0 as Persentase,0 as Nominal,b.Potongan,s.Email,s.Telepon " +
+                    "from PaketProgramBeli b (nolock) " +
+                    "inner join PaketProgram c (nolock) on b.PaketProgramID = c.PaketProgramID " +
+                    "inner join " + dbName + ".dbo.Siswa s (nolock) on b.SiswaID = s.SiswaID " +
+                ") qry ";
+            }
+        }
+
+        public static string PembelianPaketGlobalCount
+        {
+            get
+            {
+                return "select count(*) from ( " +
+                    "select b.MetodeBayar,b.MemberID,b.PaketProgramBeliID, " +
+                    "c.Nama NamaPaket, s.Nama NamaSiswa, b.StatusID,b.CreatedBy,b.CreatedDate,b.Harga, " +
+                    "b.PromoID,b.PromoKode,0 as Persentase,0 as Nominal,b.Potongan,s.Email,s.Telepon " +
+                    "from PaketProgramBeli b (nolock) " +
+                    "inner join PaketProgram c (nolock) on b.PaketProgramID = c.PaketProgramID " +
+                    "inner join " + dbName + ".dbo.Siswa s (nolock) on b.SiswaID = s.SiswaID " +
+                ") qry ";
+            }
+        }
 
         public static string QueryTryout
         {

@@ -61,7 +61,7 @@ namespace TELVILIO.Addon.Global.Manager
             {
 
                 var queryBuilder = new System.Text.StringBuilder();
-                queryBuilder.Append(BankQuery.PembelianPaket);
+                queryBuilder.Append(BankQuery.PembelianPaketGlobal);
                 queryBuilder.Append(" where PaketProgramBeliID=@id and MemberID=@MemberID ");
                 queryBuilder.Append("OPTION (RECOMPILE)");
 
@@ -129,7 +129,7 @@ namespace TELVILIO.Addon.Global.Manager
                 p.Add("Skip", value.Skip);
                 p.Add("PageSize", value.PageSize);
 
-                string sql = BankQuery.PembelianPaket + " Where MemberID=@MemberID and StatusID != 1 ";
+                string sql = BankQuery.PembelianPaketGlobal + " Where MemberID=@MemberID and StatusID != 1 ";
                 FilterExtension.SetFilter(value, ref sql, ref p);
 
                 if (!string.IsNullOrEmpty(value.SortCol) && !string.IsNullOrEmpty(value.SortDir) && IsSafeSort(value.SortCol, value.SortDir))
@@ -146,7 +146,7 @@ namespace TELVILIO.Addon.Global.Manager
                 var listData = cn.Query<PembelianPaketDto>(sql, p).ToList();
                 SetStatusPaketBeli(listData);
 
-                string sqlCount = BankQuery.PembelianPaketCount + " Where MemberID=@MemberID and StatusID!=1 ";
+                string sqlCount = BankQuery.PembelianPaketGlobalCount + " Where MemberID=@MemberID and StatusID!=1 ";
                 FilterExtension.SetFilter(value, ref sqlCount, ref p);
                 sqlCount += " OPTION (RECOMPILE) ";
 
@@ -177,7 +177,7 @@ namespace TELVILIO.Addon.Global.Manager
                 p.Add("StatusId", statusId);
                 p.Add("MetodeBayar", 0);
 
-                string sql = BankQuery.PembelianPaket + " Where MemberID=@MemberID and StatusID=@StatusId and MetodeBayar=@MetodeBayar";
+                string sql = BankQuery.PembelianPaketGlobal + " Where MemberID=@MemberID and StatusID=@StatusId and MetodeBayar=@MetodeBayar";
                 FilterExtension.SetFilter(value, ref sql, ref p);
 
                 if (!string.IsNullOrEmpty(value.SortCol) && !string.IsNullOrEmpty(value.SortDir) && IsSafeSort(value.SortCol, value.SortDir))
@@ -194,7 +194,7 @@ namespace TELVILIO.Addon.Global.Manager
                 var listData = cn.Query<PembelianPaketDto>(sql, p).ToList();
                 SetStatusPaketBeli(listData);
 
-                string sqlCount = BankQuery.PembelianPaketCount + " Where MemberID=@MemberID and StatusID=@StatusId and MetodeBayar=@MetodeBayar";
+                string sqlCount = BankQuery.PembelianPaketGlobalCount + " Where MemberID=@MemberID and StatusID=@StatusId and MetodeBayar=@MetodeBayar";
                 FilterExtension.SetFilter(value, ref sqlCount, ref p);
                 sqlCount += " OPTION (RECOMPILE) ";
 
@@ -217,7 +217,7 @@ namespace TELVILIO.Addon.Global.Manager
             {
 
                 var queryBuilder = new System.Text.StringBuilder();
-                queryBuilder.Append(BankQuery.PembelianPaket);
+                queryBuilder.Append(BankQuery.PembelianPaketGlobal);
                 queryBuilder.Append(" where PaketProgramBeliID=@id ");
                 queryBuilder.Append("OPTION (RECOMPILE)");
 
