@@ -22,10 +22,10 @@ fi
 [ -f "$root/002_TELVILIOAPI/bin/TELVILIO.API.dll" ] || dotnet build "$root/TELVILIO.sln" -nologo -clp:ErrorsOnly
 
 wait_port() { for i in $(seq 1 240); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0; sleep 0.5; done; echo "port $1 did not open" >&2; return 1; }
-stop_pid() { [ -f "$1" ] && kill "$(cat "$1")" 2>/dev/null || true; rm -f "$1"; }
+# stops what an earlier start wrote to a pid file, and waits (up to 10 s) until it has ended
+stop_pid() { local p; p=$(cat "$1" 2>/dev/null) && kill "$p" 2>/dev/null && for i in $(seq 1 100); do kill -0 "$p" 2>/dev/null || break; sleep 0.1; done; rm -f "$1"; }
 
 # SQL Server stand-in over PostgreSQL
-pkill -f "SqlServerStub.dll" 2>/dev/null || true
 TDS_OUT="$run/sqlserver" bash "$root/stubs/SqlServer/start.sh"
 
 # Redis
@@ -37,13 +37,12 @@ fi
 if grep -q '^\[sqlserver\] applying ' "$run/sqlserver/server.log"; then redis-cli -p 6379 flushall >/dev/null; fi
 
 # MongoDB stand-in
-pkill -f "MongoStub.dll" 2>/dev/null || true
+stop_pid "$run/mongo/mongostub.pid"
 bash "$root/stubs/Mongo/start.sh" "$run/mongo"
 
 # Outside services stand-in (Midtrans, BNI gateway over https, QRIS, WhatsApp, WA-Blast, utility app)
 bash "$root/stubs/Services/setup-tls.sh" "$run/tls" >/dev/null
 stop_pid "$run/services.pid"
-pkill -f "stubs/Services/services.py" 2>/dev/null || true
 nohup python3 "$root/stubs/Services/services.py" --port 8091 --https-port 443 \
   --cert "$run/tls/host.crt" --key "$run/tls/host.key" --log "$run/services-messages.jsonl" >"$run/services.log" 2>&1 &
 echo $! >"$run/services.pid"
@@ -52,13 +51,11 @@ wait_port 8091
 # The application: fastcgi-mono-server4 + nginx
 mkdir -p "$root/002_TELVILIOAPI/Logs" "$root/002_TELVILIOAPI/App_Data/Export/ExcelSoal"
 stop_pid "$run/fastcgi.pid"
-pkill -f "fastcgi-mono-server4.exe.*127.0.0.1:9000" 2>/dev/null || true
 nohup fastcgi-mono-server4 /applications=/:"$root/002_TELVILIOAPI" /socket=tcp:127.0.0.1:9000 /printlog=True >"$run/fastcgi.log" 2>&1 &
 echo $! >"$run/fastcgi.pid"
 wait_port 9000
 sed "s#@ROOT@#$root/002_TELVILIOAPI#g; s#@RUN@#$run#g" "$root/nginx.conf" >"$run/nginx.conf"
-pkill -f "nginx: master process nginx -c .*/.run/nginx.conf" 2>/dev/null || true
-sleep 0.5
+stop_pid "$run/nginx.pid"
 nginx -c "$run/nginx.conf"
 wait_port 8080
 echo "TELVILIO is up on http://127.0.0.1:8080 (logs in $run)"

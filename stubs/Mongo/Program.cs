@@ -1,7 +1,7 @@
 // Stands in for MongoDB: a small server on 127.0.0.1:27017 that speaks the MongoDB wire protocol (OP_MSG, and OP_QUERY
 // for the first handshake) for the commands MongoDB.Driver sends from the TELVILIO.Mongo repositories: hello/isMaster,
-// buildInfo, ping, endSessions, insert, find/getMore/killCursors, update, delete, count, aggregate ($match, $sort, $skip,
-// $limit, $group, $count, $project). Each collection is kept as a file of BSON documents under the data folder.
+// insert, find/getMore, update (a whole replacement), delete, aggregate ($match, $group with $sum: CountDocuments), with
+// filters of fields, regular expressions, $and, $or and $ne. Each collection is kept as a file of BSON documents under the data folder.
 // Usage: MongoStub <data-folder> [port]
 using MongoDB.Bson;
 using MongoDB.Bson.IO;
@@ -140,12 +140,7 @@ namespace MongoStub
             string fullName = System.Text.Encoding.UTF8.GetString(body, 4, nameEnd - 4);
             int pos = nameEnd + 1 + 8;
             var query = ReadDocument(body, pos, BitConverter.ToInt32(body, pos));
-            if (query.Contains("$query")) query = query["$query"].AsBsonDocument;
-            BsonDocument response;
-            if (fullName.EndsWith(".$cmd"))
-                response = Execute(query, fullName.Substring(0, fullName.Length - 5), connectionId);
-            else
-                response = new BsonDocument { { "ok", 0 }, { "errmsg", "OP_QUERY is only served for commands" }, { "code", 352 } };
+            var response = Execute(query, fullName.Substring(0, fullName.Length - 5), connectionId);
             var bson = response.ToBson();
             var ms = new MemoryStream();
             WriteHeader(ms, 16 + 20 + bson.Length, requestId, OpReply);
@@ -207,24 +202,12 @@ namespace MongoStub
                         { "localTime", DateTime.UtcNow }, { "logicalSessionTimeoutMinutes", 30 }, { "connectionId", connectionId },
                         { "minWireVersion", 0 }, { "maxWireVersion", MaxWireVersion }, { "readOnly", false }
                     };
-                case "buildinfo":
-                    return new BsonDocument { { "version", "6.0.0" }, { "versionArray", new BsonArray { 6, 0, 0, 0 } }, { "maxBsonObjectSize", 16 * 1024 * 1024 } };
-                case "ping":
-                case "endsessions":
-                case "getlasterror":
-                    return new BsonDocument();
                 case "insert": return Insert(cmd, db);
                 case "find": return Find(cmd, db);
                 case "getmore": return GetMore(cmd);
-                case "killcursors": return KillCursors(cmd);
                 case "update": return Update(cmd, db);
                 case "delete": return Delete(cmd, db);
-                case "count": return Count(cmd, db);
                 case "aggregate": return Aggregate(cmd, db);
-                case "drop":
-                    Collection(db, cmd[0].AsString).Clear();
-                    Save(db, cmd[0].AsString);
-                    return new BsonDocument();
                 default:
                     throw new CommandException(59, $"no such command: '{name}'");
             }
@@ -266,7 +249,6 @@ namespace MongoStub
             int n = 0, i = 0;
             foreach (BsonDocument doc in cmd["documents"].AsBsonArray)
             {
-                if (!doc.Contains("_id")) doc.InsertAt(0, new BsonElement("_id", ObjectId.GenerateNewId()));
                 if (docs.Any(d => d["_id"].Equals(doc["_id"])))
                 {
                     errors.Add(new BsonDocument { { "index", i }, { "code", 11000 }, { "errmsg", $"E11000 duplicate key error collection: {db}.{coll} index: _id_ dup key: {{ _id: {doc["_id"]} }}" } });
@@ -288,17 +270,15 @@ namespace MongoStub
             IEnumerable<BsonDocument> docs = Collection(db, coll).Where(d => Matches(d, filter));
             if (cmd.Contains("sort")) docs = Sort(docs, cmd["sort"].AsBsonDocument);
             if (cmd.Contains("skip")) docs = docs.Skip(cmd["skip"].ToInt32());
-            int limit = Math.Abs(cmd.GetValue("limit", 0).ToInt32());
+            int limit = cmd.GetValue("limit", 0).ToInt32();
             if (limit > 0) docs = docs.Take(limit);
-            if (cmd.Contains("projection")) docs = docs.Select(d => Project(d, cmd["projection"].AsBsonDocument));
-            bool single = cmd.GetValue("singleBatch", false).ToBoolean() || cmd.GetValue("limit", 0).ToInt32() < 0;
-            return CursorReply(db + "." + coll, docs.Select(d => d.DeepClone().AsBsonDocument).ToList(), single ? 0 : cmd.GetValue("batchSize", 101).ToInt32());
+            return CursorReply(db + "." + coll, docs.Select(d => d.DeepClone().AsBsonDocument).ToList(), 101);
         }
 
         static BsonDocument CursorReply(string ns, List<BsonDocument> docs, int batchSize)
         {
             long id = 0;
-            if (batchSize > 0 && docs.Count > batchSize)
+            if (docs.Count > batchSize)
             {
                 id = ++nextCursorId;
                 cursors[id] = new Cursor { Ns = ns, Rest = new Queue<BsonDocument>(docs.Skip(batchSize)) };
@@ -318,93 +298,27 @@ namespace MongoStub
             return new BsonDocument("cursor", new BsonDocument { { "nextBatch", batch }, { "id", id }, { "ns", cursor.Ns } });
         }
 
-        static BsonDocument KillCursors(BsonDocument cmd)
-        {
-            var killed = new BsonArray();
-            var notFound = new BsonArray();
-            foreach (var id in cmd["cursors"].AsBsonArray)
-                (cursors.Remove(id.ToInt64()) ? killed : notFound).Add(id);
-            return new BsonDocument { { "cursorsKilled", killed }, { "cursorsNotFound", notFound }, { "cursorsAlive", new BsonArray() }, { "cursorsUnknown", new BsonArray() } };
-        }
-
         static BsonDocument Update(BsonDocument cmd, string db)
         {
             string coll = cmd["update"].AsString;
             var docs = Collection(db, coll);
             int n = 0, modified = 0;
-            var upserted = new BsonArray();
-            int index = 0;
             foreach (BsonDocument u in cmd["updates"].AsBsonArray)
             {
-                var q = u["q"].AsBsonDocument;
-                if (!u["u"].IsBsonDocument) throw new CommandException(2, "update pipelines are not supported");
                 var change = u["u"].AsBsonDocument;
-                bool multi = u.GetValue("multi", false).ToBoolean();
-                var targets = docs.Where(d => Matches(d, q)).ToList();
-                if (!multi) targets = targets.Take(1).ToList();
-                foreach (var doc in targets)
-                {
-                    var before = doc.DeepClone();
-                    Apply(doc, change);
-                    n++;
-                    if (!doc.Equals(before)) modified++;
-                }
-                if (targets.Count == 0 && u.GetValue("upsert", false).ToBoolean())
-                {
-                    var doc = new BsonDocument();
-                    foreach (var e in q) if (!e.Name.StartsWith("$") && !(e.Value is BsonDocument vd && vd.Names.Any(x => x.StartsWith("$")))) doc[e.Name] = e.Value;
-                    Apply(doc, change);
-                    if (!doc.Contains("_id")) doc.InsertAt(0, new BsonElement("_id", ObjectId.GenerateNewId()));
-                    docs.Add(doc);
-                    n++;
-                    upserted.Add(new BsonDocument { { "index", index }, { "_id", doc["_id"] } });
-                }
-                index++;
-            }
-            Save(db, coll);
-            var result = new BsonDocument { { "n", n }, { "nModified", modified } };
-            if (upserted.Count > 0) result["upserted"] = upserted;
-            return result;
-        }
-
-        static void Apply(BsonDocument doc, BsonDocument change)
-        {
-            if (!change.Names.Any(x => x.StartsWith("$")))
-            {
-                var id = doc.GetValue("_id", BsonNull.Value);
+                if (change.Names.Any(x => x.StartsWith("$"))) throw new CommandException(9, "only a whole replacement is served");
+                var doc = docs.FirstOrDefault(d => Matches(d, u["q"].AsBsonDocument));
+                if (doc == null) continue;
+                var before = doc.DeepClone();
+                var id = doc["_id"];
                 doc.Clear();
                 doc["_id"] = change.GetValue("_id", id);
                 foreach (var e in change) if (e.Name != "_id") doc[e.Name] = e.Value;
-                return;
+                n++;
+                if (!doc.Equals(before)) modified++;
             }
-            foreach (var op in change)
-                foreach (var e in op.Value.AsBsonDocument)
-                {
-                    var parts = e.Name.Split('.');
-                    var parent = doc;
-                    for (int i = 0; i < parts.Length - 1; i++)
-                    {
-                        if (!parent.Contains(parts[i]) || !parent[parts[i]].IsBsonDocument) parent[parts[i]] = new BsonDocument();
-                        parent = parent[parts[i]].AsBsonDocument;
-                    }
-                    string last = parts[parts.Length - 1];
-                    switch (op.Name)
-                    {
-                        case "$set": parent[last] = e.Value; break;
-                        case "$setOnInsert": if (!parent.Contains(last)) parent[last] = e.Value; break;
-                        case "$unset": parent.Remove(last); break;
-                        case "$inc":
-                            var old = parent.GetValue(last, 0);
-                            parent[last] = old.IsInt32 && e.Value.IsInt32 ? (BsonValue)(old.AsInt32 + e.Value.AsInt32)
-                                : old.IsDouble || e.Value.IsDouble ? (BsonValue)(old.ToDouble() + e.Value.ToDouble()) : old.ToInt64() + e.Value.ToInt64();
-                            break;
-                        case "$push":
-                            if (!parent.Contains(last)) parent[last] = new BsonArray();
-                            parent[last].AsBsonArray.Add(e.Value);
-                            break;
-                        default: throw new CommandException(9, $"Unknown modifier: {op.Name}");
-                    }
-                }
+            Save(db, coll);
+            return new BsonDocument { { "n", n }, { "nModified", modified } };
         }
 
         static BsonDocument Delete(BsonDocument cmd, string db)
@@ -423,15 +337,6 @@ namespace MongoStub
             return new BsonDocument("n", n);
         }
 
-        static BsonDocument Count(BsonDocument cmd, string db)
-        {
-            var query = cmd.GetValue("query", new BsonDocument()).AsBsonDocument;
-            IEnumerable<BsonDocument> docs = Collection(db, cmd["count"].AsString).Where(d => Matches(d, query));
-            if (cmd.Contains("skip")) docs = docs.Skip(cmd["skip"].ToInt32());
-            if (cmd.GetValue("limit", 0).ToInt32() != 0) docs = docs.Take(Math.Abs(cmd["limit"].ToInt32()));
-            return new BsonDocument("n", docs.Count());
-        }
-
         static BsonDocument Aggregate(BsonDocument cmd, string db)
         {
             string coll = cmd["aggregate"].AsString;
@@ -442,17 +347,11 @@ namespace MongoStub
                 switch (stage.GetElement(0).Name)
                 {
                     case "$match": docs = docs.Where(d => Matches(d, spec.AsBsonDocument)).ToList(); break;
-                    case "$sort": docs = Sort(docs, spec.AsBsonDocument).ToList(); break;
-                    case "$skip": docs = docs.Skip(spec.ToInt32()).ToList(); break;
-                    case "$limit": docs = docs.Take(spec.ToInt32()).ToList(); break;
-                    case "$project": docs = docs.Select(d => Project(d, spec.AsBsonDocument)).ToList(); break;
-                    case "$count": docs = docs.Any() ? new List<BsonDocument> { new BsonDocument(spec.AsString, docs.Count()) } : new List<BsonDocument>(); break;
                     case "$group": docs = Group(docs, spec.AsBsonDocument); break;
                     default: throw new CommandException(40324, $"Unrecognized pipeline stage name: '{stage.GetElement(0).Name}'");
                 }
             }
-            var cursor = cmd.GetValue("cursor", new BsonDocument()).AsBsonDocument;
-            return CursorReply(db + "." + coll, docs.ToList(), cursor.GetValue("batchSize", 101).ToInt32());
+            return CursorReply(db + "." + coll, docs.ToList(), 101);
         }
 
         static List<BsonDocument> Group(IEnumerable<BsonDocument> docs, BsonDocument spec)
@@ -479,11 +378,6 @@ namespace MongoStub
                             r[acc.Name] = nums.All(v => v.IsInt32) && nums.Sum(v => (long)v.AsInt32) <= int.MaxValue ? (BsonValue)nums.Sum(v => v.AsInt32)
                                 : nums.Any(v => v.IsDouble) ? (BsonValue)nums.Sum(v => v.ToDouble()) : nums.Sum(v => v.ToInt64());
                             break;
-                        case "$count": r[acc.Name] = g.Value.Count; break;
-                        case "$first": r[acc.Name] = values.FirstOrDefault() ?? BsonNull.Value; break;
-                        case "$last": r[acc.Name] = values.LastOrDefault() ?? BsonNull.Value; break;
-                        case "$min": r[acc.Name] = values.OrderBy(v => v, Comparer).FirstOrDefault() ?? BsonNull.Value; break;
-                        case "$max": r[acc.Name] = values.OrderBy(v => v, Comparer).LastOrDefault() ?? BsonNull.Value; break;
                         default: throw new CommandException(15952, $"unknown group operator '{a.Name}'");
                     }
                 }
@@ -495,22 +389,6 @@ namespace MongoStub
         {
             if (expr.IsString && expr.AsString.StartsWith("$")) return Values(doc, expr.AsString.Substring(1)).FirstOrDefault() ?? BsonNull.Value;
             return expr;
-        }
-
-        static BsonDocument Project(BsonDocument doc, BsonDocument projection)
-        {
-            bool flag(BsonValue v) => v.IsNumeric || v.IsBoolean;
-            bool include = projection.Any(e => e.Name != "_id" && (!flag(e.Value) || e.Value.ToBoolean()));
-            var result = new BsonDocument();
-            foreach (var e in doc)
-            {
-                var p = projection.GetValue(e.Name, null);
-                bool keep = p != null ? !flag(p) || p.ToBoolean() : e.Name == "_id" || !include;
-                if (keep && (p == null || flag(p))) result[e.Name] = e.Value;
-            }
-            foreach (var e in projection.Where(x => !flag(x.Value)))
-                result[e.Name] = e.Value is BsonDocument lit && lit.Contains("$literal") ? lit["$literal"] : Evaluate(doc, e.Value);
-            return result;
         }
 
         // ---------------- queries ----------------
@@ -561,8 +439,6 @@ namespace MongoStub
                 {
                     case "$and": if (!e.Value.AsBsonArray.All(f => Matches(doc, f.AsBsonDocument))) return false; break;
                     case "$or": if (!e.Value.AsBsonArray.Any(f => Matches(doc, f.AsBsonDocument))) return false; break;
-                    case "$nor": if (e.Value.AsBsonArray.Any(f => Matches(doc, f.AsBsonDocument))) return false; break;
-                    case "$comment": break;
                     default:
                         if (e.Name.StartsWith("$")) throw new CommandException(2, $"unknown top level operator: {e.Name}");
                         if (!FieldMatches(Values(doc, e.Name), e.Value)) return false;
@@ -575,14 +451,7 @@ namespace MongoStub
         static bool FieldMatches(List<BsonValue> values, BsonValue condition)
         {
             if (condition is BsonDocument cd && cd.ElementCount > 0 && cd.GetElement(0).Name.StartsWith("$"))
-            {
-                foreach (var op in cd)
-                {
-                    if (op.Name == "$options") continue;
-                    if (!Operator(values, op.Name, op.Value, cd)) return false;
-                }
-                return true;
-            }
+                return cd.All(op => Operator(values, op.Name, op.Value));
             return Equal(values, condition);
         }
 
@@ -593,33 +462,11 @@ namespace MongoStub
             return values.Any(v => Comparer.Compare(v, target) == 0);
         }
 
-        static bool SameKind(BsonValue a, BsonValue b) => Rank(a) == Rank(b);
-
-        static bool Operator(List<BsonValue> values, string op, BsonValue arg, BsonDocument all)
+        static bool Operator(List<BsonValue> values, string op, BsonValue arg)
         {
             switch (op)
             {
-                case "$eq": return Equal(values, arg);
                 case "$ne": return !Equal(values, arg);
-                case "$gt": return values.Any(v => SameKind(v, arg) && Comparer.Compare(v, arg) > 0);
-                case "$gte": return values.Any(v => SameKind(v, arg) && Comparer.Compare(v, arg) >= 0);
-                case "$lt": return values.Any(v => SameKind(v, arg) && Comparer.Compare(v, arg) < 0);
-                case "$lte": return values.Any(v => SameKind(v, arg) && Comparer.Compare(v, arg) <= 0);
-                case "$in": return arg.AsBsonArray.Any(x => Equal(values, x));
-                case "$nin": return !arg.AsBsonArray.Any(x => Equal(values, x));
-                case "$exists": return (values.Count > 0) == arg.ToBoolean();
-                case "$size": return values.Any(v => v is BsonArray a && a.Count == arg.ToInt32());
-                case "$all": return arg.AsBsonArray.All(x => Equal(values, x));
-                case "$not": return !FieldMatches(values, arg);
-                case "$regex":
-                    var re = arg is BsonRegularExpression r ? r : new BsonRegularExpression(arg.AsString, all.GetValue("$options", "").AsString);
-                    return Equal(values, re);
-                case "$elemMatch":
-                    var cond = arg.AsBsonDocument;
-                    bool operators = cond.ElementCount > 0 && cond.Names.All(n => n.StartsWith("$") && n != "$and" && n != "$or" && n != "$nor");
-                    return values.Any(v => v is BsonArray a && a.Any(item => operators
-                        ? FieldMatches(new List<BsonValue> { item }, cond)
-                        : item is BsonDocument d && Matches(d, cond)));
                 default: throw new CommandException(2, $"unknown operator: {op}");
             }
         }

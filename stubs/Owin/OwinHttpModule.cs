@@ -21,6 +21,10 @@ namespace Microsoft.Owin.Host.SystemWeb
     public sealed class OwinHttpModule : IHttpModule
     {
         private static readonly Lazy<OwinMiddleware> Pipeline = new Lazy<OwinMiddleware>(Build, LazyThreadSafetyMode.ExecutionAndPublication);
+        // Under IIS ASP.NET's synchronization context gives each continuation HttpContext.Current. Mono 6.8 has none, and keeps
+        // HttpContext.Current in the thread's call context, which each continuation's ExecutionContext.Run replaces: the request's
+        // HttpContext flows with its execution context instead and is set again wherever that context is entered.
+        private static readonly AsyncLocal<HttpContext> Request = new AsyncLocal<HttpContext>(e => { if (e.ThreadContextChanged && e.CurrentValue != null) HttpContext.Current = e.CurrentValue; });
 
         public void Init(HttpApplication application)
         {
@@ -60,7 +64,7 @@ namespace Microsoft.Owin.Host.SystemWeb
             Task<bool> run;
             try
             {
-                run = RunAsync(http, Pipeline.Value);   // HttpContext.Current holds until the first await that waits
+                run = RunAsync(http, Pipeline.Value);
             }
             catch (Exception ex) { run = Task.FromException<bool>(ex); }
             run.ContinueWith(t =>
@@ -78,6 +82,7 @@ namespace Microsoft.Owin.Host.SystemWeb
         /// <summary>True when the pipeline answered the request (its response is then written to System.Web).</summary>
         private static async Task<bool> RunAsync(HttpContext http, OwinMiddleware pipeline)
         {
+            Request.Value = http;
             var req = http.Request;
             string pathBase = (req.ApplicationPath ?? "/").TrimEnd('/');
             string path = req.Path.Length > pathBase.Length ? req.Path.Substring(pathBase.Length) : "/";

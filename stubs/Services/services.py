@@ -131,14 +131,16 @@ def midtrans_key(h):
 
 def midtrans_status(order_id, server_key):
     with LOCK:
-        trx = SNAP.get(order_id, {})
+        if order_id not in SNAP:
+            return None
+        trx = SNAP[order_id]
         code, state = MIDTRANS_STATES[MIDTRANS_MARK.get(order_id, 'pending')]
-    gross = '%.2f' % float(trx.get('gross_amount') or 0)
-    created = trx.get('transaction_time') or now()
+    gross = '%.2f' % float(trx['gross_amount'])
+    created = trx['transaction_time']
     expiry = datetime.strptime(created, '%Y-%m-%d %H:%M:%S') + timedelta(days=1)
-    key = server_key if server_key is not None else trx.get('server_key', '')
+    key = server_key if server_key is not None else trx['server_key']
     return {'status_code': code, 'status_message': 'Success, transaction is found',
-            'transaction_id': trx.get('transaction_id') or str(uuid.uuid5(uuid.NAMESPACE_URL, order_id)),
+            'transaction_id': trx['transaction_id'],
             'order_id': order_id, 'merchant_id': 'STANDIN', 'gross_amount': gross, 'currency': 'IDR',
             'payment_type': 'bank_transfer', 'transaction_time': created,
             'expiry_time': expiry.strftime('%Y-%m-%d %H:%M:%S'),
@@ -167,13 +169,17 @@ def snap_status(h, body, q, order_id):
     key = midtrans_key(h)
     if key is None:
         return 401, {'status_code': '401', 'status_message': 'Access denied, please check client or server key'}
-    return 200, midtrans_status(order_id, key)
+    status = midtrans_status(order_id, key)
+    if status is None:
+        return 404, {'status_code': '404', 'status_message': "Transaction doesn't exist.", 'id': str(uuid.uuid4())}
+    return 200, status
 
 
 def test_midtrans_mark(h, body, q, order_id, state):
     with LOCK:
         MIDTRANS_MARK[order_id] = state
-    return 200, midtrans_status(order_id, None)
+    status = midtrans_status(order_id, None)
+    return (200, status) if status else (404, {'message': 'order_id tidak ditemukan'})
 
 
 def test_midtrans(h, body, q):
@@ -195,8 +201,9 @@ def bni_billing(h, body, q):
 def bni_cancel(h, body, q):
     trx_id = field(body, 'trx_id')
     with LOCK:
-        if trx_id in BNI:
-            BNI[trx_id]['status'] = 'cancelled'
+        if trx_id not in BNI:
+            return 200, {'status': '101', 'message': 'Billing not found.'}
+        BNI[trx_id]['status'] = 'cancelled'
     return 200, {'status': '000', 'message': 'Success', 'decrypt': {'trx_id': trx_id, 'virtual_account': field(body, 'virtual_account')}}
 
 

@@ -363,7 +363,7 @@ namespace SqlServerStub
                 if (r.P < d.Length) r.P++;
                 rpcParams = ps;
                 Trace("rpc " + name + ": " + string.Join(", ", ps.Select(x => x.Name + "=" + (x.Value is string s && s.Length > 2000 ? s.Substring(0, 2000) : x.Value))));
-                var args = ps.Select(x => new Session.Arg { Name = x.Name == "" ? null : x.Name, Value = x.Value ?? DBNull.Value, Output = (x.Status & 1) != 0 }).ToList();
+                var args = ps.Select(x => new Session.Arg { Name = x.Name == "" ? null : x.Name, Value = (x.Status & 2) != 0 ? DBNull.Value : x.Value, Output = (x.Status & 1) != 0 }).ToList();
                 S.Rpc(name, args);
             }
         }

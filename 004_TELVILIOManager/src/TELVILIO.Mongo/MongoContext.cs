@@ -20,7 +20,7 @@ namespace TELVILIO.Mongo
                 {
                     if (_database == null)
                     {
-                        var connectionString = ConfigurationManager.AppSettings["MongoConnection"] ?? "mongodb://127.0.0.1:27017";
+                        var connectionString = ConfigurationManager.AppSettings["MongoConnection"];
                         var databaseName = ConfigurationManager.AppSettings["MongoDatabase"] ?? "TELVILIO";
 
                         _database = new MongoClient(connectionString).GetDatabase(databaseName);

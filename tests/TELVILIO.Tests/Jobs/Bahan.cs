@@ -60,11 +60,20 @@ namespace TELVILIO.Tests.Jobs
         /// <summary>Posts one file as multipart/form-data (with the given form fields) as the seeded administrator.</summary>
         public static JToken Unggah(string path, string fileName, byte[] isi, string contentType, params string[] fields)
         {
+            return Unggah(path, new[] { fileName }, isi, contentType, fields);
+        }
+
+        /// <summary>Posts files of the same content in one multipart/form-data request, as <see cref="Unggah(string, string, byte[], string, string[])"/>.</summary>
+        public static JToken Unggah(string path, string[] fileNames, byte[] isi, string contentType, params string[] fields)
+        {
             var form = new MultipartFormDataContent();
             for (int i = 0; i + 1 < fields.Length; i += 2) form.Add(new StringContent(fields[i + 1]), fields[i]);
-            var file = new ByteArrayContent(isi);
-            file.Headers.ContentType = new MediaTypeHeaderValue(contentType);
-            form.Add(file, "file", fileName);
+            foreach (var fileName in fileNames)
+            {
+                var file = new ByteArrayContent(isi);
+                file.Headers.ContentType = new MediaTypeHeaderValue(contentType);
+                form.Add(file, "file", fileName);
+            }
             var request = new HttpRequestMessage(HttpMethod.Post, Api.Url + path) { Content = form };
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Api.Login());
             return JToken.Parse(new HttpClient().SendAsync(request).Result.Content.ReadAsStringAsync().Result);

@@ -23,11 +23,12 @@ namespace TELVILIO.Tests.Jobs
         public void QuestionImageIsListedByItsTypeAndServedAsJpeg()
         {
             var tipe = new Random().Next(1000, int.MaxValue).ToString();
-            var uid = (string)Bahan.Unggah("/api/Soalfile/files", "grafik.png", Bahan.Gambar(), "image/png", "Type", tipe)["data"].Single()["uniqueID"];
-            var file = Api.Call(HttpMethod.Get, "/api/Soalfile/type/" + tipe)["data"].Single();
-            Assert.Equal(new[] { uid, "grafik" }, new[] { (string)file["uniqueID"], (string)file["nama"] });
+            var uids = Bahan.Unggah("/api/Soalfile/files", new[] { "grafik.png", "tabel.png" }, Bahan.Gambar(), "image/png", "Type", tipe)["data"].Select(f => (string)f["uniqueID"]);
+            var files = Api.Call(HttpMethod.Get, "/api/Soalfile/type/" + tipe)["data"].OrderBy(f => (string)f["nama"]).ToList();
+            Assert.Equal(new[] { "grafik", "tabel" }, files.Select(f => (string)f["nama"]));
+            Assert.Equal(uids.OrderBy(u => u), files.Select(f => (string)f["uniqueID"]).OrderBy(u => u));
 
-            Assert.Equal(new Size(12, 8), Jpeg(Api.Send(HttpMethod.Get, new Uri((string)file["webPath"]).AbsolutePath)).Size);
+            foreach (var file in files) Assert.Equal(new Size(12, 8), Jpeg(Api.Send(HttpMethod.Get, new Uri((string)file["webPath"]).AbsolutePath)).Size);
         }
 
         [Fact]
@@ -53,11 +54,11 @@ namespace TELVILIO.Tests.Jobs
             var nama = Api.Unique("Galeri ");
             Api.Call(HttpMethod.Post, "/api/galeri", new { Nama = nama, Type = "Foto" });
             int id = (int)Api.Call(HttpMethod.Get, "/api/galeri?PageIndex=1&PageSize=20&SortCol=GaleriID&SortDir=desc")["data"]["records"].First(g => (string)g["nama"] == nama)["galeriID"];
-            var foto = Bahan.Unggah("/api/galeri/" + id + "/files", "foto.png", Bahan.Gambar(), "image/png")["data"].Single();
-            Assert.Equal((string)foto["uniqueID"], (string)Api.Call(HttpMethod.Get, "/api/galeri/" + id)["data"]["galeriFiles"].Single()["uniqueID"]);
-            Jpeg(Api.Send(HttpMethod.Get, new Uri((string)foto["webPath"]).AbsolutePath));
+            var fotos = Bahan.Unggah("/api/galeri/" + id + "/files", new[] { "depan.png", "belakang.png" }, Bahan.Gambar(), "image/png")["data"].ToList();
+            Assert.Equal(fotos.Select(f => (string)f["uniqueID"]).OrderBy(u => u), Api.Call(HttpMethod.Get, "/api/galeri/" + id)["data"]["galeriFiles"].Select(f => (string)f["uniqueID"]).OrderBy(u => u));
+            foreach (var foto in fotos) Jpeg(Api.Send(HttpMethod.Get, new Uri((string)foto["webPath"]).AbsolutePath));
 
-            Api.Call(HttpMethod.Delete, "/api/galeri/image/delete?id=" + foto["galeriFileID"]);
+            foreach (var foto in fotos) Api.Call(HttpMethod.Delete, "/api/galeri/image/delete?id=" + foto["galeriFileID"]);
             Assert.Empty(Api.Call(HttpMethod.Get, "/api/galeri/" + id)["data"]["galeriFiles"]);
             Api.Call(HttpMethod.Delete, "/api/galeri?id=" + id);
             Assert.Null(Api.Call(HttpMethod.Get, "/api/galeri/" + id)["data"]);

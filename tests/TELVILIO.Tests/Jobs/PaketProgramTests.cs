@@ -16,6 +16,7 @@ namespace TELVILIO.Tests.Jobs
             var paket = Api.Call(HttpMethod.Get, "/api/global/paket-program/" + id)["data"];
             Assert.Equal(new[] { true, true, true }, new[] { (bool)paket["adaTryout"], (bool)paket["adaVideo"], (bool)paket["adaKelasOnline"] });
             Assert.Equal("Ujian " + nama, (string)paket["dataPaketProgramDetail"].Single()["paketNama"]);
+            Assert.Null((string)paket["dataPaketProgramDetail"].Single()["tagMapping"]);
             Assert.Equal("Ringkasan", (string)paket["dataPaketProgramVideo"].Single()["dataMateri"].Single()["nama"]);
             Assert.Equal("Live " + nama, (string)paket["dataPaketProgramStreaming"].Single()["judul"]);
             Assert.Equal("Modul", (string)paket["dataMateri"].Single()["nama"]);
