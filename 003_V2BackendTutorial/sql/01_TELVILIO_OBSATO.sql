@@ -1000,6 +1000,7 @@ CREATE TABLE [dbo].[JadwalUjianPassing] (
     [Nilai] FLOAT NOT NULL,
     [NilaiPassing] FLOAT NULL,
     [Ranking] INT NULL,
+    [Total] INT NULL,
     [CreatedDate] DATETIME NULL,
     CONSTRAINT [PK_JadwalUjianPassing] PRIMARY KEY ([ID])
 );
@@ -1218,7 +1219,7 @@ BEGIN
     DELETE FROM dbo.JadwalUjianNilai
     WHERE JadwalUjianAbsensiID IN (SELECT JadwalUjianAbsensiID FROM dbo.JadwalUjianAbsensi WHERE JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR JadwalUjianAbsensiID = @JadwalUjianAbsensiID));
 
-    -- one row per subject of the package: right/wrong/empty answers and the score from the answers in the Kantong database (TELVILIOKantongConn)
+    -- one row per subject of the package: right/wrong/empty answers and the score from the answers in Kantong (TELVILIOKantongConn names this database too)
     INSERT INTO dbo.JadwalUjianNilai (JadwalUjianAbsensiID, PaketPelajaranID, Benar, Salah, Kosong, Skor, Passing, Hasil, Durasi, MemberID, CreatedBy, CreatedDate)
     SELECT x.JadwalUjianAbsensiID, x.PaketPelajaranID, x.Benar, x.Salah, x.JumlahSoal - x.Benar - x.Salah, x.Skor, x.NilaiPassing,
         CASE WHEN x.Skor >= ISNULL(x.NilaiPassing, 0) THEN 1 ELSE 0 END, x.Durasi, x.MemberID, x.CreatedBy, @Now
@@ -1234,7 +1235,7 @@ BEGIN
         INNER JOIN dbo.PaketPelajaran pp ON pp.PaketID = ju.PaketID
         INNER JOIN dbo.Pelajaran p ON p.PelajaranID = pp.PelajaranID
         LEFT JOIN dbo.Soal so ON so.PaketPelajaranID = pp.PaketPelajaranID
-        LEFT JOIN TELVILIO_KANTONG.dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
+        LEFT JOIN dbo.Kantong k ON k.SoalID = so.SoalID AND k.JadwalUjianID = jua.JadwalUjianID
             AND k.CreatedBy = jua.CreatedBy AND k.JadwalUjianAbsensiID = jua.JadwalUjianAbsensiID
         WHERE jua.JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR jua.JadwalUjianAbsensiID = @JadwalUjianAbsensiID)
             AND (ISNULL(pp.Jenis, 0) <> 2 OR pp.PaketPelajaranID = jua.PilihanPelajaran1 OR pp.PaketPelajaranID = jua.PilihanPelajaran2)
@@ -1255,6 +1256,10 @@ BEGIN
     SET RankingPaket = 1 + (SELECT COUNT(1) FROM dbo.JadwalUjianAbsensi b INNER JOIN dbo.JadwalUjian jb ON jb.JadwalUjianID = b.JadwalUjianID
             WHERE jb.PaketID = @PaketID AND b.Skor IS NOT NULL AND ISNULL(b.Sequence, 1) = 1 AND b.Skor > JadwalUjianAbsensi.Skor)
     WHERE Skor IS NOT NULL AND JadwalUjianID IN (SELECT JadwalUjianID FROM dbo.JadwalUjian WHERE PaketID = @PaketID);
+
+    -- the try-out results of the storefronts, in their add-on databases
+    EXEC TELVILIO_GLOBAL.dbo.SpGenerateHasilTryout @JadwalUjianID, @JadwalUjianAbsensiID;
+    EXEC TELVILIO_ADDON_OBSATO.dbo.SpGenerateHasilTryout @JadwalUjianID, @JadwalUjianAbsensiID;
 END
 GO
 

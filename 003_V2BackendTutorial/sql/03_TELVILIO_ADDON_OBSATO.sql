@@ -204,3 +204,45 @@ FROM ViewDetailProgram v
 WHERE v.[Year] = @Year AND v.[Month] = @Month
 ORDER BY v.Total DESC
 GO
+-- Results of the try-outs the students own (TryoutKu), from the scores of their attempts; run by the main
+-- database's SpGenerateNilaiV2 for the attempt or the schedule it scores, replacing the earlier rows of those attempts.
+-- One row per attempt (TempTryoutKuHasilPaket: score against the passing goal chosen for the try-out, TryoutKuPassing)
+-- and one row per attempt and subject (TempNilaiUjianUTBK).
+CREATE PROCEDURE SpGenerateHasilTryout @JadwalUjianID int, @JadwalUjianAbsensiID int = NULL
+AS
+BEGIN
+  SET NOCOUNT ON;
+  DELETE FROM TempTryoutKuHasilPaket WHERE JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR JadwalUjianAbsensiID = @JadwalUjianAbsensiID);
+  DELETE FROM TempNilaiUjianUTBK WHERE JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR JadwalUjianAbsensiID = @JadwalUjianAbsensiID);
+
+  INSERT INTO TempTryoutKuHasilPaket (TryoutKuID, TryoutKuPassingID, PaketProgramID, PaketProgramDetailID, PaketID, JadwalUjianID, JadwalUjianAbsensiID,
+    SiswaID, NamaSiswa, NamaPaket, JenisWaktu, Durasi, Tanggal, TanggalSelesai, Nilai, NilaiPassing, HasilStatus, NamaUniversitas, Jurusan, MemberID, CreatedDate)
+  SELECT tk.TryoutKuID, tkp.TryoutKuPassingID, tk.PaketProgramID, d.PaketProgramDetailID, ju.PaketID, ju.JadwalUjianID, jua.JadwalUjianAbsensiID,
+    jua.SiswaID, s.Nama, p.Nama, ju.JenisWaktu, ju.Durasi, ju.Tanggal, ju.TanggalSelesai, n.Nilai, pd.PassingGrade,
+    CASE WHEN pd.PassingDetailID IS NULL THEN NULL WHEN n.Nilai >= pd.PassingGrade THEN 'Lulus' ELSE 'Tidak Lulus' END,
+    ps.NamaUniversitas, pd.Jurusan, jua.MemberID, GETUTCDATE()
+  FROM TELVILIO_OBSATO.dbo.JadwalUjianAbsensi jua
+  JOIN (SELECT JadwalUjianAbsensiID, SUM(Skor) AS Nilai FROM TELVILIO_OBSATO.dbo.JadwalUjianNilai GROUP BY JadwalUjianAbsensiID) n ON n.JadwalUjianAbsensiID = jua.JadwalUjianAbsensiID
+  JOIN TELVILIO_OBSATO.dbo.JadwalUjian ju ON ju.JadwalUjianID = jua.JadwalUjianID
+  JOIN TELVILIO_OBSATO.dbo.Paket p ON p.PaketID = ju.PaketID
+  JOIN TELVILIO_OBSATO.dbo.Siswa s ON s.SiswaID = jua.SiswaID
+  JOIN TryoutKu tk ON tk.SiswaID = jua.SiswaID
+  JOIN PaketProgramDetail d ON d.PaketProgramID = tk.PaketProgramID AND d.JadwalUjianID = jua.JadwalUjianID
+  LEFT JOIN TryoutKuPassing tkp ON tkp.TryoutKuPassingID = (SELECT MIN(x.TryoutKuPassingID) FROM TryoutKuPassing x
+    WHERE x.TryoutKuID = tk.TryoutKuID AND x.PaketProgramDetailID = d.PaketProgramDetailID)
+  LEFT JOIN TELVILIO_OBSATO.dbo.PassingDetail pd ON pd.PassingDetailID = tkp.PassingDetailID
+  LEFT JOIN TELVILIO_OBSATO.dbo.Passing ps ON ps.PassingID = pd.PassingID
+  WHERE jua.JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR jua.JadwalUjianAbsensiID = @JadwalUjianAbsensiID);
+
+  INSERT INTO TempNilaiUjianUTBK (MemberID, UserID, SiswaID, NamaSiswa, JadwalUjianID, JadwalUjianAbsensiID, PaketID, NamaPaket, PaketPelajaranID, PelajaranID,
+    NamaPelajaran, Seq, Benar, Salah, Kosong, JumlahSoal, NilaiUTBK, Passing, CreatedDate)
+  SELECT t.MemberID, jua.CreatedBy, t.SiswaID, t.NamaSiswa, t.JadwalUjianID, t.JadwalUjianAbsensiID, t.PaketID, t.NamaPaket, n.PaketPelajaranID, pp.PelajaranID,
+    pl.Nama, pp.Seq, n.Benar, n.Salah, n.Kosong, ISNULL(n.Benar, 0) + ISNULL(n.Salah, 0) + ISNULL(n.Kosong, 0), n.Skor, n.Passing, GETUTCDATE()
+  FROM TempTryoutKuHasilPaket t
+  JOIN TELVILIO_OBSATO.dbo.JadwalUjianAbsensi jua ON jua.JadwalUjianAbsensiID = t.JadwalUjianAbsensiID
+  JOIN TELVILIO_OBSATO.dbo.JadwalUjianNilai n ON n.JadwalUjianAbsensiID = t.JadwalUjianAbsensiID
+  JOIN TELVILIO_OBSATO.dbo.PaketPelajaran pp ON pp.PaketPelajaranID = n.PaketPelajaranID
+  JOIN TELVILIO_OBSATO.dbo.Pelajaran pl ON pl.PelajaranID = pp.PelajaranID
+  WHERE t.JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR t.JadwalUjianAbsensiID = @JadwalUjianAbsensiID);
+END
+GO

@@ -10,7 +10,7 @@ namespace TELVILIO.Tests.Jobs
     // The Global storefront (g/daftarwithconfirm, member DEMO) and the Obsato one (o/daftar, member MAX) keep their registrations in different databases.
     public class DaftarTests
     {
-        static string Pin(string email) => Regex.Match((string)Pembeli.StandIn(HttpMethod.Get, "/_test/messages?channel=email&to=" + email).Single()["message"], @">(\d{6})<").Groups[1].Value;
+        public static string Pin(string email) => Regex.Match((string)Pembeli.StandIn(HttpMethod.Get, "/_test/messages?channel=email&to=" + email).Single()["message"], @">(\d{6})<").Groups[1].Value;
 
         [Fact]
         public void RegistrantConfirmsThePinAndLogsIn()

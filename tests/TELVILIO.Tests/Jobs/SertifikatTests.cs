@@ -6,7 +6,8 @@ using Xunit;
 namespace TELVILIO.Tests.Jobs
 {
     // J70 the TOEFL/EA certificate of an attempt: its number (issued once) and its PDF drawn on the background template;
-    // once finished, the TKA certificate of the try-out package scores each subject by its share of right answers
+    // once finished, the TKA certificate of the try-out package scores each subject by its share of right answers, and the UTBK
+    // certificate data of the owner lists the attempt's score per subject (TempNilaiUjianUTBK)
     public class SertifikatTests
     {
         [Fact]
@@ -16,6 +17,7 @@ namespace TELVILIO.Tests.Jobs
             int paketProgramId = Toko.Paket(nama);
             int jadwalUjianId = (int)Api.Call(HttpMethod.Post, "/api/jadwalUjian/get", new { PageIndex = 1, PageSize = 5, Keyword = "Ujian " + nama, Filters = new object[0] })["data"]["records"].Single()["jadwalUjianID"];
             var pembeli = new Pembeli();
+            Toko.Milik(pembeli, paketProgramId);
             int absenId = (int)Api.Call(HttpMethod.Post, "/api/ujian/mulai", new { JadwalUjianID = jadwalUjianId }, pembeli.Login)["data"]["jadwalUjianAbsensiID"];
 
             var sertifikat = Api.Call(HttpMethod.Get, "/api/global/sertifikat-ea/" + absenId, null, pembeli.Login)["data"];
@@ -33,6 +35,10 @@ namespace TELVILIO.Tests.Jobs
             Api.Call(HttpMethod.Post, "/api/ujian/selesai", new { JadwalUjianID = jadwalUjianId, JadwalUjianAbsensiID = absenId }, pembeli.Login);
             var mapel = Api.Call(HttpMethod.Get, "/api/global/hasil/sertifikat-tka?PaketProgramID=" + paketProgramId, null, pembeli.Login)["data"]["pelajaranWajib"].Single();
             Assert.Equal("100:ISTIMEWA", (double)mapel["skor"] + ":" + (string)mapel["kategori"]);
+
+            int siswaId = (int)Api.Call(HttpMethod.Get, "/api/siswa/username/" + pembeli.UserName)["data"]["siswaID"];
+            var utbk = Api.Call(HttpMethod.Post, "/api/global/sertifikat-utbk", new { SiswaID = siswaId })["data"];
+            Assert.Equal(new double?[] { 1, null, null, null, null }, utbk["detail"].Single()["nilaiUTBK"].Select(n => (double?)n));
         }
     }
 }

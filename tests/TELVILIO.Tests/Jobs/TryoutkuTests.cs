@@ -1,14 +1,22 @@
 using System.Linq;
 using System.Net.Http;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TELVILIO.Tests.Jobs
 {
-    // J65 my try-outs: the owned package in the list and the cached list, its detail, its try-outs (not started yet) and no results yet
+    // J65 my try-outs: the owned package in the list and the cached list, its detail, its try-outs (not started yet) and no results yet;
+    // once scored at ujian/selesai, each owner's result (TempTryoutKuHasilPaket) against the passing goal chosen for the try-out,
+    // until the attempt is reset; the same on the Obsato storefront
     public class TryoutkuTests
     {
+        static JToken Hasil(string storefront, int tryoutKuId, string login)
+        {
+            return Api.Call(HttpMethod.Get, "/api/" + storefront + "/tryoutku/hasil-paket?TryoutKuID=" + tryoutKuId, null, login)["data"]["records"];
+        }
+
         [Fact]
-        public void TheOwnedPackageShowsItsTryoutNotStartedYet()
+        public void TheOwnedPackageShowsItsTryoutAndThenTheScoredResults()
         {
             var nama = Api.Unique("Paket Tryoutku ");
             int paketId = Toko.Paket(nama);
@@ -23,7 +31,44 @@ namespace TELVILIO.Tests.Jobs
             var tryout = Api.Call(HttpMethod.Get, "/api/global/tryoutku/paket?TryoutKuID=" + id, null, pembeli.Login)["data"]["records"].Single();
             Assert.Equal(new[] { "Ujian " + nama, "0" }, new[] { (string)tryout["namaPaket"], (string)tryout["jadwalUjianAbsensiID"] });
             Assert.Empty(Api.Call(HttpMethod.Get, "/api/global/tryoutku/paket-pembahasan?TryoutKuID=" + id, null, pembeli.Login)["data"]["records"]);
-            Assert.Empty(Api.Call(HttpMethod.Get, "/api/global/tryoutku/hasil-paket?TryoutKuID=" + id, null, pembeli.Login)["data"]["records"]);
+            Assert.Empty(Hasil("global", id, pembeli.Login));
+
+            var univ = Api.Unique("Univ Hasil ");
+            Api.Call(HttpMethod.Post, "/api/passinggrade", new { NamaUniversitas = univ, Type = 1, Kota = "Bandung", StatusID = 1, DataPassingDetail = new[] { new { Fakultas = "FMIPA", Jurusan = "Matematika", PassingGrade = 0.5 } } });
+            int passingId = (int)Api.Call(HttpMethod.Post, "/api/passinggrade/get", new { PageIndex = 1, PageSize = 5, Keyword = univ })["data"]["records"].Single()["passingID"];
+            int jurusanId = (int)Api.Call(HttpMethod.Post, "/api/passinggrade/detail", new { PageIndex = 1, PageSize = 5, Filters = new[] { new { Field = "PassingID", Operator = "=", Value = passingId } } })["data"]["records"].Single()["passingDetailID"];
+            var teman = new Pembeli();
+            Toko.Milik(teman, paketId);
+            int temanId = (int)Api.Call(HttpMethod.Post, "/api/global/tryoutku", new { PageIndex = 1, PageSize = 10 }, teman.Login)["data"]["records"].Single()["tryoutKuID"];
+            int jadwalUjianId = Toko.Jadwal(nama), absenTeman = 0;
+            foreach (var (login, tryoutKuId, jawaban) in new[] { (pembeli.Login, id, 2), (teman.Login, temanId, 1) })
+            {
+                Api.Call(HttpMethod.Post, "/api/global/tryoutku/passing-multiple", new { TryoutKuID = tryoutKuId, PaketProgramDetailID = (int)tryout["paketProgramDetailID"], Smptn1 = passingId, SmptnJurusan1 = jurusanId }, login);
+                absenTeman = Toko.Kerjakan(login, jadwalUjianId, jawaban);
+            }
+            var hasil = Hasil("global", id, pembeli.Login).Single();
+            Assert.Equal(new[] { "1", "Lulus", univ, "Matematika", "1" }, new[] { (string)hasil["nilai"], (string)hasil["hasilStatus"], (string)hasil["namaUniversitas"], (string)hasil["jurusan"], (string)hasil["rankingFromPaket"] });
+            hasil = Hasil("global", temanId, teman.Login).Single();
+            Assert.Equal(new[] { "0", "Tidak Lulus", "2" }, new[] { (string)hasil["nilai"], (string)hasil["hasilStatus"], (string)hasil["rankingFromPaket"] });
+
+            Api.Call(HttpMethod.Post, "/api/global/reset-pengerjaan-by-absen/" + absenTeman);
+            Assert.Empty(Hasil("global", temanId, teman.Login));
+        }
+
+        [Fact]
+        public void TheObsatoTryoutShowsTheScoredResult()
+        {
+            int jadwalUjianId;
+            int paketId = Toko.PaketObsato(Api.Unique("Paket Obsato "), out jadwalUjianId);
+            var username = Api.Unique("ob");
+            Api.Call(HttpMethod.Post, "/api/siswa", new { UserName = username, Nama = "Siswa " + username, CabangID = 2, KelasSesiID = 2, ProgramID = 2 }, "admin#MAX");
+            Api.Login(username + "#MAX", "telvilio123");
+            int id = Toko.MilikObsato(username + "#MAX", paketId);
+            Assert.Empty(Hasil("obsato", id, username + "#MAX"));
+
+            int absenId = Toko.Kerjakan(username + "#MAX", jadwalUjianId, 2);
+            var hasil = Hasil("obsato", id, username + "#MAX").Single();
+            Assert.Equal(new[] { absenId, 1, 1 }, new[] { (int)hasil["jadwalUjianAbsensiID"], (int)hasil["nilai"], (int)hasil["pesertaFromPaket"] });
         }
     }
 }

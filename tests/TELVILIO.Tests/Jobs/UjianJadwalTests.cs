@@ -5,7 +5,7 @@ using Xunit;
 
 namespace TELVILIO.Tests.Jobs
 {
-    // J38 exam schedules, J44 attempt resets, J45 fraud flags, J48 exam result reports (attempts started by ujian/mulai)
+    // J38 exam schedules, J44 attempt resets, J45 fraud flags, J48 exam result reports with each student's answers (attempts started by ujian/mulai)
     public class UjianJadwalTests
     {
         private static int Mulai(int jadwalUjianId, string siswa)
@@ -71,13 +71,20 @@ namespace TELVILIO.Tests.Jobs
             var paket = Api.Unique("Paket Laporan ");
             int id = Bahan.JadwalUjian(paket);
             int siswaId;
-            Mulai(id, Bahan.Siswa(out siswaId));
+            var siswa = Bahan.Siswa(out siswaId);
+            int absenId = Mulai(id, siswa);
 
             var filter = new { PageIndex = 1, PageSize = 5, Filters = new[] { new { Field = "jadwalUjianID", Operator = "==", Value = id } } };
             Assert.Equal(paket, (string)Api.Call(HttpMethod.Post, "/api/report/hasil-ujian", filter)["data"]["records"].Single()["namaPaket"]);
             var nilai = Api.Call(HttpMethod.Get, "/api/report/hasil-ujian/siswa/" + id)["data"].Single();
             Assert.Equal(new[] { siswaId, 1, 1 }, new[] { (int)nilai["siswaID"], (int)nilai["jumlahSoal"], (int)nilai["details"].Single()["kosong"] });
-            Assert.Equal(paket, (string)Api.Call(HttpMethod.Get, "/api/report/hasil-ujian/detail/" + id)["data"].Single()["namaPaket"]);
+
+            int soalId = (int)Api.Call(HttpMethod.Get, "/api/ujian/" + id, null, siswa)["data"]["ujianPelajaran"][0]["dataSoal"][0]["soalID"];
+            Api.Call(HttpMethod.Post, "/api/ujian", new { JadwalUjianID = id, SoalID = soalId, Jawaban = 2, JadwalUJianAbsensiID = absenId }, siswa);
+            var detail = Api.Call(HttpMethod.Get, "/api/report/hasil-ujian/detail/" + id)["data"].Single();
+            Assert.Equal(paket, (string)detail["namaPaket"]);
+            var jawaban = detail["detailJawaban"].Single();
+            Assert.Equal(soalId + ":B", (int)jawaban["soalID"] + ":" + (string)jawaban["jawabanAbjad"]);
         }
     }
 }

@@ -5,19 +5,21 @@ using Xunit;
 
 namespace TELVILIO.Tests.Jobs
 {
-    /// <summary>An exam of four multiple-choice questions (keys 1, 2, 3, 1) for class session 1, started by a new student.</summary>
+    /// <summary>An exam of four multiple-choice questions (keys 1, 2, 3, 1), and when asked a fifth, an essay, for class session 1, started by a new student.</summary>
     public class Ujian
     {
         public int JadwalUjianID, AbsensiID, PaketID;
         public string Siswa;
         public int[] Soal;
 
-        public static Ujian Mulai(int jenis = 1)
+        public static Ujian Mulai(int jenis = 1, bool esai = false)
         {
             var nama = Api.Unique("Paket Ujian ");
             var paket = Api.Call(HttpMethod.Post, "/api/paket", new { Nama = nama, DataPaketPelajaran = new[] { new { PelajaranID = Bahan.Pelajaran(), Durasi = 60, TipeSkor = 1 } } })["data"];
             int paketPelajaranId = (int)paket["dataPaketPelajaran"][0]["paketPelajaranID"];
             Api.Call(HttpMethod.Post, "/api/soal/bulk", new[] { 1, 2, 3, 1 }.Select((kunci, i) => new { PaketPelajaranID = paketPelajaranId, Jenis = 1, TipeSkor = 1, Pertanyaan = "Soal " + i, Pilihan1 = "a", Pilihan2 = "b", Pilihan3 = "c", Jawaban = kunci }));
+            if (esai)
+                Api.Call(HttpMethod.Post, "/api/soal/bulk", new[] { new { PaketPelajaranID = paketPelajaranId, Jenis = 3, TipeSkor = 1, Pertanyaan = "Jelaskan" } });
             Api.Call(HttpMethod.Post, "/api/jadwalujian", new { CabangID = 1, KelasSesiID = 1, PaketID = (int)paket["paketID"], PengajarID = Bahan.Pengajar(), Sesi = 1, Durasi = 120, Tanggal = System.DateTime.UtcNow.AddMinutes(-5), Jenis = jenis, JenisWaktu = 1 });
             var u = new Ujian { Siswa = Bahan.Siswa(out _), PaketID = (int)paket["paketID"] };
             u.JadwalUjianID = (int)Api.Call(HttpMethod.Post, "/api/jadwalUjian/get", new { PageIndex = 1, PageSize = 5, Keyword = nama, Filters = new object[0] })["data"]["records"].Single()["jadwalUjianID"];
@@ -31,6 +33,8 @@ namespace TELVILIO.Tests.Jobs
 
         /// <summary>Saves one answer as the student does while working (POST api/ujian).</summary>
         public void Jawab(int soal, int jawaban) => Api.Call(HttpMethod.Post, "/api/ujian", new { JadwalUjianID, SoalID = Soal[soal], Jawaban = jawaban, JadwalUJianAbsensiID = AbsensiID }, Siswa);
+
+        public void JawabEsai(int soal, string jawaban) => Api.Call(HttpMethod.Post, "/api/ujian", new { JadwalUjianID, SoalID = Soal[soal], JawabanEsai = jawaban, JadwalUJianAbsensiID = AbsensiID }, Siswa);
 
         /// <summary>The answers saved in Kantong as the student reads them back, "question:answer:right" by question.</summary>
         public string[] Jawaban() => Api.Call(HttpMethod.Post, "/api/ujian/jawaban", new { JadwalUjianID, PaketID }, Siswa)["data"][0]["dataSoal"]

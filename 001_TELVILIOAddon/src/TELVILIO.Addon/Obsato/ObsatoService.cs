@@ -702,9 +702,7 @@ namespace TELVILIO.Addon.Obsato
                 }
 
                 var result = jadwalUjianNilaiManager.ResetNilai(absensi.JadwalUjianAbsensiID, deleteKantong);
-                var args = new { beli.SiswaID, JadwalUjianID = jadwalUjianID };
-                await cn.ExecuteAsync("DELETE FROM TempTryoutKuHasilPaket WHERE SiswaID=@SiswaID and JadwalUjianID=@JadwalUjianID", args);
-                await cn.ExecuteAsync("DELETE FROM TempNilaiUjianUTBK WHERE SiswaID=@SiswaID and JadwalUjianID=@JadwalUjianID", args);
+                await DeleteHasil(cn, beli.SiswaID, jadwalUjianID);
                 return result;
             }
         }
@@ -712,7 +710,24 @@ namespace TELVILIO.Addon.Obsato
         public async Task<bool> ResetPengerjaanByAbsenId(int id, int memberID)
         {
             var absensi = jadwalUjianAbsensiManager.GetById(id, memberID);
-            return absensi != null && jadwalUjianNilaiManager.ResetNilai(absensi.JadwalUjianAbsensiID, true);
+            if (absensi == null || !jadwalUjianNilaiManager.ResetNilai(absensi.JadwalUjianAbsensiID, true))
+            {
+                return false;
+            }
+
+            using (IDbConnection cn = GetOpenConnection())
+            {
+                await DeleteHasil(cn, absensi.SiswaID, absensi.JadwalUjianID);
+            }
+            return true;
+        }
+
+        // the try-out results of the student's attempts of the schedule (filled by the score generation)
+        private static async Task DeleteHasil(IDbConnection cn, int? siswaID, long jadwalUjianID)
+        {
+            var args = new { SiswaID = siswaID, JadwalUjianID = jadwalUjianID };
+            await cn.ExecuteAsync("DELETE FROM TempTryoutKuHasilPaket WHERE SiswaID=@SiswaID and JadwalUjianID=@JadwalUjianID", args);
+            await cn.ExecuteAsync("DELETE FROM TempNilaiUjianUTBK WHERE SiswaID=@SiswaID and JadwalUjianID=@JadwalUjianID", args);
         }
 
         // result of the interest/aptitude test of one attempt (JadwalUjianAbsensiID): the TOEFL and IQ parts as scores,
