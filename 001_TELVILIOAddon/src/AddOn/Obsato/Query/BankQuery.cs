@@ -38,18 +38,12 @@ namespace TELVILIO.Addon.Obsato
 
 
 
+        // the same lists on the Global add-on, whose PaketProgramBeli holds the MemberID (and MetodeBayar) that its managers filter on
         public static string PembelianPaketGlobal
         {
             get
             {
-                return "select * from ( " +
-                    "select b.MetodeBayar,b.MemberID,b.PaketProgramBeliID,b.PaketProgramID, " +
-                    "c.Nama NamaPaket, s.Nama NamaSiswa, b.StatusID,b.CreatedBy,b.CreatedDate,b.Harga,b.hargaAwal, " +
-                    "b.PromoID,b.PromoKode,0 as Persentase,0 as Nominal,b.Potongan,s.Email,s.Telepon " +
-                    "from PaketProgramBeli b (nolock) " +
-                    "inner join PaketProgram c (nolock) on b.PaketProgramID = c.PaketProgramID " +
-                    "inner join " + dbName + ".dbo.Siswa s (nolock) on b.SiswaID = s.SiswaID " +
-                ") qry ";
+                return PembelianPaket.Replace("select b.MetodeBayar,", "select b.MetodeBayar,b.MemberID,");
             }
         }
 
@@ -57,14 +51,7 @@ namespace TELVILIO.Addon.Obsato
         {
             get
             {
-                return "select count(*) from ( " +
-                    "select b.MetodeBayar,b.MemberID,b.PaketProgramBeliID, " +
-                    "c.Nama NamaPaket, s.Nama NamaSiswa, b.StatusID,b.CreatedBy,b.CreatedDate,b.Harga, " +
-                    "b.PromoID,b.PromoKode,0 as Persentase,0 as Nominal,b.Potongan,s.Email,s.Telepon " +
-                    "from PaketProgramBeli b (nolock) " +
-                    "inner join PaketProgram c (nolock) on b.PaketProgramID = c.PaketProgramID " +
-                    "inner join " + dbName + ".dbo.Siswa s (nolock) on b.SiswaID = s.SiswaID " +
-                ") qry ";
+                return PembelianPaketCount.Replace("select b.PaketProgramBeliID,", "select b.MetodeBayar,b.MemberID,b.PaketProgramBeliID,");
             }
         }
 
