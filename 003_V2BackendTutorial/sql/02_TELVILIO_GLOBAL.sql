@@ -221,7 +221,8 @@ CREATE TABLE TempTryoutKuHasilPaket (
   PaketProgramID int NULL, PaketProgramDetailID int NULL, PaketID int NULL, JadwalUjianID int NOT NULL, JadwalUjianAbsensiID int NULL,
   SiswaID int NOT NULL, NamaSiswa nvarchar(255) NULL, NamaPaket nvarchar(255) NULL, JenisWaktu int NULL, Durasi float NULL,
   Tanggal datetime NULL, TanggalSelesai datetime NULL, Nilai float NULL, NilaiPassing float NULL, HasilStatus nvarchar(50) NULL,
-  NamaUniversitas nvarchar(255) NULL, Jurusan nvarchar(255) NULL, MemberID int NULL, CreatedDate datetime NULL
+  NamaUniversitas nvarchar(255) NULL, Jurusan nvarchar(255) NULL, NilaiPassing2 float NULL,
+  NamaUniversitas2 nvarchar(255) NULL, Jurusan2 nvarchar(255) NULL, MemberID int NULL, CreatedDate datetime NULL
 )
 GO
 CREATE TABLE TempNilaiUjianUTBK (
@@ -370,7 +371,7 @@ GROUP BY pb.MemberID
 GO
 -- average score per try-out schedule and session (ViewNilaiRataRata)
 CREATE VIEW ViewNilaiRataRata AS
-SELECT t.JadwalUjianID, ju.Sesi, CAST(AVG(t.Nilai) AS int) AS Rate
+SELECT t.JadwalUjianID, ju.Sesi, CAST(FLOOR(AVG(t.Nilai)) AS int) AS Rate
 FROM TempTryoutKuHasilPaket t
 JOIN TELVILIO_OBSATO.dbo.JadwalUjian ju ON ju.JadwalUjianID = t.JadwalUjianID
 GROUP BY t.JadwalUjianID, ju.Sesi
@@ -413,8 +414,9 @@ ORDER BY v.Total DESC
 GO
 -- Results of the try-outs the students own (TryoutKu), from the scores of their attempts; run by the main
 -- database's SpGenerateNilaiV2 for the attempt or the schedule it scores, replacing the earlier rows of those attempts.
--- One row per attempt (TempTryoutKuHasilPaket: score against the passing goal chosen for the try-out, TryoutKuPassing)
--- and one row per attempt and subject (TempNilaiUjianUTBK).
+-- One row per attempt (TempTryoutKuHasilPaket: score against the first and second passing goal chosen for the try-out,
+-- TryoutKuPassing), one row per attempt and subject (TempNilaiUjianUTBK) and one row per attempt and chosen goal in the
+-- main database (JadwalUjianPassing), ranked among the attempts of the schedule that chose the same goal.
 CREATE PROCEDURE SpGenerateHasilTryout @JadwalUjianID int, @JadwalUjianAbsensiID int = NULL
 AS
 BEGIN
@@ -423,11 +425,12 @@ BEGIN
   DELETE FROM TempNilaiUjianUTBK WHERE JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR JadwalUjianAbsensiID = @JadwalUjianAbsensiID);
 
   INSERT INTO TempTryoutKuHasilPaket (TryoutKuID, TryoutKuPassingID, PaketProgramBeliID, PaketProgramID, PaketProgramDetailID, PaketID, JadwalUjianID, JadwalUjianAbsensiID,
-    SiswaID, NamaSiswa, NamaPaket, JenisWaktu, Durasi, Tanggal, TanggalSelesai, Nilai, NilaiPassing, HasilStatus, NamaUniversitas, Jurusan, MemberID, CreatedDate)
+    SiswaID, NamaSiswa, NamaPaket, JenisWaktu, Durasi, Tanggal, TanggalSelesai, Nilai, NilaiPassing, HasilStatus, NamaUniversitas, Jurusan,
+    NilaiPassing2, NamaUniversitas2, Jurusan2, MemberID, CreatedDate)
   SELECT tk.TryoutKuID, tkp.TryoutKuPassingID, tk.PaketProgramBeliID, tk.PaketProgramID, d.PaketProgramDetailID, ju.PaketID, ju.JadwalUjianID, jua.JadwalUjianAbsensiID,
     jua.SiswaID, s.Nama, p.Nama, ju.JenisWaktu, ju.Durasi, ju.Tanggal, ju.TanggalSelesai, n.Nilai, pd.PassingGrade,
     CASE WHEN pd.PassingDetailID IS NULL THEN NULL WHEN n.Nilai >= pd.PassingGrade THEN 'Lulus' ELSE 'Tidak Lulus' END,
-    ps.NamaUniversitas, pd.Jurusan, jua.MemberID, GETUTCDATE()
+    ps.NamaUniversitas, pd.Jurusan, pd2.PassingGrade, ps2.NamaUniversitas, pd2.Jurusan, jua.MemberID, GETUTCDATE()
   FROM TELVILIO_OBSATO.dbo.JadwalUjianAbsensi jua
   JOIN (SELECT JadwalUjianAbsensiID, SUM(Skor) AS Nilai FROM TELVILIO_OBSATO.dbo.JadwalUjianNilai GROUP BY JadwalUjianAbsensiID) n ON n.JadwalUjianAbsensiID = jua.JadwalUjianAbsensiID
   JOIN TELVILIO_OBSATO.dbo.JadwalUjian ju ON ju.JadwalUjianID = jua.JadwalUjianID
@@ -439,6 +442,10 @@ BEGIN
     WHERE x.TryoutKuID = tk.TryoutKuID AND x.PaketProgramDetailID = d.PaketProgramDetailID)
   LEFT JOIN TELVILIO_OBSATO.dbo.PassingDetail pd ON pd.PassingDetailID = tkp.PassingDetailID
   LEFT JOIN TELVILIO_OBSATO.dbo.Passing ps ON ps.PassingID = pd.PassingID
+  LEFT JOIN TryoutKuPassing tkp2 ON tkp2.TryoutKuPassingID = (SELECT MIN(x.TryoutKuPassingID) FROM TryoutKuPassing x
+    WHERE x.TryoutKuID = tk.TryoutKuID AND x.PaketProgramDetailID = d.PaketProgramDetailID AND x.TryoutKuPassingID > tkp.TryoutKuPassingID)
+  LEFT JOIN TELVILIO_OBSATO.dbo.PassingDetail pd2 ON pd2.PassingDetailID = tkp2.PassingDetailID
+  LEFT JOIN TELVILIO_OBSATO.dbo.Passing ps2 ON ps2.PassingID = pd2.PassingID
   WHERE jua.JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR jua.JadwalUjianAbsensiID = @JadwalUjianAbsensiID);
 
   INSERT INTO TempNilaiUjianUTBK (MemberID, UserID, SiswaID, NamaSiswa, JadwalUjianID, JadwalUjianAbsensiID, PaketID, NamaPaket, PaketPelajaranID, PelajaranID,
@@ -451,5 +458,19 @@ BEGIN
   JOIN TELVILIO_OBSATO.dbo.PaketPelajaran pp ON pp.PaketPelajaranID = n.PaketPelajaranID
   JOIN TELVILIO_OBSATO.dbo.Pelajaran pl ON pl.PelajaranID = pp.PelajaranID
   WHERE t.JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR t.JadwalUjianAbsensiID = @JadwalUjianAbsensiID);
+
+  DELETE FROM TELVILIO_OBSATO.dbo.JadwalUjianPassing WHERE JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR JadwalUjianAbsensiID = @JadwalUjianAbsensiID);
+  INSERT INTO TELVILIO_OBSATO.dbo.JadwalUjianPassing (MemberId, JadwalUjianID, SiswaID, JadwalUjianAbsensiID, PassingID, PassingDetailID, Nilai, NilaiPassing, CreatedDate)
+  SELECT t.MemberID, t.JadwalUjianID, t.SiswaID, t.JadwalUjianAbsensiID, x.PassingID, x.PassingDetailID, t.Nilai, pd.PassingGrade, GETUTCDATE()
+  FROM TempTryoutKuHasilPaket t
+  JOIN TryoutKuPassing x ON x.TryoutKuID = t.TryoutKuID AND x.PaketProgramDetailID = t.PaketProgramDetailID
+  JOIN TELVILIO_OBSATO.dbo.PassingDetail pd ON pd.PassingDetailID = x.PassingDetailID
+  WHERE t.JadwalUjianID = @JadwalUjianID AND (@JadwalUjianAbsensiID IS NULL OR t.JadwalUjianAbsensiID = @JadwalUjianAbsensiID);
+  UPDATE TELVILIO_OBSATO.dbo.JadwalUjianPassing
+  SET Ranking = 1 + (SELECT COUNT(1) FROM TELVILIO_OBSATO.dbo.JadwalUjianPassing b WHERE b.JadwalUjianID = JadwalUjianPassing.JadwalUjianID
+        AND b.PassingID = JadwalUjianPassing.PassingID AND b.PassingDetailID = JadwalUjianPassing.PassingDetailID AND b.Nilai > JadwalUjianPassing.Nilai),
+    Total = (SELECT COUNT(1) FROM TELVILIO_OBSATO.dbo.JadwalUjianPassing b WHERE b.JadwalUjianID = JadwalUjianPassing.JadwalUjianID
+        AND b.PassingID = JadwalUjianPassing.PassingID AND b.PassingDetailID = JadwalUjianPassing.PassingDetailID)
+  WHERE JadwalUjianID = @JadwalUjianID;
 END
 GO

@@ -191,7 +191,7 @@ SELECT 2 AS MemberID,
 FROM PaketProgramBeli pb
 GO
 CREATE VIEW ViewNilaiRataRata AS
-SELECT t.JadwalUjianID, ju.Sesi, CAST(AVG(t.Nilai) AS int) AS Rate
+SELECT t.JadwalUjianID, ju.Sesi, CAST(FLOOR(AVG(t.Nilai)) AS int) AS Rate
 FROM TempTryoutKuHasilPaket t
 JOIN TELVILIO_OBSATO.dbo.JadwalUjian ju ON ju.JadwalUjianID = t.JadwalUjianID
 GROUP BY t.JadwalUjianID, ju.Sesi

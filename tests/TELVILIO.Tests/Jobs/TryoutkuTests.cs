@@ -6,13 +6,21 @@ using Xunit;
 namespace TELVILIO.Tests.Jobs
 {
     // J65 my try-outs: the owned package in the list and the cached list, its detail, its try-outs (not started yet) and no results yet;
-    // once scored at ujian/selesai, each owner's result (TempTryoutKuHasilPaket) against the passing goal chosen for the try-out,
-    // until the attempt is reset; the same on the Obsato storefront
+    // once scored at ujian/selesai, each owner's result (TempTryoutKuHasilPaket) against the passing goals chosen for the try-out,
+    // with the rank among those who chose the same goal (JadwalUjianPassing), until the attempt is reset; the same on the Obsato storefront
     public class TryoutkuTests
     {
         static JToken Hasil(string storefront, int tryoutKuId, string login)
         {
             return Api.Call(HttpMethod.Get, "/api/" + storefront + "/tryoutku/hasil-paket?TryoutKuID=" + tryoutKuId, null, login)["data"]["records"];
+        }
+
+        static int Passing(string univ, string jurusan, double passingGrade, out int jurusanId)
+        {
+            Api.Call(HttpMethod.Post, "/api/passinggrade", new { NamaUniversitas = univ, Type = 1, Kota = "Bandung", StatusID = 1, DataPassingDetail = new[] { new { Fakultas = "FMIPA", Jurusan = jurusan, PassingGrade = passingGrade } } });
+            int passingId = (int)Api.Call(HttpMethod.Post, "/api/passinggrade/get", new { PageIndex = 1, PageSize = 5, Keyword = univ })["data"]["records"].Single()["passingID"];
+            jurusanId = (int)Api.Call(HttpMethod.Post, "/api/passinggrade/detail", new { PageIndex = 1, PageSize = 5, Filters = new[] { new { Field = "PassingID", Operator = "=", Value = passingId } } })["data"]["records"].Single()["passingDetailID"];
+            return passingId;
         }
 
         [Fact]
@@ -34,22 +42,25 @@ namespace TELVILIO.Tests.Jobs
             Assert.Empty(Hasil("global", id, pembeli.Login));
 
             var univ = Api.Unique("Univ Hasil ");
-            Api.Call(HttpMethod.Post, "/api/passinggrade", new { NamaUniversitas = univ, Type = 1, Kota = "Bandung", StatusID = 1, DataPassingDetail = new[] { new { Fakultas = "FMIPA", Jurusan = "Matematika", PassingGrade = 0.5 } } });
-            int passingId = (int)Api.Call(HttpMethod.Post, "/api/passinggrade/get", new { PageIndex = 1, PageSize = 5, Keyword = univ })["data"]["records"].Single()["passingID"];
-            int jurusanId = (int)Api.Call(HttpMethod.Post, "/api/passinggrade/detail", new { PageIndex = 1, PageSize = 5, Filters = new[] { new { Field = "PassingID", Operator = "=", Value = passingId } } })["data"]["records"].Single()["passingDetailID"];
+            int jurusanId, jurusanId2;
+            int passingId = Passing(univ, "Matematika", 0.5, out jurusanId), passingId2 = Passing(univ + " 2", "Fisika", 2, out jurusanId2);
             var teman = new Pembeli();
             Toko.Milik(teman, paketId);
             int temanId = (int)Api.Call(HttpMethod.Post, "/api/global/tryoutku", new { PageIndex = 1, PageSize = 10 }, teman.Login)["data"]["records"].Single()["tryoutKuID"];
             int jadwalUjianId = Toko.Jadwal(nama), absenTeman = 0;
-            foreach (var (login, tryoutKuId, jawaban) in new[] { (pembeli.Login, id, 2), (teman.Login, temanId, 1) })
+            Api.Call(HttpMethod.Post, "/api/global/tryoutku/passing", new { TryoutKuID = id, PaketProgramDetailID = (int)tryout["paketProgramDetailID"], PassingSelections = new[] { new { PassingID = passingId, PassingDetailID = jurusanId }, new { PassingID = passingId2, PassingDetailID = jurusanId2 } } }, pembeli.Login);
+            Api.Call(HttpMethod.Post, "/api/global/tryoutku/passing-multiple", new { TryoutKuID = temanId, PaketProgramDetailID = (int)tryout["paketProgramDetailID"], Smptn1 = passingId, SmptnJurusan1 = jurusanId }, teman.Login);
+            foreach (var (login, jawaban) in new[] { (pembeli.Login, 2), (teman.Login, 1) })
             {
-                Api.Call(HttpMethod.Post, "/api/global/tryoutku/passing-multiple", new { TryoutKuID = tryoutKuId, PaketProgramDetailID = (int)tryout["paketProgramDetailID"], Smptn1 = passingId, SmptnJurusan1 = jurusanId }, login);
                 absenTeman = Toko.Kerjakan(login, jadwalUjianId, jawaban);
             }
             var hasil = Hasil("global", id, pembeli.Login).Single();
-            Assert.Equal(new[] { "1", "Lulus", univ, "Matematika", "1" }, new[] { (string)hasil["nilai"], (string)hasil["hasilStatus"], (string)hasil["namaUniversitas"], (string)hasil["jurusan"], (string)hasil["rankingFromPaket"] });
+            Assert.Equal(new[] { "1", "Lulus", univ, "Matematika", "1", univ + " 2", "Fisika", "2" }, new[] { (string)hasil["nilai"], (string)hasil["hasilStatus"], (string)hasil["namaUniversitas"], (string)hasil["jurusan"], (string)hasil["rankingFromPaket"], (string)hasil["namaUniversitas2"], (string)hasil["jurusan2"], (string)hasil["nilaiPassing2"] });
+            // per chosen goal: score, passing grade, university, major, rank and how many chose it
+            Assert.Equal(new[] { "1:0.5:" + univ + ":Matematika:1:2", "1:2:" + univ + " 2:Fisika:1:1" },
+                hasil["detailPassing"].Select(p => string.Join(":", new[] { "nilai", "nilaiPassing", "namaUniversitas", "jurusan", "ranking", "total" }.Select(k => (string)p[k]))).OrderBy(p => p));
             hasil = Hasil("global", temanId, teman.Login).Single();
-            Assert.Equal(new[] { "0", "Tidak Lulus", "2" }, new[] { (string)hasil["nilai"], (string)hasil["hasilStatus"], (string)hasil["rankingFromPaket"] });
+            Assert.Equal(new[] { "0", "Tidak Lulus", "2", "2:2" }, new[] { (string)hasil["nilai"], (string)hasil["hasilStatus"], (string)hasil["rankingFromPaket"], (string)hasil["detailPassing"].Single()["ranking"] + ":" + (string)hasil["detailPassing"].Single()["total"] });
 
             Api.Call(HttpMethod.Post, "/api/global/reset-pengerjaan-by-absen/" + absenTeman);
             Assert.Empty(Hasil("global", temanId, teman.Login));
