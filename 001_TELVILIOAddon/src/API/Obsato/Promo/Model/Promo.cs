@@ -40,8 +40,8 @@ namespace TELVILIO.Addon.Obsato.Model
     public class PromoView : Promo
     {
         public int HargaAkhir { get; set; }
-        public string JenisName { get { return ((ObsatoJenisPromoEnum)Jenis).ToString(); } }
-        public string StatusName { get { return ((ObsatoStatusPaketEnum)StatusID).ToString(); } }
+        public string JenisName { get { return Jenis.HasValue ? ((ObsatoJenisPromoEnum)Jenis.Value).ToString() : null; } }
+        public string StatusName { get { return StatusID.HasValue ? ((ObsatoStatusPaketEnum)StatusID.Value).ToString() : null; } }
         public List<PromoDetailView> PromoDetails { get; set; }
     }
 
