@@ -24,8 +24,8 @@ namespace TELVILIO.Addon.Obsato.Model
     public class TryoutKuView : TryoutKu
     {
         public string JenisName { get { return ((ObsatoJenisPaketProgramEnum)Jenis).ToString(); } }
-        public string TipeName { get { return ((ObsatoTipePaketProgramEnum)Tipe).ToString(); } }
-        public string StatusName { get { return ((ObsatoDataStatusEnum)StatusID).ToString(); } }
+        public string TipeName { get { return Tipe.HasValue ? ((ObsatoTipePaketProgramEnum)Tipe.Value).ToString() : null; } }
+        public string StatusName { get { return StatusID.HasValue ? ((ObsatoDataStatusEnum)StatusID.Value).ToString() : null; } }
     }
 
     public class TryoutKuPassing : BaseDTO
