@@ -98,7 +98,7 @@ namespace TELVILIO.Addon.Global
 
             using (SqlConnection cn = new SqlConnection(GlobalConnectionString))
             {
-                var tryoutku = cn.QueryFirstOrDefault<TryoutKuDTO>("select * from tryoutKu where tryoutKuID=@id", new { id = tryoutKuID });
+                var tryoutku = cn.QueryFirstOrDefault<TryoutKuDTO>("select * from tryoutKu where tryoutKuID=@id and MemberID=@MemberID and SiswaID=@SiswaID", new { id = tryoutKuID, MemberID = currentUser.MemberID, SiswaID = currentUser.SiswaID });
                 if (tryoutku != null)
                 {
                     var paketProgram = await cn.GetAsync<PaketProgram>(tryoutku.PaketProgramID);
