@@ -41,7 +41,7 @@ namespace TELVILIO.Addon.Pelravik.Model
 
     public class PaketProgramBeli
     {
-        [key]
+        [Key]
         public int PaketProgramBeliID { get; set; }
         public int PaketProgramID { get; set; }
         public int Harga { get; set; }
@@ -58,7 +58,7 @@ namespace TELVILIO.Addon.Pelravik.Model
 
     public class PaketProgramBeliBukti : BaseDTO
     {
-        [key]
+        [Key]
         public int PaketProgramBeliBuktiID { get; set; }
         public int PaketProgramBeliID { get; set; }
         public string AtasNama { get; set; }
