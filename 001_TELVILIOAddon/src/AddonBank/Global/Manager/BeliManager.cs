@@ -321,7 +321,7 @@ namespace TELVILIO.Addon.Global.Manager
 
             using (IDbConnection connection = GetOpenConnection())
             {
-                PaketProgramBeli beli = connection.QueryFirstOrDefault<PaketProgramBeli>("SELECT * FROM PaketProgramBeli WHERE PaketProgramBeliID=@id", new { id });
+                PaketProgramBeli beli = connection.QueryFirstOrDefault<PaketProgramBeli>("SELECT * FROM PaketProgramBeli WHERE PaketProgramBeliID=@id AND MemberID=@MemberID", new { id, MemberID = currentUser.MemberID });
                 if (beli == null)
                 {
                     resp.StatusCode = 1101;
