@@ -76,6 +76,7 @@ namespace TELVILIO.Addon.Global
                         {
                             details.Add(new RankingDetailDTO
                             {
+                                PelajaranID = paketPelajaran.PelajaranID,
                                 PaketPelajaranID = paketPelajaran.PelajaranID,
                                 NamaPelajaran = paketPelajaran.NamaPelajaran,
                                 Benar = 0,
@@ -100,6 +101,7 @@ namespace TELVILIO.Addon.Global
                     .ToList();
 
                 var average = resultRankOnly
+                   .OrderBy(s => s.Sesi)
                    .Select(s => (double?)s.Nilai)
                    .Concat(Enumerable.Repeat<double?>(null, 5)).Take(5)
                    .ToList();
