@@ -880,7 +880,7 @@ namespace TELVILIO.Addon.Global.Manager
             {
                 var where = "where p.MemberID=@MemberID and p.StatusID=@statusID ";
                 var pendaftar = connection.QueryFirstOrDefault<Pendaftar>($"select * from pendaftar  (nolock) where  MemberID={currentUser.MemberID} and Email=@Email and StatusID=2", new { Email = currentUser.UserName });
-                if (!pendaftar.Tipe.HasValue || pendaftar.Tipe == 1)
+                if (pendaftar?.Tipe == null || pendaftar.Tipe == 1)
                 {
                     where += "and ( p.Tipe=1 or p.Tipe=3 ) ";
                 }
@@ -934,6 +934,11 @@ namespace TELVILIO.Addon.Global.Manager
                 if (data != null)
                 {
                     data.DataBundling = connection.Query<PaketProgramBundlingView>("select * from PaketProgramBundling (nolock) Where PaketProgramID=@id", new { id = id }).ToList();
+                }
+
+                if (data == null)
+                {
+                    return data;
                 }
 
                 var query = "SELECT pb.*,p.nama FROM PaketProgramBeli (nolock) pb left join PaketProgram (nolock) p on pb.paketProgramID=p.paketProgramID where pb.CreatedBy=@UserID and pb.PaketProgramID=@id";
@@ -1149,7 +1154,7 @@ namespace TELVILIO.Addon.Global.Manager
 
 
 
-                if (value.IncSummaryPaket)
+                if (value.IncSummaryPaket && data != null)
                 {
                     var now = DateTime.UtcNow;
                     var query = @"
