@@ -26,7 +26,7 @@ namespace TELVILIO.Addon.Demo.Model
 
         public string TipeName { get { return ((DemoTipePaketProgramEnum)this.Tipe).ToString(); } }
 
-        public string StatusName { get { return ((DemoStatusPaketEnum)this.StatusID.Value).ToString(); } }
+        public string StatusName { get { return this.StatusID.HasValue ? ((DemoStatusPaketEnum)this.StatusID.Value).ToString() : null; } }
 
         public string NamaStatus { get; set; }
         public string NamaJenis { get; set; }
