@@ -201,7 +201,7 @@ namespace TELVILIO.Addon.Global.Manager
 
                 MandiriQrisResponse MandiriQrisResponse;
                 //request
-                var orderId = "230218123798000";
+                var orderId = paketProgramBeli.PaketProgramBeliID.ToString("000000000000000");
                 var webService = new ClientService();
                 var MandiriQrisGenerate = new MandiriQrisRequest();
                 MandiriQrisGenerate.PaketProgramBeliID = paketProgramBeli.PaketProgramBeliID;
