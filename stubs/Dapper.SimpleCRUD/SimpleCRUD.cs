@@ -102,16 +102,16 @@ namespace Dapper
         }
 
         /// <summary>Inserts the entity; returns the new identity (also set on the entity's key) or, for a key that is not an identity, its int value.</summary>
-        public static async Task<int?> InsertAsync<TEntity>(this IDbConnection connection, TEntity entityToInsert)
+        public static async Task<int?> InsertAsync<TEntity>(this IDbConnection connection, TEntity entityToInsert, IDbTransaction transaction = null)
         {
             var e = Map(typeof(TEntity));
             string sql = $"INSERT INTO {e.Table} ({Columns(e.Inserted, "[", "]")}) VALUES ({Columns(e.Inserted, "@", "")})";
             if (!e.Identity)
             {
-                await connection.ExecuteAsync(sql, entityToInsert);
+                await connection.ExecuteAsync(sql, entityToInsert, transaction);
                 return e.Key?.GetValue(entityToInsert) as int?;
             }
-            long? id = await connection.ExecuteScalarAsync<long?>(sql + "; SELECT CAST(SCOPE_IDENTITY() AS BIGINT) AS [id]", entityToInsert);
+            long? id = await connection.ExecuteScalarAsync<long?>(sql + "; SELECT CAST(SCOPE_IDENTITY() AS BIGINT) AS [id]", entityToInsert, transaction);
             if (id.HasValue)
             {
                 var type = Nullable.GetUnderlyingType(e.Key.PropertyType) ?? e.Key.PropertyType;

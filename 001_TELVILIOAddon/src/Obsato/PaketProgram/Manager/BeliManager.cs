@@ -69,6 +69,7 @@ namespace TELVILIO.Addon.Obsato.Manager
                     }
                     foreach (SiswaDTO item in dataSiswa)
                     {
+                        IDbTransaction transaction = cn.BeginTransaction();
                         try
                         {
                             PaketProgramBeli paketProgramBeli = new PaketProgramBeli()
@@ -84,7 +85,7 @@ namespace TELVILIO.Addon.Obsato.Manager
                                 CreatedBy = currentUser.UserID,
                                 CreatedDate = currentTime,
                             };
-                            await Dapper.SimpleCRUD.InsertAsync(cn, paketProgramBeli);
+                            await Dapper.SimpleCRUD.InsertAsync(cn, paketProgramBeli, transaction);
                             TryoutKu q = new TryoutKu()
                             {
                                 PaketProgramID = request.PaketProgramID,
@@ -96,12 +97,14 @@ namespace TELVILIO.Addon.Obsato.Manager
                                 CreatedBy = currentUser.UserID,
                                 CreatedDate = currentTime,
                             };
-                            await Dapper.SimpleCRUD.InsertAsync(cn, q);
+                            await Dapper.SimpleCRUD.InsertAsync(cn, q, transaction);
+                            transaction.Commit();
 
                             successInsert += 1;
                         }
                         catch (Exception)
                         {
+                            transaction.Rollback();
                         }
                     }
                 }
