@@ -112,6 +112,14 @@ namespace TELVILIO.Addon.Global
                 {
                     await CheckEmail(value, currentUser);
                 }
+                else if (isBundle)
+                {
+                    var missing = value.Emails.FirstOrDefault(e => siswaManager.GetByUsername(e.Email, currentUser.MemberID) == null);
+                    if (missing != null)
+                    {
+                        throw new ApiException("Email " + missing.Email + "  tidak ditemukan");
+                    }
+                }
 
                 //Get Harga Awal
                 int hargaAwal = 0;
