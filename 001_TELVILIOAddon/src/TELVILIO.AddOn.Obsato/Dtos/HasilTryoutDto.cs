@@ -27,8 +27,8 @@ namespace TELVILIO.Addon.Obsato.Dtos
             }
         }
 
-        public string FirstType { get { var detail = Details[0]; return detail?.NamaPelajaran.ToUpper(); } }
-        public string SecondType { get { var detail = Details[1]; return detail?.NamaPelajaran.ToUpper(); } }
+        public string FirstType { get { var detail = Details.ElementAtOrDefault(0); return detail?.NamaPelajaran.ToUpper(); } }
+        public string SecondType { get { var detail = Details.ElementAtOrDefault(1); return detail?.NamaPelajaran.ToUpper(); } }
         public DateTime TanggalUjian { get; set; }
         public string TanggalUjianString { get
             {
