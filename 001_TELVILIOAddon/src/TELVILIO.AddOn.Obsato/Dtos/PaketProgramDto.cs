@@ -18,7 +18,7 @@ namespace TELVILIO.Addon.Obsato.Dtos
         public string Keterangan { get; set; }
         public string UrlImage { get; set; }
         public int? StatusID { get; set; }
-        public string StatusName { get => ((ObsatoStatusPaketEnum)StatusID).ToString(); }
+        public string StatusName { get => ((ObsatoStatusPaketEnum?)StatusID)?.ToString(); }
 
     }
 }
