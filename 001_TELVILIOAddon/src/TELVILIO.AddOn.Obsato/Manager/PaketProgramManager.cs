@@ -110,7 +110,7 @@ namespace TELVILIO.Addon.Obsato.Manager
 
 
                 var filterCount = data.Count();
-                data = data.OrderByDescending(x => x.CreatedDate).Take(value.PageSize).ToList();
+                data = data.OrderByDescending(x => x.CreatedDate).Skip(value.Skip).Take(value.PageSize).ToList();
 
                 var count = GetCachePaketPrograms(currentUser.MemberID).Take(value.PageSize).Count();
                 // RESPONSE
