@@ -203,6 +203,7 @@ namespace TELVILIO.Addon.Global.Manager
             using (IDbConnection connection = GetOpenConnection())
             {
                 var data = Dapper.SimpleCRUD.Get<Promo>(connection, promo.PromoID);
+                var oldKode = data.Kode;
                 data.Kode = promo.Kode;
                 data.Referensi = promo.Referensi;
                 data.Jenis = promo.Jenis;
@@ -217,7 +218,7 @@ namespace TELVILIO.Addon.Global.Manager
                 int updatedRowsReg = await connection.UpdateAsync(data);
                 ret = updatedRowsReg;
                 var existingDetail = Dapper.SimpleCRUD.GetList<PromoDetail>(connection, "where PromoID=@PromoID", new { PromoID = promo.PromoID }).ToList();
-                var delRow = existingDetail.Where(x => !value.PromoDetails.Select(y=>y.PromoDetailID).ToList().Contains(x.PromoDetailID)).ToList();
+                var delRow = existingDetail.Where(x => value.PromoDetails != null && !value.PromoDetails.Select(y=>y.PromoDetailID).ToList().Contains(x.PromoDetailID)).ToList();
                 if (value.PromoDetails!=null)
                 {
                     foreach (var item in value.PromoDetails)
@@ -250,6 +251,7 @@ namespace TELVILIO.Addon.Global.Manager
                         await connection.DeleteAsync(delItem);
                     }
                 }
+                RemoveCachePromo(oldKode,data.MemberID);
                 RemoveCachePromo(data.Kode,data.MemberID);
             }
             return ret;
