@@ -42,7 +42,7 @@ namespace TELVILIO.Addon.Global.Dtos
 
     public class PembelianPaketDto : PaketProgramBeliBuktiDTO
     {
-        public int PaketProgramID { get; }
+        public int PaketProgramID { get; set; }
 
         public string Email { get; set; }
 
