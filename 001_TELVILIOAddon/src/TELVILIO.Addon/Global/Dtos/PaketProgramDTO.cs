@@ -26,6 +26,6 @@ namespace TELVILIO.Addon.Global.Dtos
 
         public int? StatusID { get; set; }
 
-        public string StatusName => ((GlobalStatusPaketEnum) this.StatusID).ToString();
+        public string StatusName => ((GlobalStatusPaketEnum?) this.StatusID)?.ToString();
     }
 }
