@@ -34,15 +34,15 @@ namespace TELVILIO.Addon.Global.Dtos
                 {
                     return "KURANG";
                 }
-                else if (Skor >= 26 && Skor <= 50)
+                else if (Skor > 25 && Skor <= 50)
                 {
                     return "MEMADAI";
                 }
-                else if (Skor >= 51 && Skor <= 75)
+                else if (Skor > 50 && Skor <= 75)
                 {
                     return "BAIK";
                 }
-                else if (Skor >= 76 && Skor <= 100)
+                else if (Skor > 75 && Skor <= 100)
                 {
                     return "ISTIMEWA";
                 }
