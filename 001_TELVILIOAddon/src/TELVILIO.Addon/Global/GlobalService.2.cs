@@ -53,7 +53,8 @@ namespace TELVILIO.Addon.Global
                 sql = sql + " inner join " + dbName + ".dbo.JadwalStreaming (nolock) js on pps.JadwalStreamingID=js.JadwalStreamingID ";
                 sql = sql + " " + query + " ORDER BY row_number() OVER (ORDER BY [Seq] Asc)  OFFSET @Skip ROWS FETCH NEXT @PageSize ROWS ONLY ";
 
-                paketProgramStreamingViews = conn.Query<PaketProgramStreamingView>(sql, new { PaketProgramID = tryoutKu.PaketProgramID, Skip = value.Skip, PageSize = value.PageSize, keyword = key }).ToList();
+                if (tryoutKu != null)
+                    paketProgramStreamingViews = conn.Query<PaketProgramStreamingView>(sql, new { PaketProgramID = tryoutKu.PaketProgramID, Skip = value.Skip, PageSize = value.PageSize, keyword = key }).ToList();
 
                 if (paketProgramStreamingViews.Any())
                 {
@@ -402,7 +403,7 @@ namespace TELVILIO.Addon.Global
                     memberID = currentUser.MemberID
                 };
                 data = conn.Query<TryoutKuPembelianDTO>(sql, parameters).FirstOrDefault();
-                var buktis = conn.Query<PaketProgramBeliBuktiDTO>("select * from PaketProgramBeliBukti where PaketProgramBeliID=@id", new { id = data.PaketProgramBeliID }).ToList();
+                var buktis = data == null ? null : conn.Query<PaketProgramBeliBuktiDTO>("select * from PaketProgramBeliBukti where PaketProgramBeliID=@id", new { id = data.PaketProgramBeliID }).ToList();
 
                 if (buktis != null)
                 {
