@@ -35,6 +35,13 @@ namespace TELVILIO.Addon.Global
                 value = connectionGlobal.Query<TryoutKuPembelianDTO>(
                     sqlgetpaket, new { PaketProgramBeliID = PaketProgramBeliID, SiswaID = currentUser.SiswaID, MemberID = currentUser.MemberID }).FirstOrDefault();
 
+                if (value == null)
+                {
+                    response.StatusCode = 404;
+                    response.Message = "Not Found";
+                    return response;
+                }
+
                 var bukti = connectionGlobal.Query<PaketProgramBeliBuktiDTO>("select * from PaketProgramBeliBukti where PaketProgramBeliID=@id", new { id = PaketProgramBeliID }).ToList();
                 if (bukti != null)
                 {
@@ -125,7 +132,8 @@ namespace TELVILIO.Addon.Global
 
             if (meData != null)
             {
-                value.Add(meData);
+                if (!value.Any(q => q.SiswaID == meData.SiswaID))
+                    value.Add(meData);
                 if(meData.Ranking <= 5)
                 {
                     value = value.OrderBy(q => q.Ranking).Take(5).ToList();
