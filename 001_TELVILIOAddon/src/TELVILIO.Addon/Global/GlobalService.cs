@@ -203,6 +203,7 @@ namespace TELVILIO.Addon.Global
                             }
 
                             //jika pilihanPelajaran1 & pilihanPelajaran2 != null maka hitung benar / ambil totalSoal stlh dapat pilihain pelajaranyg dipilih
+                            totalSoal = paketPelajarans.Sum(x => x.JumlahSoal);
                             if (pilihanPelajaranIds.Count > 0)
                             {
                                 totalSoal = paketPelajarans.Where(z => pilihanPelajaranIds.Contains(z.PaketPelajaranID)).Sum(x => x.JumlahSoal);
