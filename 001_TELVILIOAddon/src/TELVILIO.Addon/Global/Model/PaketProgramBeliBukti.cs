@@ -1,6 +1,5 @@
 namespace TELVILIO.Addon.Global.Model
 {
-    using Dapper;
     using Dapper.Contrib.Extensions;
 
     public class PaketProgramBeliBukti : BaseDTO
@@ -9,7 +8,7 @@ namespace TELVILIO.Addon.Global.Model
         {
         }
 
-        [key]
+        [Key]
         public int PaketProgramBeliBuktiID { get; set; }
 
         public int PaketProgramBeliID { get; set; }
