@@ -36,12 +36,12 @@ namespace TELVILIO.Addon.Global.Model
 
         public string TipeName
         {
-            get { return ((GlobalTipePaketProgramEnum)this.Tipe).ToString(); }
+            get { return ((GlobalTipePaketProgramEnum?)this.Tipe).ToString(); }
         }
 
         public string StatusName
         {
-            get { return ((GlobalDataStatusEnum)this.StatusID).ToString(); }
+            get { return ((GlobalDataStatusEnum?)this.StatusID).ToString(); }
         }
     }
 }
