@@ -615,7 +615,7 @@ namespace TELVILIO.Addon.Obsato
             using (IDbConnection cn = GetOpenConnection())
             {
                 var tryoutKu = cn.Get<TryoutKu>(value.TryoutKuID);
-                var paketProgram = tryoutKu == null ? null : cn.Get<PaketProgram>(tryoutKu.PaketProgramID);
+                var paketProgram = tryoutKu == null || tryoutKu.SiswaID != currentUser.SiswaID ? null : cn.Get<PaketProgram>(tryoutKu.PaketProgramID);
                 if (paketProgram == null)
                 {
                     return records;
@@ -1077,7 +1077,11 @@ namespace TELVILIO.Addon.Obsato
                 if (hargaPaket > 0)
                 {
                     if (promo.Jenis == (int)ObsatoJenisPromoEnum.Persentase)
+                    {
                         ret.Potongan = hargaPaket * promo.Persentase.GetValueOrDefault() / 100;
+                        if (promo.Maksimal.GetValueOrDefault() > 0 && ret.Potongan > promo.Maksimal.GetValueOrDefault())
+                            ret.Potongan = promo.Maksimal.GetValueOrDefault();
+                    }
                     else if (promo.Jenis == (int)ObsatoJenisPromoEnum.Nominal)
                         ret.Potongan = promo.Nominal.GetValueOrDefault();
                     ret.HargaAkhir = Math.Max(0, hargaPaket - ret.Potongan - hargaPaketSebelumnya);
