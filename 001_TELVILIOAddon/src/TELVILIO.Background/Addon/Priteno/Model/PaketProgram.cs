@@ -54,7 +54,7 @@ namespace TELVILIO.Addon.Priteno.Model
         public DateTime? TanggalSelesai { get; set; }
         public List<PaketProgramDetail> DataPaketProgramDetail { get; set; }
         public string JenisName => ((TELVILIO.Addon.Priteno.Enum.PritenoJenisPaketProgramEnum)Jenis).ToString();
-        public string StatusName => ((TELVILIO.Addon.Priteno.Enum.PritenoStatusPaketEnum)StatusID).ToString();
+        public string StatusName => ((TELVILIO.Addon.Priteno.Enum.PritenoStatusPaketEnum?)StatusID)?.ToString();
     }
 
 
