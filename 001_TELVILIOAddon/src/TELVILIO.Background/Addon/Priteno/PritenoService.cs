@@ -177,7 +177,7 @@ namespace TELVILIO.Addon.Priteno
             {
                 var result = await connection.GetAsync<Priteno.Model.PaketProgramBeli>(id);
                 var r = mapper.Map<PaketProgramView>(result);
-                r.DataPaketProgramDetail = connection.GetList<PaketProgramDetail>().Where(x => x.PaketProgramID == id).ToList();
+                r.DataPaketProgramDetail = connection.GetList<PaketProgramDetail>().Where(x => x.PaketProgramID == result.PaketProgramID).ToList();
                 return r;
             }
         }
@@ -196,15 +196,15 @@ namespace TELVILIO.Addon.Priteno
 
                 foreach (var item in groupByNilai)
                 {
-                    r.Add(i);
                     var data = result.FirstOrDefault(x => x.JadwalUjianID == item.JadwalUjianID);
                     if (data != null)
                     {
+                        r.Add(i);
                         rData.Add(item.Rate);
                         rNilai.Add(data.Nilai);
                         rNamaPaket.Add(data.NamaPaket);
+                        i++;
                     }
-                    i++;
                 }
                 return new GrafikTryoutDto()
                 {
@@ -255,7 +255,8 @@ namespace TELVILIO.Addon.Priteno
                             }
                             Lists.Add(new RankingDetailDTO()
                             {
-                                PaketPelajaranID = paketPelajaran.PelajaranID,
+                                PaketPelajaranID = paketPelajaran.PaketPelajaranID,
+                                PelajaranID = paketPelajaran.PelajaranID,
                                 NamaPelajaran = paketPelajaran.NamaPelajaran,
                                 Benar = 0,
                                 Salah = 0,
