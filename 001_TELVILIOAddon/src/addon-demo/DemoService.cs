@@ -195,7 +195,7 @@ namespace TELVILIO.Addon.Demo
             {
                 var paketProgramBeli = await connection.GetAsync<PaketProgramBeli>(id);
                 var result = mapper.Map<PaketProgramView>(paketProgramBeli);
-                result.DataPaketProgramDetail = connection.GetList<PaketProgramDetail>().Where(x => x.PaketProgramID == id).ToList();
+                result.DataPaketProgramDetail = connection.GetList<PaketProgramDetail>().Where(x => x.PaketProgramID == paketProgramBeli.PaketProgramID).ToList();
                 return result;
             }
         }
@@ -325,6 +325,9 @@ namespace TELVILIO.Addon.Demo
                     }
                     return result;
                 }
+
+                if (result != null && result.Any())
+                    return result;
 
                 var paketPelajarans = paket.DataPaketPelajaran.ToList();
                 var paketPelajaranIds = paketPelajarans.Select(x => x.PaketPelajaranID).ToList();
