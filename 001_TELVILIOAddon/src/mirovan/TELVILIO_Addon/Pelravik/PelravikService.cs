@@ -336,7 +336,7 @@ namespace TELVILIO.Addon.Pelravik
                         ranking.Details = rankingDetails;
                     }
                 }
-                else
+                else if (rankings == null || !rankings.Any())
                 {
                     var paketPelajarans = paheaderket.DataPaketPelajaran.ToList();
                     var paketPelajaranIds = paketPelajarans.Select(x => x.PaketPelajaranID).ToList();
