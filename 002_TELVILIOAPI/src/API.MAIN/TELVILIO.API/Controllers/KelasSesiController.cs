@@ -73,7 +73,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
 
             return new IDEActionResult<ApiResponse<ApiResponseList<KelasSesiDTO>>>(Request, resp, HttpStatusCode.OK);
@@ -154,7 +154,7 @@ namespace TELVILIO.API.Controllers
         {
             var resp = new ApiResponse<KelasSesiDTO>();
 
-            if (value == null)
+            if (value == null || value.KelasSesiID != id)
             {
                 throw new ApiException("Bad Request");
             }
