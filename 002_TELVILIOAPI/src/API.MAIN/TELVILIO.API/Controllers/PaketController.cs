@@ -193,6 +193,7 @@ namespace TELVILIO.API.Controllers
             using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
 
+                value.PaketID = id;
                 value.UpdatedBy = currentUser.UserID;
                 value.MemberID = currentUser.MemberID;
                 var result = paketManager.Update(value);
