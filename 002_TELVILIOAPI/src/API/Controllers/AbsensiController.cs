@@ -240,6 +240,9 @@ namespace TELVILIO.API.Controllers
                 throw new ApiException("Bad Request");
 
             var currentUser = CustomAuthorize.GetCurrentUser(this.ActionContext);
+            if (value.AbsensiID != id)
+                throw new ApiException("Bad Request");
+
             var data = absensiManager.GetById(id, currentUser.MemberID);
 
             if (data == null)
