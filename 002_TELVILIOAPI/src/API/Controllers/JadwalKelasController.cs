@@ -48,7 +48,7 @@ namespace TELVILIO.API.Controllers
 			}
 			var recordsTotal = 0;
 			var recordsFiltered = 0;
-			var response = jadwalKelasManager.GetByKeyword(q, value.SortCol + " " + value.SortDir, value.Skip, value.PageSize, user.MemberID, out recordsTotal, out recordsFiltered);
+			var response = jadwalKelasManager.GetByKeyword(q, value?.SortCol + " " + value?.SortDir, value?.Skip ?? 0, value?.PageSize ?? 0, user.MemberID, out recordsTotal, out recordsFiltered);
 			resp.StatusCode = (int)HttpStatusCode.OK;
 			resp.Message = "Success";
 			resp.Data = new ApiResponseList<JadwalKelasDTO>()
