@@ -34,7 +34,7 @@ namespace TELVILIO.API.Controllers
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
             var totalRecords = 0;
             var totalRecordsFiltered = 0;
-            var datas = await Task.Run(() => pengaturanManager.GetByKeyword(where, value.SortCol + " " + value.SortDir, value.Skip, value.PageSize, currentUser.MemberID, out totalRecords, out totalRecordsFiltered));
+            var datas = await Task.Run(() => pengaturanManager.GetByKeyword(where, value?.SortCol + " " + value?.SortDir, value?.Skip ?? 0, value?.PageSize ?? 0, currentUser.MemberID, out totalRecords, out totalRecordsFiltered));
             resp.StatusCode = 200;
             resp.Message = "Success";
             resp.Data = new ApiResponseList<PengaturanDTO>
