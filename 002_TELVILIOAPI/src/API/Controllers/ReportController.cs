@@ -93,7 +93,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords,
+                TotalRecordsFiltered = totalRecordsFiltered,
             };
             return new IDEActionResult<ApiResponse<ApiResponseList<JadwalUjianDTO>>>(Request, resp, HttpStatusCode.OK);
         }
@@ -232,6 +232,7 @@ namespace TELVILIO.API.Controllers
                     else if (skor < 4 && skor > 0)
                     {
                         state = "🔴 *Gagap Hitung Berat*";
+                        isShowInfoHitung = true;
                     }
                     else if (skor < 5 && skor > 0)
                     {
@@ -434,7 +435,7 @@ support.example
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords,
+                TotalRecordsFiltered = totalRecordsFiltered,
             };
             return new IDEActionResult<ApiResponse<ApiResponseList<ReportHitungCepatDto>>>(Request, resp, HttpStatusCode.OK);
         }
@@ -468,7 +469,7 @@ support.example
                 return reportManager.GetAllDetailNilaiHitungCepat(where, value.Keyword, currentUser.MemberID, currentUser);
             });
             var excelRows = new Dictionary<string, string>();
-            var filters = value.Filters.Where(f => f.Value != null).ToDictionary(f => f.Field, f => f);
+            var filters = value.Filters.Where(f => f.Value != null).GroupBy(f => f.Field).ToDictionary(g => g.Key, g => g.First());
 
             foreach (var filter in value.Filters.Where(q => new[] { "CONTAINS", "<=", ">=", "=" }.Contains(q.Operator) && q.Value != null))
             {
