@@ -21,7 +21,7 @@ namespace TELVILIO.API.Controllers.Addons.Pelravik.Models
         public int? StatusID { get; set; }
         public string StatusName
         {
-            get { return ((PelravikStatusPaketEnum)StatusID.Value).ToString(); }
+            get { return StatusID.HasValue ? ((PelravikStatusPaketEnum)StatusID.Value).ToString() : null; }
         }
     }
 
