@@ -1,5 +1,6 @@
 using Hangfire.Annotations;
 using Hangfire.Dashboard;
+using System.Security.Claims;
 using System.Web;
 
 namespace TELVILIO.API.Custom
@@ -8,7 +9,7 @@ namespace TELVILIO.API.Custom
     {
         public bool Authorize([NotNull] DashboardContext context)
         {
-            return HttpContext.Current.User.Identity.IsAuthenticated;
+            return HttpContext.Current.User.Identity.IsAuthenticated && (HttpContext.Current.User as ClaimsPrincipal)?.HasClaim("roleCode", "A") == true;
         }
     }
 }
