@@ -145,7 +145,7 @@ namespace TELVILIO.API.Handler
                             tglLahir = parsedDate;
                         }
                         var username_exists = userManager.AnyUsername(username, currentUser.MemberID);
-                        if (username_exists > 0)
+                        if (username_exists > 0 || users.Any(u => u.Username == username))
                         {
                             msg = msg + string.Format("<p>Baris ke-{0} => Username : {1} sudah ada ! </p>", j + 1, username);
                         }
