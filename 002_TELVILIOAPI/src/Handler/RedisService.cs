@@ -249,7 +249,7 @@ namespace TELVILIO.API.Handler
             var cache = GetDatabase();
             var cacheKey = $"{CacheEnum.KantongJawaban}:{value.MemberID}:{value.CreatedBy}:{value.JadwalUJianAbsensiID}";
 
-            cache.KeyDelete(cacheKey);
+            cache.HashDelete(cacheKey, value.SoalID);
             cache.HashSet(cacheKey, new HashEntry[] { new HashEntry(value.SoalID, JsonConvert.SerializeObject(value)) });
         }
 
