@@ -392,8 +392,8 @@ namespace TELVILIO.API.Controllers.Addons
 
                 value.MemberID = identity.MemberID;
                 value.UpdatedDate = DateTimeExtension.GetUTC();
-                var sql = "update TryoutKuPassing set PassingID=@PassingID,PassingDetailID=@PassingDetailID,UpdatedBy=@UpdatedBy,UpdatedDate=@UpdatedDate where TryoutKuPassingID=@id";
-                int exec = cn.Execute(sql, new { value.PassingID, value.PassingDetailID, value.UpdatedBy, value.UpdatedDate, id });
+                var sql = "update TryoutKuPassing set PassingID=@PassingID,PassingDetailID=@PassingDetailID,UpdatedBy=@UpdatedBy,UpdatedDate=@UpdatedDate where TryoutKuPassingID=@id and MemberID=@MemberID";
+                int exec = cn.Execute(sql, new { value.PassingID, value.PassingDetailID, value.UpdatedBy, value.UpdatedDate, id, value.MemberID });
 
                 cn.Close();
             }
