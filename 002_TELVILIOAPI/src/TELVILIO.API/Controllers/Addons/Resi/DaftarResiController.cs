@@ -96,8 +96,14 @@ namespace TELVILIO.API.Controllers.Addons
         public async Task<IHttpActionResult> DeleteDaftarResi(int id)
         {
             var resp = new ApiResponse<string>();
+            var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
             var connectionString = ConfigurationManager.ConnectionStrings["GlobalConnection"].ConnectionString;
             var manager = new DaftarResiManager(connectionString);
+            var existing = await manager.GetDaftarResiAsync(id);
+            if (existing != null && existing.MemberID != currentUser.MemberID)
+            {
+                throw new ApiException("Bad Request");
+            }
             await manager.DeleteDaftarResiAsync(id);
             resp.StatusCode = 200;
             resp.Message = "Success";
@@ -117,6 +123,11 @@ namespace TELVILIO.API.Controllers.Addons
             var connectionString = ConfigurationManager.ConnectionStrings["GlobalConnection"].ConnectionString;
             var manager = new DaftarResiManager(connectionString);
             var rslt = await manager.GetDaftarResiAsync(id);
+            var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
+            if (rslt != null && rslt.MemberID != currentUser.MemberID)
+            {
+                throw new ApiException("Bad Request");
+            }
             resp.StatusCode = 200;
             resp.Message = "Success";
             resp.Data = rslt;
