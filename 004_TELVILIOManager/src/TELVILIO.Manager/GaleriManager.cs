@@ -42,6 +42,7 @@ namespace TELVILIO.Manager
                 return context.GaleriFiles.Select(image => new GaleriFileDTO
                 {
                     GaleriFileID = image.GaleriFileID,
+                    GaleriID = image.GaleriID,
                     Nama = image.Nama,
                     UniqueID = image.UniqueID,
                     FilePath = image.FilePath,

@@ -129,6 +129,7 @@ namespace TELVILIO.API.Controllers
             }            
             value.UpdatedBy = currentUser.UserID;
             value.MemberID = currentUser.MemberID;
+            value.GaleriID = existingData.GaleriID;
 
             int result = await Task.Run(() => galeriManager.Update(value));
 
@@ -216,6 +217,10 @@ namespace TELVILIO.API.Controllers
                     }
 
                     string filepath = Path.GetExtension(file.FileName);
+                    if (!IsImageExtension(filepath))
+                    {
+                        throw new ApiException("Bad Request");
+                    }
                     var time = DateTime.UtcNow.ToString("yyyyMMdd_HHmmss");
 
                     string newFileName = Path.GetFileNameWithoutExtension(file.FileName) + "_" + time + filepath;
@@ -283,8 +288,9 @@ namespace TELVILIO.API.Controllers
         {
             var resp = new ApiResponse<GaleriDTO>();
             var existingData = galeriManager.GetFileImageByID(id);
+            var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
 
-            if (existingData == null)
+            if (existingData == null || galeriManager.GetById(existingData.GaleriID, currentUser.MemberID) == null)
             {
                 resp.StatusCode = 404;
                 resp.Message = "Data Not Found";
@@ -301,6 +307,11 @@ namespace TELVILIO.API.Controllers
             resp.StatusCode = 200;
             resp.Message = "Success";
             return new IDEActionResult<ApiResponse<GaleriDTO>>(Request, resp, HttpStatusCode.OK);
+        }
+
+        private static bool IsImageExtension(string ext)
+        {
+            return Array.IndexOf(new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" }, (ext ?? string.Empty).ToLowerInvariant()) >= 0;
         }
     }    
 }
