@@ -134,6 +134,11 @@ namespace TELVILIO.API.Controllers
                 return new IDEActionResult<ApiResponse<JadwalDiskusiDTO>>(Request, resp, HttpStatusCode.NotFound);
             }
 
+            if (value.JadwalDiskusiID != id)
+            {
+                throw new ApiException("Bad Request");
+            }
+
             using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 value.UpdatedBy = currentUser.UserID;
