@@ -174,7 +174,7 @@ namespace TELVILIO.API.Controllers
 
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
 
-            var q = JadwalStreamingManager.GetById(id, currentUser.MemberID);
+            var q = JadwalStreamingManager.GetById(value.JadwalStreamingID, currentUser.MemberID);
 
             if (q == null)
             {
