@@ -68,7 +68,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
 
             return new IDEActionResult<ApiResponse<ApiResponseList<JadwalUjianAbsensiDTO>>>(Request, apiResponse, HttpStatusCode.OK);
@@ -147,6 +147,10 @@ namespace TELVILIO.API.Controllers
             var response = new ApiResponse<string>();
 
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
+            if (currentUser.RoleCode == "S")
+            {
+                return new IDEActionResult<ApiResponse<string>>(Request, response, HttpStatusCode.Forbidden);
+            }
             var q = JadwalUjianNilaiManager.ResetNilai(absenId, true);
             if (q)
             {
@@ -169,6 +173,10 @@ namespace TELVILIO.API.Controllers
         {
             var response = new ApiResponse<string>();
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
+            if (currentUser.RoleCode == "S")
+            {
+                return new IDEActionResult<ApiResponse<string>>(Request, response, HttpStatusCode.Forbidden);
+            }
             var q = JadwalUjianNilaiManager.ResetNilai(absenId, false);
             if (q)
             {
@@ -214,6 +222,10 @@ namespace TELVILIO.API.Controllers
             var response = new ApiResponse<string>();
 
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
+            if (currentUser.RoleCode == "S")
+            {
+                return new IDEActionResult<ApiResponse<string>>(Request, response, HttpStatusCode.Forbidden);
+            }
             var q = JadwalUjianNilaiManager.ResetNilai(request.JadwalUjianAbsensiID, request.DeleteKantong.GetValueOrDefault());
             if (q)
             {
