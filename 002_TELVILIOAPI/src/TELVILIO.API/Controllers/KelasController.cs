@@ -28,6 +28,11 @@ namespace TELVILIO.API.Controllers
         {
             ApiResponse<ApiResponseList<KelasDTO>> resp = new ApiResponse<ApiResponseList<KelasDTO>>();
 
+            if (value == null)
+            {
+                throw new ApiException("Bad Request");
+            }
+
             Expression<Func<KelasDTO, bool>> where = c => c.KelasID > 0;
 
             var currentUser = CustomAuthorize.GetCurrentUser(this.ActionContext);
@@ -47,7 +52,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
 
             return new IDEActionResult<ApiResponse<ApiResponseList<KelasDTO>>>(this.Request, resp, HttpStatusCode.OK);
