@@ -228,6 +228,7 @@ namespace TELVILIO.API.Controllers
             using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 value.UpdatedBy = currentUser.UserID;
+                value.EbookID = existing.EbookID;
                 var retVal = await Task.Run(() => ebookManager.Update(value));
                 if (retVal < 1)
                 {
@@ -308,6 +309,14 @@ namespace TELVILIO.API.Controllers
                 var file = request.Request.Files[i];
                 if (file != null)
                 {
+                    var allowedExtensions = type == 1 ? new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp" } : new[] { ".pdf" };
+                    if (!allowedExtensions.Contains((Path.GetExtension(file.FileName) ?? string.Empty).ToLowerInvariant()))
+                    {
+                        resp.StatusCode = (int)HttpStatusCode.BadRequest;
+                        resp.Message = "File type not allowed";
+                        resp.Data = null;
+                        return new IDEActionResult<ApiResponse<List<EbookFileDTO>>>(Request, resp, HttpStatusCode.BadRequest);
+                    }
                     ebookManager.DeleteFile(id, type);
                     string pathSave = string.Empty;
                     string webPath = string.Empty;
