@@ -150,6 +150,7 @@ namespace TELVILIO.API.Controllers
 
             using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
+                value.OtherFileID = existing.OtherFileID;
                 value.UpdatedBy = user.UserID;
                 value.MemberID = user.MemberID;
 
@@ -373,6 +374,12 @@ namespace TELVILIO.API.Controllers
             {
                 throw new ApiException("Anda mengirim file dengan tipe '" + ext + "'. Hanya file gambar yang diizinkan.");
             }
+            List<string> validExtensions = new List<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".svg" };
+            string fileExt = (Path.GetExtension(file.FileName) ?? "").ToLowerInvariant();
+            if (!validExtensions.Contains(fileExt))
+            {
+                throw new ApiException("Ekstensi file '" + fileExt + "' tidak diizinkan. Hanya file gambar yang diizinkan.");
+            }
         }
 
         private void ValidateImagePdf(HttpPostedFile file)
@@ -381,6 +388,12 @@ namespace TELVILIO.API.Controllers
             if (!ext.StartsWith("image/") && ext != "application/pdf")
             {
                 throw new ApiException("Anda mengirim file dengan tipe '" + ext + "'. Hanya file gambar dan PDF yang diizinkan.");
+            }
+            List<string> validExtensions = new List<string> { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".svg", ".pdf" };
+            string fileExt = (Path.GetExtension(file.FileName) ?? "").ToLowerInvariant();
+            if (!validExtensions.Contains(fileExt))
+            {
+                throw new ApiException("Ekstensi file '" + fileExt + "' tidak diizinkan. Hanya file gambar dan PDF yang diizinkan.");
             }
         }
 
