@@ -33,6 +33,11 @@ namespace TELVILIO.API.Controllers
 
             var currentUser = CustomAuthorize.GetCurrentUser(this.ActionContext);
 
+            if (value == null)
+            {
+                throw new ApiException("Bad Request");
+            }
+
             Expression<Func<PelajaranDTO, bool>> expFilters = value.Filters.ToExpression<PelajaranDTO>();
             if (expFilters != null)
             {
@@ -54,7 +59,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
 
             return new IDEActionResult<ApiResponse<ApiResponseList<PelajaranDTO>>>(this.Request, resp, HttpStatusCode.OK);
