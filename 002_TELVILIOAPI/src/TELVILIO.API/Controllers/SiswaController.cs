@@ -164,6 +164,8 @@ namespace TELVILIO.API.Controllers
             if (id == 0)
                 throw new ApiException("Bad Request");
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
+            if (currentUser.RoleCode == "S" && currentUser.SiswaID != id)
+                throw new ApiException("Bad Request");
             var data = await Task.Run(() => { return siswaManager.GetFullById(id, currentUser.MemberID); });
 
             resp.StatusCode = (int)HttpStatusCode.OK;
@@ -270,6 +272,7 @@ namespace TELVILIO.API.Controllers
             }
             using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
+                value.SiswaID = id;
                 value.UpdatedBy = currentUser.UserID;
                 value.MemberID = currentUser.MemberID;
                 int result = await Task.Run(() => { return siswaManager.Update(value); });
