@@ -218,6 +218,7 @@ namespace TELVILIO.API.Controllers
                 resp.Message = "Data Not Found";
                 return new IDEActionResult<ApiResponse<SoalDTO>>(Request, resp, HttpStatusCode.NotFound);
             }
+            value.SoalID = existing.SoalID;
             value.UpdatedBy = currentUser.UserID;
             value.MemberID = currentUser.MemberID;
             #region Thread
@@ -298,7 +299,7 @@ namespace TELVILIO.API.Controllers
                     item.Jawaban,item.Pembahasan,item.UrlVideo,item.UrlPDF
                 });
             }
-            string fileName = Path.GetFileNameWithoutExtension("Export_Soal_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss")) + ".xlsx"; ;
+            string fileName = Path.GetFileNameWithoutExtension("Export_Soal_" + DateTime.UtcNow.ToString("yyyyMMdd_HHmmss") + "_" + Guid.NewGuid().ToString("n")) + ".xlsx"; ;
             string path = Path.Combine(HostingEnvironment.MapPath("~/App_Data/Export/ExcelSoal"), fileName);
             DataSet ds = new DataSet("Export Data");
             ds.Tables.Add(table);
@@ -355,6 +356,10 @@ namespace TELVILIO.API.Controllers
         [Route("api/soal/upload2/{folder}")]
         public async Task<IHttpActionResult> UploadSoal2(string folder)
         {
+            if (string.IsNullOrEmpty(folder) || folder.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0 || folder == "." || folder == "..")
+            {
+                return BadRequest();
+            }
             ZipImageHandler zipImage = new ZipImageHandler();
             string folderPath = Path.Combine(HostingEnvironment.MapPath("~/App_Data/Upload"));
             zipImage.CopyFiles(Path.Combine(folderPath, "Format_Soal_Batch.zip"), Path.Combine(folderPath, folder));
