@@ -126,6 +126,7 @@ namespace TELVILIO.API.Controllers
             }
             value.UpdatedBy = currentUser.UserID;
             value.MemberID = currentUser.MemberID;
+            value.TahunAjaranID = data.TahunAjaranID;
             int result = await Task.Run(() => { return tahunAjarManager.Update(value); });
             if (result < 1)
                 throw new ApiException("No row affected");
