@@ -36,7 +36,7 @@ namespace TELVILIO.API.Controllers
             CurrentUser currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
             int totalRecords = 0;
             int totalRecordsFiltered = 0;
-            var data = await Task.Run(() => TestimoniManager.GetByKeyword(where, $"{value.SortCol} {value.SortDir}", value.Skip, value.PageSize, value.Keyword, currentUser.MemberID, out totalRecords, out totalRecordsFiltered));
+            var data = await Task.Run(() => TestimoniManager.GetByKeyword(where, $"{value?.SortCol} {value?.SortDir}", value?.Skip ?? 0, value?.PageSize ?? 0, value?.Keyword, currentUser.MemberID, out totalRecords, out totalRecordsFiltered));
 
             resp.StatusCode = 200;
             resp.Message = "Success";
@@ -46,7 +46,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
             return new IDEActionResult<ApiResponse<ApiResponseList<TestimoniDTO>>>(Request, resp, HttpStatusCode.OK);
         }
