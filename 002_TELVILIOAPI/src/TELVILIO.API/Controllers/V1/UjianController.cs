@@ -251,7 +251,7 @@ namespace TELVILIO.API.Controllers
 
             var soals = mngr.GetDataSoal(ujianDTO);
 
-            rslt = await mngr.GetJawabanByUserID(value.UserID ?? currentUser.UserID,
+            rslt = await mngr.GetJawabanByUserID(((currentUser.RoleCode == "A" || currentUser.RoleCode == "P") ? value.UserID : null) ?? currentUser.UserID,
                     value.JadwalUjianID,
                     value.PaketID,
                     value.JadwalUjianAbsensiID,
@@ -729,7 +729,7 @@ namespace TELVILIO.API.Controllers
             var mngr = new UjianManager();
             var _model = await Task.Run(() =>
             {
-                return mngr.GetNilaiSiswa(id, siswaId, currentUser.MemberID, true);
+                return mngr.GetNilaiSiswa(id, currentUser.RoleCode == "S" ? currentUser.SiswaID.GetValueOrDefault() : siswaId, currentUser.MemberID, true);
             });
 
             resp.StatusCode = 200;
