@@ -44,7 +44,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
             return new IDEActionResult<ApiResponse<ApiResponseList<JadwalLiburDTO>>>(Request, resp, HttpStatusCode.OK);
         }
@@ -129,6 +129,7 @@ namespace TELVILIO.API.Controllers
                 return new IDEActionResult<ApiResponse<JadwalLiburDTO>>(Request, resp, HttpStatusCode.NotFound);
             }
 
+            value.JadwalLiburID = dataExist.JadwalLiburID;
             value.UpdatedBy = currentUser.UserID;
             value.MemberID = currentUser.MemberID;
             var result = await Task.Run(() => {
