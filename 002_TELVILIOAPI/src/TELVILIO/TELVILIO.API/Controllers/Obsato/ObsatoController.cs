@@ -459,10 +459,10 @@ namespace TELVILIO.API.Controllers.Addons
             using (var cn = new SqlConnection(connectionString))
             {
                 cn.Open();
-                var sql = "SELECT pb.*,p.nama FROM PaketProgramBeli pb left join PaketProgram p on pb.paketProgramID=p.paketProgramID where pb.PaketProgramBeliID=@id ";
-                var paketProgramBeli = await Task.Run(() => cn.Query<PaketProgramBeliDTO>(sql, new { id = id }).FirstOrDefault());
+                var sql = "SELECT pb.*,p.nama FROM PaketProgramBeli pb left join PaketProgram p on pb.paketProgramID=p.paketProgramID where pb.PaketProgramBeliID=@id and pb.SiswaID=@SiswaID ";
+                var paketProgramBeli = await Task.Run(() => cn.Query<PaketProgramBeliDTO>(sql, new { id = id, SiswaID = current.SiswaID }).FirstOrDefault());
 
-                if (paketProgramBeli.MetodeBayar == 0 && paketProgramBeli.StatusID == 1 && string.IsNullOrEmpty(paketProgramBeli.TokenTransaction))
+                if (paketProgramBeli != null && paketProgramBeli.MetodeBayar == 0 && paketProgramBeli.StatusID == 1 && string.IsNullOrEmpty(paketProgramBeli.TokenTransaction))
                 {
                     paketProgramBeli = await CreateMidtrans(paketProgramBeli, current);
                     await service.UpdateTokenPaketProgram(paketProgramBeli, current);
@@ -724,8 +724,8 @@ namespace TELVILIO.API.Controllers.Addons
             {
                 cn.Open();
                 var current = CustomAuthorize.GetCurrentUser(this.ActionContext);
-                var sql = "select * from VTryoutKuPaket where TryoutKuID=@TryoutKuID";
-                records = await Task.Run(() => cn.Query<TryoutKuPaketDTO>(sql, new { UserID = current.UserID, TryoutKuID = value.TryoutKuID }).ToList());
+                var sql = "select * from VTryoutKuPaket where SiswaID=@SiswaID and TryoutKuID=@TryoutKuID";
+                records = await Task.Run(() => cn.Query<TryoutKuPaketDTO>(sql, new { UserID = current.UserID, SiswaID = current.SiswaID, TryoutKuID = value.TryoutKuID }).ToList());
                 totalRecords = (records ?? new List<TryoutKuPaketDTO>()).Count();
                 totalRecordsFiltered = totalRecords;
                 cn.Close();
