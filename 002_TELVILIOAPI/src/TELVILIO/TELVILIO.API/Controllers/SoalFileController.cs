@@ -122,7 +122,7 @@ namespace TELVILIO.API.Controllers
                     var uniqueId = Guid.NewGuid().ToString("n").ToUpper();
                     var newFileName = uniqueId + ext;
 
-                    var fileSavePath = Path.Combine(path, newFileName);
+                    var fileSavePath = Path.Combine(path, uniqueId);
                     file.SaveAs(fileSavePath);
 
                     var id = await Task.Run(() => {
