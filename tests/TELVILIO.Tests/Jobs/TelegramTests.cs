@@ -12,7 +12,7 @@ namespace TELVILIO.Tests.Jobs
         public void TheUtilityAppReceivesTheMessageForTheMember()
         {
             var message = Api.Unique("Pesan uji ");
-            Assert.Equal(HttpStatusCode.OK, Api.Send(HttpMethod.Get, "/api/test/telegram?memberKode=DEMO&message=" + System.Uri.EscapeDataString(message)).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, Api.Send(HttpMethod.Get, "/api/test/telegram?memberKode=DEMO&message=" + System.Uri.EscapeDataString(message), token: Api.Login()).StatusCode);
 
             var pesan = Pembeli.StandIn(HttpMethod.Get, "/_test/messages?channel=telegram").Single(m => (string)m["message"] == message);
             Assert.Equal("DEMO", (string)pesan["to"]);

@@ -16,7 +16,7 @@ namespace TELVILIO.API.Controllers
             notificationService = new NotificationService();
         }
 
-        [AllowAnonymous]
+        [Authorize]
         [Route("~/api/test/telegram")]
         [HttpGet]
         public async Task<IHttpActionResult> SendTest([FromUri] string memberKode, [FromUri] string message)
