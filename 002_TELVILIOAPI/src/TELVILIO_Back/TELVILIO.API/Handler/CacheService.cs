@@ -35,7 +35,7 @@ namespace TELVILIO.API.Handler
 
         public async Task<UjianDTO> GetCacheUjianAsync(int id, int memberID)
         {
-            string CacheKey = CacheEnum.Ujian.ToString() + id.ToString();
+            string CacheKey = CacheEnum.Ujian.ToString() + id.ToString() + "-" + memberID.ToString();
 
             if (cache.Contains(CacheKey))
             {
@@ -60,7 +60,7 @@ namespace TELVILIO.API.Handler
 
         public async Task<UjianDTO> GetCachePembahasan(int id, int memberID)
         {
-            string CacheKey = CacheEnum.Pembahasan.ToString() + id.ToString();
+            string CacheKey = CacheEnum.Pembahasan.ToString() + id.ToString() + "-" + memberID.ToString();
 
             if (cache.Contains(CacheKey))
             {
@@ -110,7 +110,7 @@ namespace TELVILIO.API.Handler
 
         public async Task<JadwalStreamingDTO> GetCacheJadwalStreaming(long id, int memberID)
         {
-            string CacheKey = CacheEnum.JadwalStreaming.ToString() + id.ToString();
+            string CacheKey = CacheEnum.JadwalStreaming.ToString() + id.ToString() + "-" + memberID.ToString();
 
             if (cache.Contains(CacheKey))
             {
@@ -216,7 +216,7 @@ namespace TELVILIO.API.Handler
 
         public void DeleleteCacheUjian(long id, int memberID)
         {
-            string CacheKey = CacheEnum.Ujian.ToString() + id.ToString();
+            string CacheKey = CacheEnum.Ujian.ToString() + id.ToString() + "-" + memberID.ToString();
             if (cache.Contains(CacheKey))
             {
                 cache.Remove(CacheKey);
@@ -225,7 +225,7 @@ namespace TELVILIO.API.Handler
 
         public void DeleleteCachePembahasan(long id, int memberID)
         {
-            string CacheKey = CacheEnum.Pembahasan.ToString() + id.ToString();
+            string CacheKey = CacheEnum.Pembahasan.ToString() + id.ToString() + "-" + memberID.ToString();
             if (cache.Contains(CacheKey))
             {
                 cache.Remove(CacheKey);
@@ -252,7 +252,7 @@ namespace TELVILIO.API.Handler
 
         public void DeleteCacheJadwalStreaming(long id, int memberID)
         {
-            string CacheKey = CacheEnum.JadwalStreaming.ToString() + id.ToString();
+            string CacheKey = CacheEnum.JadwalStreaming.ToString() + id.ToString() + "-" + memberID.ToString();
             if (cache.Contains(CacheKey))
             {
                 cache.Remove(CacheKey);
