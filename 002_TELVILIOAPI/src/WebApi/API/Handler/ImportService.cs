@@ -73,7 +73,7 @@ namespace TELVILIO.API.Handler
             createdDate.DefaultValue = DateTime.UtcNow;
             dt.Columns.Add(createdDate);
 
-            if (!dt.Columns.Contains("jenis") && !dt.Columns.Contains("JENIS"))
+            if (!dt.Columns.Contains("jenis") && !dt.Columns.Contains("JENIS") && !dt.Columns.Contains("Jenis Soal"))
             {
                 DataColumn typeID = new DataColumn("Jenis");
                 typeID.DefaultValue = 1;
