@@ -36,7 +36,7 @@ namespace TELVILIO.API.Handler
                     }
 
                     string fullPath = Path.GetFullPath(Path.Combine(root, entry.FullName));
-                    if (!fullPath.StartsWith(root, StringComparison.Ordinal))
+                    if (!fullPath.StartsWith(root.EndsWith(Path.DirectorySeparatorChar.ToString()) ? root : root + Path.DirectorySeparatorChar, StringComparison.Ordinal))
                     {
                         throw new ApiException("Isi file zip tidak valid");
                     }
