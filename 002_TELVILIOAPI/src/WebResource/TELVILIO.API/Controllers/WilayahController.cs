@@ -12,7 +12,7 @@ using TELVILIO.Manager.Models;
 
 namespace TELVILIO.API.Controllers
 {
-    [AllowAnonymous]
+    [Authorize]
     public class WilayahController : ApiController
     {
         private readonly WilayahManager wilayahManager;
@@ -47,6 +47,7 @@ namespace TELVILIO.API.Controllers
 
         [HttpGet]
         [ResponseType(typeof(ApiResponse<ApiResponseList<WilayahDTO>>))]
+        [AllowAnonymous]
         public async Task<IHttpActionResult> Get([FromUri]ApiRequestList value)
         {
             var result = await GetWilayah(value);
@@ -56,6 +57,7 @@ namespace TELVILIO.API.Controllers
         [HttpPost]
         [Route("api/wilayah/get")]
         [ResponseType(typeof(ApiResponse<ApiResponseList<WilayahDTO>>))]
+        [AllowAnonymous]
         public async Task<IHttpActionResult> GetByMethodPost([FromBody]ApiRequestList value)
         {
             var result = await GetWilayah(value);
@@ -64,6 +66,7 @@ namespace TELVILIO.API.Controllers
 
         [HttpGet]
         [ResponseType(typeof(ApiResponse<WilayahDTO>))]
+        [AllowAnonymous]
         public async Task<IHttpActionResult> GetById(int id)
         {
             var response = new ApiResponse<WilayahDTO>();
@@ -83,6 +86,7 @@ namespace TELVILIO.API.Controllers
         [HttpGet]
         [Route("api/wilayah/getbykode/{kode}")]
         [ResponseType(typeof(ApiResponse<WilayahDTO>))]
+        [AllowAnonymous]
         public async Task<IHttpActionResult> GetByKode(string kode)
         {
             var response = new ApiResponse<WilayahDTO>();
@@ -102,6 +106,7 @@ namespace TELVILIO.API.Controllers
         [HttpGet]
         [Route("api/wilayah/getbyjenis/{jenis}")]
         [ResponseType(typeof(ApiResponse<WilayahDTO>))]
+        [AllowAnonymous]
         public async Task<IHttpActionResult> GetByJenis(byte jenis)
         {
             var response = new ApiResponse<System.Collections.Generic.List<WilayahDTO>>();
@@ -121,6 +126,7 @@ namespace TELVILIO.API.Controllers
         [HttpGet]
         [Route("api/wilayah/provinsi")]
         [ResponseType(typeof(ApiResponse<WilayahDTO>))]
+        [AllowAnonymous]
         public async Task<IHttpActionResult> GetProvinsi()
         {
             var response = new ApiResponse<System.Collections.Generic.List<WilayahDTO>>();
@@ -135,6 +141,7 @@ namespace TELVILIO.API.Controllers
         [HttpGet]
         [Route("api/wilayah/kabupaten/{kodeProvinsi}")]
         [ResponseType(typeof(ApiResponse<WilayahDTO>))]
+        [AllowAnonymous]
         public async Task<IHttpActionResult> GetKabupatenByProvinsi(string kodeProvinsi)
         {
             var response = new ApiResponse<System.Collections.Generic.List<WilayahDTO>>();
@@ -154,6 +161,7 @@ namespace TELVILIO.API.Controllers
         [HttpGet]
         [Route("api/wilayah/kecamatan/{kodeKabupaten}")]
         [ResponseType(typeof(ApiResponse<WilayahDTO>))]
+        [AllowAnonymous]
         public async Task<IHttpActionResult> GetKecamatanByKabupaten(string kodeKabupaten)
         {
             var response = new ApiResponse<System.Collections.Generic.List<WilayahDTO>>();
@@ -173,6 +181,7 @@ namespace TELVILIO.API.Controllers
         [HttpGet]
         [Route("api/wilayah/desa/{kodeKecamatan}")]
         [ResponseType(typeof(ApiResponse<WilayahDTO>))]
+        [AllowAnonymous]
         public async Task<IHttpActionResult> GetDesaByKecamatan(string kodeKecamatan)
         {
             var response = new ApiResponse<System.Collections.Generic.List<WilayahDTO>>();
