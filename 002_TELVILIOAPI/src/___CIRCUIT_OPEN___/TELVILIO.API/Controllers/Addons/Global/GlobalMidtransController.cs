@@ -56,7 +56,8 @@ namespace TELVILIO.API.Controllers.Addons
                         var dts = await service.GetPaketProgramBeliAsync(id, currentUser);
                         resp.StatusCode = 200;
                         resp.Message = $"Pembelian sudah menjadi status {((GlobalDataStatusEnum)dts.StatusID).ToString()}";
-                        resp.Data    = rslt;
+                        dts.MidtransResponse = rslt.MidtransResponse;
+                        resp.Data    = dts;
                         return new IDEActionResult<ApiResponse<PaketProgramBeliDTO>>(Request, resp, HttpStatusCode.OK);
                     }
                     else
