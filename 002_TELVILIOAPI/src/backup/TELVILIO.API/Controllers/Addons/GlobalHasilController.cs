@@ -162,6 +162,11 @@ namespace TELVILIO.API.Controllers.Addons
                     {
                         record.Salah = record.JumlahSoal - record.Benar;
                     }
+                    else
+                    {
+                        record.NilaiUTBK = record.JumlahSoal == 0 ? 0 : Math.Round(((double)record.Benar / (double)record.JumlahSoal) * 100, 0);
+                        record.NilaiAkhir = record.NilaiUTBK;
+                    }
 
                 }
                 conn.Close();
