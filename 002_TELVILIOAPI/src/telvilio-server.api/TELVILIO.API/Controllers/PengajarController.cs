@@ -33,6 +33,8 @@ namespace TELVILIO.API.Controllers
 
             Expression<Func<Manager.Models.PengajarDTO, bool>> where = c => c.PengajarID > 0;
 
+            value = value ?? new ApiRequestList();
+
             var filter = value.Filters.ToExpression<Manager.Models.PengajarDTO>();
             if (filter != null)
                 where = where.And(filter);
@@ -65,7 +67,7 @@ namespace TELVILIO.API.Controllers
             {
                 Records = q, PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0, TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
 
             return new IDEActionResult<ApiResponse<ApiResponseList<Manager.Models.PengajarDTO>>>(Request, resp,
@@ -102,6 +104,11 @@ namespace TELVILIO.API.Controllers
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
 
             var q = await Task.Run(() => pengajarManager.GetById(id, currentUser.MemberID));
+
+            if (q != null && currentUser.RoleCode == "S")
+                q = null;
+            else if (q != null && currentUser.RoleCode == "C" && q.CabangID != cabangManager.GetByUserId(currentUser.UserID, currentUser.MemberID).CabangID)
+                q = null;
 
             resp.StatusCode = (int)HttpStatusCode.OK;
             resp.Message = "Success";
@@ -148,7 +155,7 @@ namespace TELVILIO.API.Controllers
         {
             var resp = new ApiResponse<Manager.Models.PengajarDTO>();
 
-            if (value == null)
+            if (value == null || value.PengajarID != id)
                 throw new ApiException("Bad Request");
 
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
