@@ -143,7 +143,7 @@ namespace TELVILIO.Manager
         }
         public object GetAppConfig(int memberID)
         {
-            string appConfig = context.Pengaturans.FirstOrDefault(q => q.MemberID == memberID).AppConfig;
+            string appConfig = context.Pengaturans.FirstOrDefault(q => q.MemberID == memberID)?.AppConfig;
             if (!string.IsNullOrEmpty(appConfig))
             {
                 return JsonConvert.DeserializeObject(appConfig);
@@ -159,6 +159,10 @@ namespace TELVILIO.Manager
             }).CreateMapper();
 
             PengaturanViewDTO pengaturan = this.All(memberID).FirstOrDefault();
+            if (pengaturan == null)
+            {
+                return new List<PengaturanBankViewDTO>();
+            }
 
             return context.PengaturanBanks.ProjectTo<PengaturanBankViewDTO>(mapper.ConfigurationProvider).Where(q => q.PengaturanID == pengaturan.PengaturanID).AsQueryable().ToList();
         }
