@@ -270,6 +270,10 @@ namespace TELVILIO.Manager
 
                 item.DetailPassing.ForEach(i =>
                 {
+                    if (i.NamaUniversitas == "-")
+                    {
+                        return;
+                    }
                     try
                     {
                         double nilaiAnda = item.Summary?.Nilai ?? 0;
