@@ -253,7 +253,7 @@ namespace TELVILIO.Manager
                 throw new ApiException(string.Format("Data with id:{0} does not exists", value.SiswaID));
 
             //save user_name in table Users
-            var userName = userManager.GetByUserID(value.UserID);
+            var userName = userManager.GetByUserID(Siswa.UserID);
             if (userName != null && userName.Username != value.UserName)
             {
                 userManager.CheckDuplicate(value.UserName, value.MemberID);
