@@ -81,7 +81,7 @@ namespace TELVILIO.Manager
                 }
                 catch (Exception)
                 {
-                    _doLoopUser = true;
+                    throw;
                 }
             }
 
@@ -116,6 +116,7 @@ namespace TELVILIO.Manager
             ValidationResult results = validator.Validate(cabangs, ruleSet: "creating");
             if (!results.IsValid)
             {
+                userManager.TryDelete(cabangs.UserID);
                 throw new ApiException(string.Format(results.ToString(), Array.Empty<object>()));
             }
 
