@@ -129,18 +129,21 @@ namespace TELVILIO.Manager
             mapper.Map(value, passing);
             passing.UpdatedDate = DateTime.UtcNow;
 
+            if (value.DataPassingDetail != null)
             foreach (var item in value.DataPassingDetail)
             {
                 if (item.PassingDetailID > 0)
                 {
                     var passingdetail = context.PassingDetails.Find(item.PassingDetailID);
                                         
-                    if (passingdetail != null)
+                    if (passingdetail != null && passingdetail.MemberID == value.MemberID && passingdetail.PassingID == value.PassingID)
                     {
+                        var createdBy = passingdetail.CreatedBy;
+                        var createdDate = passingdetail.CreatedDate;
                         mapper.Map(item, passingdetail);
                         passingdetail.MemberID = value.MemberID;
-                        passingdetail.CreatedBy = value.CreatedBy;
-                        passingdetail.CreatedDate = DateTime.UtcNow;
+                        passingdetail.CreatedBy = createdBy;
+                        passingdetail.CreatedDate = createdDate;
                         passingdetail.UpdatedBy = value.UpdatedBy;
                         passingdetail.UpdatedDate = DateTime.UtcNow;
                     }
@@ -158,6 +161,7 @@ namespace TELVILIO.Manager
             }
 
             // find all detail by id, check if exists, if not then remove.
+            if (value.DataPassingDetail != null)
             foreach (var item in context.PassingDetails.Where(x => x.PassingID == value.PassingID))
             {
 
