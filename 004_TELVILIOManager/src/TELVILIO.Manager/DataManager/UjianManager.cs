@@ -48,7 +48,7 @@ namespace TELVILIO.Manager
                         jadwalUjianAbsensiDTO.SisaMenit = (tglMulai.AddMinutes(jadwalUjianAbsensiDTO.Durasi ?? 0) - DateTime.UtcNow).TotalMinutes;
                         break;
                     case JenisWaktuEnum.PerPelajaran:
-                        jadwalUjianAbsensiDTO.Durasi = context.vDurasiPerPelajarans.FirstOrDefault(x => x.PaketID == jadwalUjian.PaketID).Durasi ?? 0;
+                        jadwalUjianAbsensiDTO.Durasi = context.vDurasiPerPelajarans.FirstOrDefault(x => x.PaketID == jadwalUjian.PaketID)?.Durasi ?? 0;
                         jadwalUjianAbsensiDTO.SisaMenit = (tglMulai.AddMinutes(jadwalUjianAbsensiDTO.Durasi ?? 0) - DateTime.UtcNow).TotalMinutes;
                         break;
                     case JenisWaktuEnum.PerMapelDinamis:
@@ -150,7 +150,7 @@ namespace TELVILIO.Manager
                             flagKosong = value.Jawaban == 0;
                             break;
                         case JenisSoalEnum.EsaiKhususAngka:
-                            if (Convert.ToDouble(cekSoal.JawabanEsai) == Convert.ToDouble(value.JawabanEsai))
+                            if (double.TryParse(value.JawabanEsai, out var jawabanAngka) && Convert.ToDouble(cekSoal.JawabanEsai) == jawabanAngka)
                             {
                                 flag = true;
                             }
@@ -258,7 +258,7 @@ namespace TELVILIO.Manager
                         flagKosong = value.Jawaban == 0;
                         break;
                     case JenisSoalEnum.EsaiKhususAngka:
-                        if (Convert.ToDouble(soal.JawabanEsai) == Convert.ToDouble(value.JawabanEsai))
+                        if (double.TryParse(value.JawabanEsai, out var jawabanAngka) && Convert.ToDouble(soal.JawabanEsai) == jawabanAngka)
                         {
                             flag = true;
                         }
