@@ -143,6 +143,8 @@ namespace TELVILIO.Manager
 		public EbookViewDTO GetById(long id, int memberID)
 		{
 			EbookViewDTO qry = All(memberID).Where(c => c.EbookID == id).FirstOrDefault();
+			if (qry == null)
+				return null;
 			
 			var datafile = AllFile.Where(q => q.EbookID == id).ToList();
 
