@@ -169,6 +169,8 @@ namespace TELVILIO.Manager
 		public JadwalKelasDTO GetById(long id, int memberID)
 		{
 			JadwalKelasDTO qry = All(memberID).Where(c => c.JadwalKelasID == id).FirstOrDefault();
+			if (qry == null)
+				return null;
 
 			qry.SiswaAbsensi = context.JadwalKelasAbsensis.Include("Siswa").Where(x => x.JadwalKelasID == id).Select(j => new SiswaAbsenDTO
 				{
