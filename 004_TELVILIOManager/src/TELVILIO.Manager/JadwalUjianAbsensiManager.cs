@@ -243,7 +243,7 @@ namespace TELVILIO.Manager
                     .Where(x => x.JadwalUjianAbsensiID == jadwalUjianAbsensiId)
                     .FirstOrDefault();
 
-            return result.rank;
+            return result != null ? result.rank : 0;
         }
 
         public List<JadwalUjianAbsensiDTO> GetByKeyword(System.Linq.Expressions.Expression<Func<JadwalUjianAbsensiDTO, bool>> where, string order, int skip, int pageSize, string keyword,
@@ -321,7 +321,7 @@ namespace TELVILIO.Manager
             if (row != null)
             {
                 row.IsFraud = true;
-                row.TotalFraud = row.TotalFraud.GetValueOrDefault(1);
+                row.TotalFraud = row.TotalFraud.GetValueOrDefault() + 1;
                 row.UpdatedBy = currentUser.UserID;
                 row.UpdatedDate = DateTime.UtcNow;
                 await SaveAsync();
