@@ -4,6 +4,7 @@ using System.Linq;
 using System.Data.Entity;
 using System.Data;
 using System.Data.SqlClient;
+using TELVILIO.Common.Exceptions;
 using TELVILIO.Database;
 using TELVILIO.Manager.Models;
 
@@ -35,8 +36,12 @@ namespace TELVILIO.Manager
         public UjianDTO GetByJadwalId(int id, int memberID, bool withPelajaran = false, bool withJawaban = false)
         {
             var dtJadwal = context.JadwalUjians.Find(id);
+            if (dtJadwal == null)
+                throw new ApiException("Jadwal ujian tidak ditemukan.");
 
             var dtPaket = All(memberID).Where(c => c.PaketID == dtJadwal.PaketID).FirstOrDefault();
+            if (dtPaket == null)
+                throw new ApiException("Paket ujian tidak ditemukan.");
             dtPaket.JadwalUjianID = id;
             dtPaket.StartUjian = dtJadwal.Tanggal;
             dtPaket.EndUjian = dtPaket.StartUjian.AddMinutes(dtJadwal.Durasi);
