@@ -80,8 +80,13 @@ namespace TELVILIO.Manager
                 Delete(id);
                 val_return = Save();
             }
-            catch (ApiException)
+            catch (Exception)
             {
+                var entry = context.ChangeTracker.Entries<User>().FirstOrDefault(e => e.State == EntityState.Deleted && e.Entity.UserID == id);
+                if (entry != null)
+                {
+                    entry.State = EntityState.Unchanged;
+                }
                 User user = context.Users.Find(id);
                 if (user != null)
                 {
@@ -195,14 +200,14 @@ namespace TELVILIO.Manager
             if (existing.RoleID == 3)
             {
                 var data = context.Siswas.FirstOrDefault(x => x.UserID == existing.UserID);
-                value.Nama = data.Nama;
+                value.Nama = data?.Nama;
                 value.Email = data?.Email;
                 value.NomorHP = data?.Telepon;
             }
             else if (existing.RoleID == 2)
             {
                 var data = context.Pengajars.FirstOrDefault(x => x.UserID == existing.UserID);
-                value.Nama = data.Nama;
+                value.Nama = data?.Nama;
                 value.Email = data?.Email;
                 value.NomorHP = data?.Telepon;
             }
@@ -274,14 +279,14 @@ namespace TELVILIO.Manager
             if (user.RoleID == 3)
             {
                 var data = context.Siswas.FirstOrDefault(x => x.UserID == user.UserID);
-                value.Nama = data.Nama;
+                value.Nama = data?.Nama;
                 value.Email = data?.Email;
                 value.NomorHP = data?.Telepon;
             }
             else if (user.RoleID == 2)
             {
                 var data = context.Pengajars.FirstOrDefault(x => x.UserID == user.UserID);
-                value.Nama = data.Nama;
+                value.Nama = data?.Nama;
                 value.Email = data?.Email;
                 value.NomorHP = data?.Telepon;
             }
@@ -503,7 +508,7 @@ namespace TELVILIO.Manager
                 if (user.RoleID == (int)Enum.RoleEnum.Siswa)
                 {
                     var entity = context.Siswas.FirstOrDefault(x => x.UserID == userID);
-                    if (entity.Telepon != null && entity.AsalSekolah != null && entity.Nama != null
+                    if (entity != null && entity.Telepon != null && entity.AsalSekolah != null && entity.Nama != null
                         && entity.AsalKelas != null && entity.AsalKelas != 0)
                     {
                         res = true;
@@ -614,7 +619,7 @@ namespace TELVILIO.Manager
             //reset
             var setting = context.Pengaturans.FirstOrDefault(x => x.MemberID == value.MemberID);
 
-            var pass = setting.DefaultPassword ?? defaultPass;
+            var pass = setting?.DefaultPassword ?? defaultPass;
             user.Password = Encryptor.ToMD5(pass);
             user.UpdatedBy = value.UpdatedBy;
             user.UpdatedDate = DateTime.UtcNow;
