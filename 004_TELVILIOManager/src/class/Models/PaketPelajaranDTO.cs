@@ -18,7 +18,7 @@ namespace TELVILIO.Manager.Models
         {
             get
             {
-                return ((TipeSkorEnum)TipeSkor.Value).ToString();
+                return TipeSkor.HasValue ? ((TipeSkorEnum)TipeSkor.Value).ToString() : null;
             }
         }
 
