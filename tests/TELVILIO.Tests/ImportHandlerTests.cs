@@ -57,7 +57,7 @@ namespace TELVILIO.Tests
             Assert.Equal("Berapa 1 + 1?", table.Rows[0]["Pertanyaan"]);
             Assert.Equal("4", table.Rows[1]["Pilihan2"]);
             Assert.Equal(2, table.Rows[1]["Jawaban"]);
-            Assert.Equal(" DUA TAMBAH DUA", table.Rows[1]["Pembahasan"]);
+            Assert.Equal(" dua tambah dua", table.Rows[1]["Pembahasan"]);
         }
 
         private static Paragraph Item(string text, int level)

@@ -42,7 +42,7 @@ namespace TELVILIO.Common.Handlers
                                 DataRow dr = dt.NewRow();
                                 dr["No"] = number;
                                 dr["Bab"] = string.Format("Bab {0}", number);
-                                List<string> isLabelPertanyaan = paragraph.Descendants(W.t).Select(x => x.FirstNode.ToString()).ToList();
+                                List<string> isLabelPertanyaan = paragraph.Descendants(W.t).Select(x => x.Value).ToList();
                                 if (isLabelPertanyaan.Any())
                                 {
                                     pertanyaan = string.Join("", isLabelPertanyaan);
@@ -61,7 +61,7 @@ namespace TELVILIO.Common.Handlers
                             {
                                 Console.WriteLine(firstOrDefault);
                                 int index = opsi.IndexOf(firstOrDefault);
-                                List<string> isLabelPilihan = paragraph.Descendants(W.t).Select(x => x.FirstNode.ToString()).ToList();
+                                List<string> isLabelPilihan = paragraph.Descendants(W.t).Select(x => x.Value).ToList();
                                 if (isLabelPilihan.Any())
                                 {
                                     string datasource = string.Join("", isLabelPilihan);
@@ -76,11 +76,11 @@ namespace TELVILIO.Common.Handlers
 
                         if (tempNo > 0)
                         {
-                            List<string> isLabeljawaban = paragraph.Descendants(W.t).Select(x => x.FirstNode.ToString().ToUpper()).ToList();
+                            List<string> isLabeljawaban = paragraph.Descendants(W.t).Select(x => x.Value).ToList();
                             if (isLabeljawaban.Any())
                             {
                                 string datasourcejawaban = string.Join("", isLabeljawaban);
-                                string[] splitted = datasourcejawaban.Split(':');
+                                string[] splitted = datasourcejawaban.Split(new[] { ':' }, 2);
 
                                 if (splitted.Length > 1)
                                 {
@@ -88,7 +88,7 @@ namespace TELVILIO.Common.Handlers
                                     if (keyToFind.Equals("jawaban"))
                                     {
                                         Console.WriteLine(datasourcejawaban);
-                                        jawaban = splitted[1].ToString();
+                                        jawaban = splitted[1].ToString().ToUpper();
                                         var selectedDataRow = dt.Select(string.Format("No={0}", tempNo)).FirstOrDefault();
                                         if (selectedDataRow != null)
                                         {
