@@ -200,6 +200,7 @@ namespace TELVILIO.API.Controllers
 				resp.Message = "Data Not Found";
 				return new IDEActionResult<ApiResponse<JadwalUjianDTO>>(this.Request, resp, HttpStatusCode.NotFound);
 			}
+			value.JadwalUjianID = existingData.JadwalUjianID;
 			value.UpdatedBy = currentUser.UserID;
 			value.MemberID = currentUser.MemberID;
 			var affectedRow = this.jadwalUjianManager.Update(value);

@@ -46,6 +46,7 @@ namespace TELVILIO.API.Controllers
 
             using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
+                value.PaketPelajaranID = item.PaketPelajaranID;
                 value.UpdatedBy = currentUser.UserID;
                 value.MemberID = currentUser.MemberID;
 

@@ -143,6 +143,7 @@ namespace TELVILIO.API.Controllers
 
             using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
+                value.TestimoniID = item.TestimoniID;
                 value.UpdatedBy = currentUser.UserID;
                 value.MemberID = currentUser.MemberID;
 

@@ -147,6 +147,7 @@ namespace TELVILIO.API.Controllers
             using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 
+                value.CabangID = q.CabangID;
                 value.UpdatedBy = currentUser.UserID;
                 value.MemberID = currentUser.MemberID;
 
