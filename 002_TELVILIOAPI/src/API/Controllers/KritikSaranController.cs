@@ -42,7 +42,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords,
+                TotalRecordsFiltered = totalRecordsFiltered,
             };
             return new IDEActionResult<ApiResponse<ApiResponseList<KritikSaranDTO>>>(Request, resp, HttpStatusCode.OK);
         }

@@ -59,7 +59,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
 
             return new IDEActionResult<ApiResponse<ApiResponseList<OtherFileDTO>>>(Request, resp, HttpStatusCode.OK);
@@ -97,7 +97,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
 
             return new IDEActionResult<ApiResponse<ApiResponseList<OtherFileDTO>>>(Request, resp, HttpStatusCode.OK);

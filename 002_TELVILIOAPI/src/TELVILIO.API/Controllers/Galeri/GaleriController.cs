@@ -51,7 +51,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
             return new IDEActionResult<ApiResponse<ApiResponseList<GaleriDTO>>>(Request, resp, HttpStatusCode.OK);
         }

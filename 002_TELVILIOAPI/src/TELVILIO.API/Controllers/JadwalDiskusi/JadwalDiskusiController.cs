@@ -55,7 +55,7 @@ namespace TELVILIO.API.Controllers
                 PageIndex = value?.PageIndex ?? 0,
                 PageSize = value?.PageSize ?? 0,
                 TotalRecords = totalRecords,
-                TotalRecordsFiltered = totalRecords
+                TotalRecordsFiltered = totalRecordsFiltered
             };
             return new IDEActionResult<ApiResponse<ApiResponseList<JadwalDiskusiDTO>>>(Request, resp, HttpStatusCode.OK);
         }
