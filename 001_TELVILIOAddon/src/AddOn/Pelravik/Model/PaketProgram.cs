@@ -27,7 +27,7 @@ namespace TELVILIO.Addon.Pelravik.Model
         public List<PaketProgramDetail> DataPaketProgramDetail { get; set; }
         public string JenisName { get { return ((PelravikJenisPaketProgramEnum)Jenis).ToString(); } }
         public string TipeName { get { return ((PelravikTipePaketProgramEnum)Tipe).ToString(); } }
-        public string StatusName { get { return ((PelravikStatusPaketEnum)StatusID.Value).ToString(); } }
+        public string StatusName { get { return StatusID.HasValue ? ((PelravikStatusPaketEnum)StatusID.Value).ToString() : null; } }
 
         public string UpgradeRegulerNama { get; set; }
         public string UpgradePremiumNama { get; set; }

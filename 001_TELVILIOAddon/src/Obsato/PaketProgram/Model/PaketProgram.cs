@@ -41,7 +41,7 @@ namespace TELVILIO.Addon.Obsato.Model
         public DateTime? TanggalSelesai { get; set; }
 
         public string TipeName { get { return ((ObsatoTipePaketProgramEnum)Tipe).ToString(); } }
-        public string StatusName { get { return ((ObsatoStatusPaketEnum)StatusID).ToString(); } }
+        public string StatusName { get { return ((ObsatoStatusPaketEnum?)StatusID)?.ToString(); } }
         public List<PaketProgramDetailView> DataPaketProgramDetail { get; set; }
         public List<PaketProgramVideo> DataPaketProgramVideo { get; set; }
         public List<PaketProgramStreamingView> DataPaketProgramStreaming { get; set; }

@@ -94,7 +94,7 @@ namespace TELVILIO.Addon.Global.Model
 
         public string StatusName
         {
-            get { return ((GlobalStatusPaketEnum)this.StatusID).ToString(); }
+            get { return ((GlobalStatusPaketEnum?)this.StatusID)?.ToString(); }
         }
 
         public PaketProgramBeliDTO PaketProgramBeli { get; set; }

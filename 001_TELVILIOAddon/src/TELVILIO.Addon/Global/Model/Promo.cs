@@ -48,7 +48,7 @@ namespace TELVILIO.Addon.Global.Model
 
         public string StatusName
         {
-            get { return ((GlobalStatusPaketEnum)this.StatusID.Value).ToString(); }
+            get { return ((GlobalStatusPaketEnum?)this.StatusID)?.ToString(); }
         }
 
         public List<PromoDetailView> PromoDetails { get; set; }
