@@ -4,7 +4,7 @@ namespace TELVILIO.Addon.Pelravik.Model
 {
     public class PaketProgramDetail : BaseDTO
     {
-        [key]
+        [Dapper.Contrib.Extensions.Key]
         public int PaketProgramDetailID { get; set; }
         public int PaketProgramID { get; set; }
         public int JadwalUjianID { get; set; }

@@ -37,7 +37,7 @@ namespace TELVILIO.Addon.Obsato.Model
 
     public class PaketProgramBeliBukti : BaseDTO
     {
-        [key]
+        [DC.Key]
         public int PaketProgramBeliBuktiID { get; set; }
         public int PaketProgramBeliID { get; set; }
         public string AtasNama { get; set; }

@@ -2,7 +2,7 @@ namespace TELVILIO.Addon.Priteno.Model
 {
     public class PaketProgramBeliBukti : BaseDTO
     {
-        [key]
+        [Dapper.Contrib.Extensions.Key]
         public int PaketProgramBeliBuktiID { get; set; }
         public int PaketProgramBeliID { get; set; }
         public string UrlImage1 { get; set; }

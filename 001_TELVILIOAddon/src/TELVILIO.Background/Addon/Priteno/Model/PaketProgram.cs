@@ -65,7 +65,7 @@ namespace TELVILIO.Addon.Priteno.Model
 
     public class PaketProgramBeli
     {
-        [key]
+        [Dapper.Contrib.Extensions.Key]
         public int PaketProgramBeliID { get; set; }
         public int PaketProgramID { get; set; }
         public int Harga { get; set; }
