@@ -117,6 +117,10 @@ namespace TELVILIO.Addon.Global.Manager
                                 if (promo.Jenis == 1) //persentase
                                 {
                                     ret.Potongan = (hargaPaket * promo.Persentase ?? 0) / 100;
+                                    if (promo.Maksimal > 0 && ret.Potongan > promo.Maksimal)
+                                    {
+                                        ret.Potongan = promo.Maksimal.Value;
+                                    }
                                     ret.HargaAkhir = hargaPaket - ret.Potongan;
                                 }
                                 else if (promo.Jenis == 2) //nominal
