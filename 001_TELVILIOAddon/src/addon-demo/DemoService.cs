@@ -313,7 +313,8 @@ namespace TELVILIO.Addon.Demo
                             {
                                 recordDetails.Add(new RankingDetailDTO
                                 {
-                                    PaketPelajaranID = paketPelajaran.PelajaranID,
+                                    PaketPelajaranID = paketPelajaran.PaketPelajaranID,
+                                    PelajaranID = paketPelajaran.PelajaranID,
                                     NamaPelajaran = paketPelajaran.NamaPelajaran,
                                     Benar = 0,
                                     Salah = 0,

@@ -143,7 +143,8 @@ namespace TELVILIO.Addon.Global
                                     {
                                         finalDetails.Add(new RankingDetailDTO
                                         {
-                                            PaketPelajaranID = paketPelajaran.PelajaranID,
+                                            PaketPelajaranID = paketPelajaran.PaketPelajaranID,
+                                            PelajaranID = paketPelajaran.PelajaranID,
                                             NamaPelajaran = paketPelajaran.NamaPelajaran,
                                             Benar = 0,
                                             Salah = 0,

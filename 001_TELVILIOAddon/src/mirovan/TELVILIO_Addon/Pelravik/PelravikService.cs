@@ -330,7 +330,7 @@ namespace TELVILIO.Addon.Pelravik
                             }
                             else
                             {
-                                rankingDetails.Add(new RankingDetailDTO { PaketPelajaranID = paketPelajaran.PelajaranID, NamaPelajaran = paketPelajaran.NamaPelajaran, Benar = 0, Salah = 0, NilaiUTBK = 0 });
+                                rankingDetails.Add(new RankingDetailDTO { PaketPelajaranID = paketPelajaran.PaketPelajaranID, PelajaranID = paketPelajaran.PelajaranID, NamaPelajaran = paketPelajaran.NamaPelajaran, Benar = 0, Salah = 0, NilaiUTBK = 0 });
                             }
                         }
                         ranking.Details = rankingDetails;
