@@ -248,10 +248,10 @@ namespace TELVILIO.Addon.Pelravik
                 var tryouts = connection.GetList<TempTryoutKuHasilPaket>().Where(x => x.SiswaID == siswaID).ToList();
                 foreach (var nilai in nilais)
                 {
-                    jumlahTryout.Add(no++);
                     var tryout = tryouts.FirstOrDefault(x => x.JadwalUjianID == nilai.JadwalUjianID);
                     if (tryout != null)
                     {
+                        jumlahTryout.Add(no++);
                         nilaiRataRata.Add(Convert.ToDouble(nilai.Rate));
                         nilaiTryout.Add(Convert.ToDouble(tryout.Nilai));
                         namaPaket.Add(tryout.NamaPaket);
