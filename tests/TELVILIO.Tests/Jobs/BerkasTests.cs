@@ -58,6 +58,8 @@ namespace TELVILIO.Tests.Jobs
             Assert.Equal(fotos.Select(f => (string)f["uniqueID"]).OrderBy(u => u), Api.Call(HttpMethod.Get, "/api/galeri/" + id)["data"]["galeriFiles"].Select(f => (string)f["uniqueID"]).OrderBy(u => u));
             foreach (var foto in fotos) Jpeg(Api.Send(HttpMethod.Get, new Uri((string)foto["webPath"]).AbsolutePath));
 
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, Api.Send(HttpMethod.Delete, "/api/galeri/image/delete?id=" + fotos[0]["galeriFileID"], null, Api.Login("admin#MAX")).StatusCode);
+            Assert.Equal(2, Api.Call(HttpMethod.Get, "/api/galeri/" + id)["data"]["galeriFiles"].Count());
             foreach (var foto in fotos) Api.Call(HttpMethod.Delete, "/api/galeri/image/delete?id=" + foto["galeriFileID"]);
             Assert.Empty(Api.Call(HttpMethod.Get, "/api/galeri/" + id)["data"]["galeriFiles"]);
             Api.Call(HttpMethod.Delete, "/api/galeri?id=" + id);

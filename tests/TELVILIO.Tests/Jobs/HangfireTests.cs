@@ -8,7 +8,7 @@ using Xunit;
 namespace TELVILIO.Tests.Jobs
 {
     // J73 Hangfire on HangfireConn: finishing with selesai-bulk-hangfire enqueues UjianHelper.ProcessKantongOperations,
-    // a worker writes the answers into Kantong and the dashboard (any signed-in user) lists the job as succeeded
+    // a worker writes the answers into Kantong and the dashboard (an administrator's, not a student's) lists the job as succeeded
     public class HangfireTests
     {
         static string Dashboard(string path)
@@ -35,6 +35,7 @@ namespace TELVILIO.Tests.Jobs
 
             Assert.Equal(new[] { "0:1:1", "1:3:0" }, u.Jawaban());
             Assert.DoesNotContain("/jobs/details/" + job + "\"", Dashboard("/jobs/enqueued/fetched/default"));   // done, so off the queue
+            Assert.Equal(HttpStatusCode.Forbidden, Api.Send(HttpMethod.Get, "/e0gkQ9TnfvhdZqI8/jobs/succeeded", null, Api.Login(u.Siswa, "telvilio123")).StatusCode);
         }
     }
 }

@@ -33,6 +33,7 @@ namespace TELVILIO.Tests.Jobs
             Assert.Equal(3, (int)pembeli.Keranjang(beliId)["statusID"]);
             var voucher = Api.Call(HttpMethod.Get, "/api/global/daftarresi/" + id)["data"];
             Assert.Equal(new[] { "1", "1", beliId + "," }, new[] { (string)voucher["dipakai"], (string)voucher["statusID"], (string)voucher["beliIds"] });
+            Assert.Null(Api.Call(HttpMethod.Get, "/api/global/daftarresi/" + id, null, "admin#MAX")["data"]);   // not another member's
         }
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 namespace TELVILIO.Tests.Jobs
 {
     // J65 my try-outs: the owned package in the list and the cached list, its detail, its try-outs (not started yet) and no results yet;
-    // once scored at ujian/selesai, each owner's result (TempTryoutKuHasilPaket) against the passing goals chosen for the try-out,
+    // once scored at ujian/selesai, each owner's result (TempTryoutKuHasilPaket, to its owner only) against the passing goals chosen for the try-out,
     // with the rank among those who chose the same goal (JadwalUjianPassing), until the attempt is reset; the same on the Obsato storefront
     public class TryoutkuTests
     {
@@ -59,6 +59,7 @@ namespace TELVILIO.Tests.Jobs
             // per chosen goal: score, passing grade, university, major, rank and how many chose it
             Assert.Equal(new[] { "1:0.5:" + univ + ":Matematika:1:2", "1:2:" + univ + " 2:Fisika:1:1" },
                 hasil["detailPassing"].Select(p => string.Join(":", new[] { "nilai", "nilaiPassing", "namaUniversitas", "jurusan", "ranking", "total" }.Select(k => (string)p[k]))).OrderBy(p => p));
+            Assert.Empty(Hasil("global", id, teman.Login));   // another student's try-out shows nothing
             hasil = Hasil("global", temanId, teman.Login).Single();
             Assert.Equal(new[] { "0", "Tidak Lulus", "2", "2:2" }, new[] { (string)hasil["nilai"], (string)hasil["hasilStatus"], (string)hasil["rankingFromPaket"], (string)hasil["detailPassing"].Single()["ranking"] + ":" + (string)hasil["detailPassing"].Single()["total"] });
 

@@ -36,6 +36,7 @@ namespace TELVILIO.Tests.Jobs
             var siswa = Bahan.Siswa(out siswaId);
             int absenId = Mulai(id, siswa);
 
+            Assert.Equal(HttpStatusCode.Forbidden, Api.Send(HttpMethod.Get, "/api/JadwalUjianAbsensi/reset-waktu/" + absenId, null, Api.Login(siswa)).StatusCode);
             Api.Call(HttpMethod.Get, "/api/JadwalUjianAbsensi/reset-waktu/" + absenId);
             var absen = Api.Call(HttpMethod.Get, "/api/JadwalUjianAbsensi/" + absenId)["data"];
             Assert.Equal(new[] { 4, 2 }, new[] { (int)absen["statusID"], (int)absen["retry"] });
@@ -57,8 +58,9 @@ namespace TELVILIO.Tests.Jobs
 
             Assert.Equal(HttpStatusCode.Forbidden, Api.Send(HttpMethod.Put, "/api/JadwalUjianAbsensi/fraud/" + absenId, token: Api.Login()).StatusCode);
             Api.Call(HttpMethod.Put, "/api/JadwalUjianAbsensi/fraud/" + absenId, null, siswa);
+            Api.Call(HttpMethod.Put, "/api/JadwalUjianAbsensi/fraud/" + absenId, null, siswa);
             var suspect = Api.Call(HttpMethod.Get, "/api/jadwalujianabsensi/suspect-kecurangan?PageIndex=1&PageSize=5&Keyword=" + paket)["data"]["records"].Single();
-            Assert.Equal(new[] { absenId, 1 }, new[] { (int)suspect["jadwalUjianAbsensiID"], (int)suspect["totalFraud"] });
+            Assert.Equal(new[] { absenId, 2 }, new[] { (int)suspect["jadwalUjianAbsensiID"], (int)suspect["totalFraud"] });   // flagged twice
             Assert.True((bool)suspect["isFraud"]);
 
             Api.Call(HttpMethod.Put, "/api/jadwalujianabsensi/suspect-kecurangan/bulk", new { JadwalUjianID = id });
