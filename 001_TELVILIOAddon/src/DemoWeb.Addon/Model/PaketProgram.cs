@@ -40,7 +40,7 @@ namespace TELVILIO.Addon.Demo.Model
 
     public class PaketProgramBeli
     {
-        [keyAttribute]
+        [Dapper.Contrib.Extensions.Key]
         public int PaketProgramBeliID { get; set; }
 
         public int PaketProgramID { get; set; }
@@ -72,7 +72,7 @@ namespace TELVILIO.Addon.Demo.Model
 
     public class PaketProgramDetail : BaseDTO
     {
-        [keyAttribute]
+        [Dapper.Contrib.Extensions.Key]
         public int PaketProgramDetailID { get; set; }
         public int PaketProgramID { get; set; }
         public int JadwalUjianID { get; set; }

@@ -2,7 +2,7 @@ namespace TELVILIO.Addon.Demo.Model
 {
     public class PaketProgramBeliBukti : BaseDTO
     {
-        [keyAttribute]
+        [Dapper.Contrib.Extensions.Key]
         public int PaketProgramBeliBuktiID { get; set; }
         public int PaketProgramBeliID { get; set; }
         public string UrlImage1 { get; set; }

@@ -4,7 +4,7 @@ namespace TELVILIO.Addon.Demo.Model
 {
     public class Pendaftar : BaseDTO
     {
-        [keyAttribute]
+        [Dapper.Contrib.Extensions.Key]
         public int PendaftarID { get; set; }
         public string Nama { get; set; }
         public string Email { get; set; }

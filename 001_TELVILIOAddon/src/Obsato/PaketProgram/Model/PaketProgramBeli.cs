@@ -4,10 +4,6 @@ using System;
 
 namespace TELVILIO.Addon.Obsato.Model
 {
-    internal class keyAttribute : Attribute
-    {
-    }
-
     public class PaketProgramBeli : BaseDTO
     {
         [DC.Key]

@@ -31,10 +31,6 @@ namespace TELVILIO.Addon.Priteno.Model
         public List<int> NilaiRataRata { get; set; }
     }
 
-    class keyAttribute : Attribute
-    {
-    }
-
     public class PaketProgram : BaseDTO
     {
 

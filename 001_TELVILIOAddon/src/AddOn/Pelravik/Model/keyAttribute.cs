@@ -1,8 +1,0 @@
-using System;
-
-namespace TELVILIO.Addon.Pelravik.Model
-{
-    internal class keyAttribute : Attribute
-    {
-    }
-}

@@ -1,8 +1,0 @@
-using System;
-
-namespace TELVILIO.Addon.Global.Model
-{
-    internal class keyAttribute : Attribute
-    {
-    }
-}
