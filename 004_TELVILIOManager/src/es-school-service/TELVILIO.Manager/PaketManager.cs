@@ -115,19 +115,19 @@ namespace TELVILIO.Manager
             var insertData = new List<PaketPelajaran>();
 			foreach (var item in value.DataPaketPelajaran)
 			{ 
-				var poolingQuestion = this.context.PaketPelajarans.Find(item.PaketPelajaranID);
+				var paketPelajaran = this.context.PaketPelajarans.Find(item.PaketPelajaranID);
 
-				if (poolingQuestion != null)
+				if (paketPelajaran != null)
 				{
-					poolingQuestion.PelajaranID = item.PelajaranID;
-					poolingQuestion.Seq = item.Seq;
-					poolingQuestion.TipeSkor = item.TipeSkor;
-					poolingQuestion.Durasi = item.Durasi;
-                    poolingQuestion.Istirahat = item.Istirahat;
+					paketPelajaran.PelajaranID = item.PelajaranID;
+					paketPelajaran.Seq = item.Seq;
+					paketPelajaran.TipeSkor = item.TipeSkor;
+					paketPelajaran.Durasi = item.Durasi;
+                    paketPelajaran.Istirahat = item.Istirahat;
 
-                    poolingQuestion.MemberID = existing.MemberID;
-                    poolingQuestion.UpdatedBy = existing.UpdatedBy;
-                    poolingQuestion.UpdatedDate = datetimeNow;
+                    paketPelajaran.MemberID = existing.MemberID;
+                    paketPelajaran.UpdatedBy = existing.UpdatedBy;
+                    paketPelajaran.UpdatedDate = datetimeNow;
                 }
 				else
 				{

@@ -306,7 +306,7 @@ namespace TELVILIO.Addon.Pelravik
         #region tryoutSummary
         public List<RankingDTO> GetRanking(int paketID, string keyword, bool withDetail)
         {
-            var paheaderket = paketManager.GetById(paketID, memberID);
+            var paket = paketManager.GetById(paketID, memberID);
             using (IDbConnection connection = GetOpenConnection())
             {
                 var query = @"SELECT * FROM ( SELECT ROW_NUMBER() OVER(ORDER BY Nilai DESC) AS Ranking,SiswaID,JadwalUjianID,Nilai,HasilStatus,NamaSiswa,NamaUniversitas,Jurusan from 
@@ -321,7 +321,7 @@ namespace TELVILIO.Addon.Pelravik
                     {
                         var rankingDetailS = rankingDetailAll.Where(x => x.SiswaID == ranking.SiswaID).ToList();
                         var rankingDetails = new List<RankingDetailDTO>();
-                        foreach (var paketPelajaran in paheaderket.DataPaketPelajaran)
+                        foreach (var paketPelajaran in paket.DataPaketPelajaran)
                         {
                             var rankingDetail = rankingDetailS.FirstOrDefault(x => x.PaketPelajaranID == paketPelajaran.PaketPelajaranID);
                             if (rankingDetail != null)
@@ -338,7 +338,7 @@ namespace TELVILIO.Addon.Pelravik
                 }
                 else if (rankings == null || !rankings.Any())
                 {
-                    var paketPelajarans = paheaderket.DataPaketPelajaran.ToList();
+                    var paketPelajarans = paket.DataPaketPelajaran.ToList();
                     var paketPelajaranIds = paketPelajarans.Select(x => x.PaketPelajaranID).ToList();
                     var absensi = jadwalUjianAbsensiManager.GetByPaketId(paketID, memberID);
                     var nilais = jadwalUjianNilaiManager.GetByPaketPelajaranIds(paketPelajaranIds, memberID);
@@ -377,7 +377,7 @@ namespace TELVILIO.Addon.Pelravik
                         if (withDetail)
                         {
                             var rankingDetails = new List<RankingDetailDTO>();
-                            foreach (var paketPelajaran in paheaderket.DataPaketPelajaran)
+                            foreach (var paketPelajaran in paket.DataPaketPelajaran)
                             {
                                 var rankingDetail = new RankingDetailDTO();
                                 rankingDetail.PaketPelajaranID = paketPelajaran.PelajaranID;

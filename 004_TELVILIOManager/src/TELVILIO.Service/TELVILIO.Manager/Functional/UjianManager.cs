@@ -183,10 +183,10 @@ namespace TELVILIO.Manager
 
         public void MapPembahasan(UjianDTO ujian, JadwalUjianAbsensiDTO absen, CurrentUser currentUser)
         {
-            var socratic = context.JadwalUjians.FirstOrDefault(x => x.JadwalUjianID == absen.JadwalUjianID);
-            if (socratic != null)
+            var jadwalUjian = context.JadwalUjians.FirstOrDefault(x => x.JadwalUjianID == absen.JadwalUjianID);
+            if (jadwalUjian != null)
             {
-                if (socratic.Jenis == (int)JadwalUjianTipe.Socratic)
+                if (jadwalUjian.Jenis == (int)JadwalUjianTipe.Socratic)
                 {
                     var ids = new List<int?>() { absen.PilihanPelajaran1, absen.PilihanPelajaran2 };
                     ujian.UjianPelajaran.RemoveAll(q => q.Jenis == (int)Enum.PaketPelajaranJenisEnum.Pilihan && !ids.Contains(q.PaketPelajaranID));
