@@ -88,7 +88,7 @@ namespace TELVILIO.Common.Handlers
                                     if (keyToFind.Equals("jawaban"))
                                     {
                                         Console.WriteLine(datasourcejawaban);
-                                        jawaban = splitted[1].ToString().ToUpper();
+                                        jawaban = splitted[1].ToUpper();
                                         var selectedDataRow = dt.Select(string.Format("No={0}", tempNo)).FirstOrDefault();
                                         if (selectedDataRow != null)
                                         {
@@ -98,7 +98,7 @@ namespace TELVILIO.Common.Handlers
                                     else if (keyToFind.Equals("pembahasan"))
                                     {
                                         Console.WriteLine(datasourcejawaban);
-                                        pembahasan = splitted[1].ToString();
+                                        pembahasan = splitted[1];
                                         var selectedDataRow = dt.Select(string.Format("No={0}", tempNo)).FirstOrDefault();
                                         if (selectedDataRow != null)
                                         {

@@ -207,9 +207,7 @@ namespace TELVILIO.API.Controllers
                 {
                     string path = HostingEnvironment.MapPath(ConfigurationManager.AppSettings["FileUploadImage"].ToString());
                     string folder = "Galeri";
-                    var id2 = existing.GaleriID;
-
-                    string saveLocation = Path.Combine(path, folder, id2.ToString());
+                    string saveLocation = Path.Combine(path, folder, existing.GaleriID.ToString());
 
                     if (!Directory.Exists(saveLocation))
                     {
@@ -239,11 +237,9 @@ namespace TELVILIO.API.Controllers
                         WebPath = ConfigurationManager.AppSettings["ImageUriGaleri"] + uniqueId                        
                     }));
 
-                    var insertedId2 = insertedId;
-
                     var item = new GaleriFileDTO()
                     {
-                        GaleriFileID = insertedId2,                        
+                        GaleriFileID = insertedId,                        
                         GaleriID = existing.GaleriID,
                         Nama = newFileName,                                                
                         UniqueID = uniqueId,
