@@ -22,6 +22,7 @@ namespace TELVILIO.Tests.Jobs
             int videoId = (int)video["paketProgramVideoID"];
             Assert.Equal("Ringkasan", (string)Api.Call(HttpMethod.Get, "/api/global/videoku/list/" + videoId + "?IncSummaryPaket=true", null, pembeli.Login)["data"]["dataMateri"].Single()["nama"]);
             Assert.Equal(videoId, (int)Api.Call(HttpMethod.Get, "/api/global/videoku/seq?id=" + paketId + "&seq=1", null, pembeli.Login)["data"]["paketProgramVideoID"]);
+            Assert.Null(Api.Call(HttpMethod.Get, "/api/global/videoku/seq?id=" + paketId + "&seq=1", null, new Pembeli().Login)["data"]);   // not a student who does not own it
             Assert.Equal("https://materi.example/1", (string)Api.Call(HttpMethod.Get, "/api/global/videoku/materi/" + videoId, null, pembeli.Login)["data"].Single()["link"]);
         }
     }

@@ -859,11 +859,11 @@ namespace TELVILIO.Addon.Global.Manager
             }
         }
 
-        public async Task<PaketProgramVideoView> GetVideoKuBySeq(int id, int seq)
+        public async Task<PaketProgramVideoView> GetVideoKuBySeq(int id, int seq, CurrentUser currentUser)
         {
             using (IDbConnection connection = GetOpenConnection())
             {
-                var dt = connection.Query<PaketProgramVideo>("select * from PaketProgramVideo (nolock) where PaketProgramID=@id and Seq=@seq", new { id = id, seq = seq }).FirstOrDefault();
+                var dt = connection.Query<PaketProgramVideo>("select * from PaketProgramVideo (nolock) where PaketProgramID=@id and Seq=@seq and PaketProgramID in (select PaketProgramID from tryoutku where SiswaID=@SiswaID)", new { id = id, seq = seq, SiswaID = currentUser.SiswaID }).FirstOrDefault();
 
                 var mapper = new MapperConfiguration(cfg =>
                 {

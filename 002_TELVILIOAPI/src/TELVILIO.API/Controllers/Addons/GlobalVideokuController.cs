@@ -101,7 +101,7 @@ namespace TELVILIO.API.Controllers.Addons
             var manager = new PaketProgramManager(connGlobal);
 
             resp.StatusCode = 200;
-            resp.Data = await manager.GetVideoKuBySeq(id, seq);
+            resp.Data = await manager.GetVideoKuBySeq(id, seq, CustomAuthorize.GetCurrentUser(ActionContext));
 
             return new IDEActionResult<ApiResponse<PaketProgramVideoView>>(
            Request, resp, HttpStatusCode.OK);
