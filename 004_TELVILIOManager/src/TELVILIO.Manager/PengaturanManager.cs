@@ -73,9 +73,9 @@ namespace TELVILIO.Manager
 
             context.Pengaturans.Remove(toDelete);
         }
-        public int DeleteBank(int id)
+        public int DeleteBank(int id, int memberID)
         {
-            var toDelete = context.PengaturanBanks.FirstOrDefault(x => x.PengaturanBankID == id);
+            var toDelete = context.PengaturanBanks.FirstOrDefault(x => x.PengaturanBankID == id && x.Pengaturan.MemberID == memberID);
             if (toDelete == null)
             {
                 throw new ApiException($"Data with id:{id} does not exists");

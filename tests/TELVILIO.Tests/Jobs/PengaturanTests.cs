@@ -44,6 +44,8 @@ namespace TELVILIO.Tests.Jobs
             Assert.Equal("Mandiri", (string)bank["bankNama"]);
             Assert.Contains(Api.Call(HttpMethod.Get, "/api/pengaturan/1")["data"]["pengaturanBanks"], b => (string)b["nomorRekening"] == rekening);
 
+            Api.Call(HttpMethod.Delete, "/api/pengaturanbank/" + (int)bank["pengaturanBankID"], null, "admin#MAX");   // not another member's
+            Assert.Contains(Api.Call(HttpMethod.Get, "/api/PengaturanBank/pengaturan")["data"], b => (string)b["nomorRekening"] == rekening);
             Api.Call(HttpMethod.Delete, "/api/pengaturanbank/" + (int)bank["pengaturanBankID"]);
             Assert.DoesNotContain(Api.Call(HttpMethod.Get, "/api/PengaturanBank/pengaturan")["data"], b => (string)b["nomorRekening"] == rekening);
         }

@@ -70,7 +70,8 @@ namespace TELVILIO.API.Controllers
         {
             var resp = new ApiResponse<PengaturanBankDTO>();
 
-            var q = PengaturanManager.DeleteBank(id);
+            var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
+            var q = PengaturanManager.DeleteBank(id, currentUser.MemberID);
 
             if (q < 1) { throw new ApiException("No row affected"); }
 
