@@ -23,6 +23,9 @@ namespace TELVILIO.Tests.Jobs
             var bumn = Api.Call(HttpMethod.Post, "/api/global/hasil/paket-bumn", new { u.JadwalUjianID, JadwalUjianAbsensiID = u.AbsensiID }, u.Siswa)["data"];
             Assert.Equal(new[] { 25.0, 10.0 }, new[] { (double)bumn["nilaiTKD"], (double)bumn["nilaiTotal"] });
             Assert.False((bool)bumn["isLolos"]);
+            var lain = Bahan.Siswa(out _);
+            foreach (var jenis in new[] { "paket-bumn", "paket-bumn-inggris" })   // not another student's attempt
+                Assert.Empty(Api.Call(HttpMethod.Post, "/api/global/hasil/" + jenis, new { u.JadwalUjianID, JadwalUjianAbsensiID = u.AbsensiID }, lain)["data"]["detail"]);
         }
     }
 }

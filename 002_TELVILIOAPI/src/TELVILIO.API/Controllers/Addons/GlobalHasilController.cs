@@ -280,7 +280,8 @@ namespace TELVILIO.API.Controllers.Addons
             var jadwalUjianNilaiManager = new JadwalUjianNilaiManager();
             var paketManager = new PaketManager();
 
-            items = jadwalUjianNilaiManager.GetByAbsensiId(request.JadwalUjianAbsensiID, currentUser.MemberID);
+            if (jadwalUjianAbsensiManager.GetById(absenId, currentUser.MemberID)?.CreatedBy == currentUser.UserID)
+                items = jadwalUjianNilaiManager.GetByAbsensiId(request.JadwalUjianAbsensiID, currentUser.MemberID);
             items.ForEach(x =>
             {
                 var paket = paketManager.GetPaketPelajaranById(x.PaketPelajaranID);
@@ -354,7 +355,8 @@ namespace TELVILIO.API.Controllers.Addons
             var jadwalUjianNilaiManager = new JadwalUjianNilaiManager();
             var paketManager = new PaketManager();
 
-            items = jadwalUjianNilaiManager.GetByAbsensiId(request.JadwalUjianAbsensiID, currentUser.MemberID);
+            if (jadwalUjianAbsensiManager.GetById(absenId, currentUser.MemberID)?.CreatedBy == currentUser.UserID)
+                items = jadwalUjianNilaiManager.GetByAbsensiId(request.JadwalUjianAbsensiID, currentUser.MemberID);
             items.ForEach(x =>
             {
                 var paket = paketManager.GetPaketPelajaranById(x.PaketPelajaranID);
