@@ -31,6 +31,7 @@ namespace TELVILIO.Tests.Jobs
             int beliId = (int)Api.Call(HttpMethod.Post, "/api/global/paket-program/beli", new { PaketProgramID = paketId, Jenis = 1, MetodeBayar = 1 }, pembeli.Login)["data"]["paketProgramBeliID"];
             Api.Call(HttpMethod.Post, "/api/global/paket-program/bukti", new { PaketProgramBeliID = beliId, AtasNama = resi }, pembeli.Login);
             Assert.Equal(3, (int)pembeli.Keranjang(beliId)["statusID"]);
+            Api.Call(HttpMethod.Put, "/api/global/daftarresi", new { DaftarResi = new { DaftarResiID = id, StatusID = 0 } }, "admin#MAX");   // not another member's
             var voucher = Api.Call(HttpMethod.Get, "/api/global/daftarresi/" + id)["data"];
             Assert.Equal(new[] { "1", "1", beliId + "," }, new[] { (string)voucher["dipakai"], (string)voucher["statusID"], (string)voucher["beliIds"] });
             Assert.Null(Api.Call(HttpMethod.Get, "/api/global/daftarresi/" + id, null, "admin#MAX")["data"]);   // not another member's

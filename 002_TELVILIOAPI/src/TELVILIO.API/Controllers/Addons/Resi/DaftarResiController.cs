@@ -84,6 +84,11 @@ namespace TELVILIO.API.Controllers.Addons
 
             var connectionString = ConfigurationManager.ConnectionStrings["GlobalConnection"].ConnectionString;
             var manager = new DaftarResiManager(connectionString);
+            var existing = await manager.GetDaftarResiAsync(value.DaftarResi.DaftarResiID);
+            if (existing != null && existing.MemberID != currentUser.MemberID)
+            {
+                throw new ApiException("Bad Request");
+            }
             await manager.UpdateDaftarResiAsync(value);
             resp.StatusCode = 200;
             resp.Message = "Success";
