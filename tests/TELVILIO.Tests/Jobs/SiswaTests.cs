@@ -16,6 +16,7 @@ namespace TELVILIO.Tests.Jobs
             var berhasil = Api.Call(HttpMethod.Post, "/api/siswa", new { UserName = username, Nama = "Siswa Uji", CabangID = 1, KelasSesiID = 1, ProgramID = 1 });
             Assert.Equal(200, (int)berhasil["statusCode"]);
             Assert.Equal("Siswa Uji", (string)Api.Call(HttpMethod.Get, "/api/siswa/username/" + username)["data"]["nama"]);
+            Assert.Null(Api.Call(HttpMethod.Get, "/api/siswa/username/" + username, null, Bahan.Siswa(out _))["data"]);   // a student sees only itself
         }
     }
 }

@@ -189,6 +189,8 @@ namespace TELVILIO.API.Controllers
 
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
             var data = await Task.Run(() => { return siswaManager.GetByUsername(username, currentUser.MemberID); });
+            if (currentUser.RoleCode == "S" && data != null && currentUser.SiswaID != data.SiswaID)
+                throw new ApiException("Bad Request");
 
             resp.StatusCode = (int)HttpStatusCode.OK;
             resp.Message = "Success";
