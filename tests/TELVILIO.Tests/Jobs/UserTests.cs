@@ -42,6 +42,9 @@ namespace TELVILIO.Tests.Jobs
             var penuh = Api.Token(login + "#hp4", "telvilio123");
             Assert.Contains("Device yang terhubung sudah maksimal", penuh.Content.ReadAsStringAsync().Result);
 
+            var siswa = Api.Login(Bahan.Siswa(out _), "telvilio123");   // a student resets no one else
+            Assert.Equal(HttpStatusCode.Forbidden, Api.Send(HttpMethod.Put, "/api/user/reset-devices", new { Username = username }, siswa).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, Api.Send(HttpMethod.Put, "/api/user/reset-password", new { UserName = username }, siswa).StatusCode);
             Api.Call(HttpMethod.Put, "/api/user/reset-devices", new { Username = username });
             Assert.Equal(HttpStatusCode.OK, Api.Token(login + "#hp4", "telvilio123").StatusCode);
 

@@ -386,6 +386,10 @@ namespace TELVILIO.API.Controllers
             }
 
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
+            if (currentUser.RoleCode == "S")
+            {
+                return new IDEActionResult<ApiResponse<ChangePasswordDTO>>(Request, resp, HttpStatusCode.Forbidden);
+            }
             value.MemberID = currentUser.MemberID;
 
             var usr = userManager.GetByUsername(value.UserName, value.MemberID);
@@ -419,6 +423,10 @@ namespace TELVILIO.API.Controllers
             }
 
             var currentUser = CustomAuthorize.GetCurrentUser(ActionContext);
+            if (currentUser.RoleCode == "S")
+            {
+                return new IDEActionResult<ApiResponse>(Request, resp, HttpStatusCode.Forbidden);
+            }
             value.MemberID = currentUser.MemberID;
 
             var usr = userManager.GetByUsername(value.Username, value.MemberID);
