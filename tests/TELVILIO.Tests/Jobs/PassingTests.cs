@@ -23,6 +23,7 @@ namespace TELVILIO.Tests.Jobs
             Api.Call(HttpMethod.Post, "/api/global/tryoutku/passing-multiple", new { TryoutKuID = id, PaketProgramDetailID = detailId, Smptn1 = passingId, SmptnJurusan1 = jurusanId }, pembeli.Login);
             var tujuan = Api.Call(HttpMethod.Get, "/api/global/tryoutku/passing/bytryoutkuid/" + id, null, pembeli.Login)["data"].Single();
             Assert.Equal(new[] { univ, "Kedokteran" }, new[] { (string)tujuan["namaUniversitas"], (string)tujuan["jurusan"] });
+            Api.Call(HttpMethod.Put, "/api/global/tryoutku/passing?id=" + (int)tujuan["tryoutKuPassingID"], new { PassingID = 1, PassingDetailID = 1 }, new Pembeli().Login);   // not another student's
             Assert.Equal(univ, (string)Api.Call(HttpMethod.Get, "/api/global/tryoutku/passing/" + (int)tujuan["tryoutKuPassingID"], null, pembeli.Login)["data"]["smptn1Name"]);
             var saya = Api.Call(HttpMethod.Get, "/api/user/passing", null, pembeli.Login)["data"];
             Assert.Equal(new[] { univ, "Kedokteran" }, new[] { (string)saya["smptn1Name"], (string)saya["smptnJurusan1Name"] });

@@ -392,7 +392,7 @@ namespace TELVILIO.API.Controllers.Addons
 
                 value.MemberID = identity.MemberID;
                 value.UpdatedDate = DateTimeExtension.GetUTC();
-                var sql = "update TryoutKuPassing set PassingID=@PassingID,PassingDetailID=@PassingDetailID,UpdatedBy=@UpdatedBy,UpdatedDate=@UpdatedDate where TryoutKuPassingID=@id and MemberID=@MemberID";
+                var sql = "update TryoutKuPassing set PassingID=@PassingID,PassingDetailID=@PassingDetailID,UpdatedBy=@UpdatedBy,UpdatedDate=@UpdatedDate where TryoutKuPassingID=@id and MemberID=@MemberID and CreatedBy=@UpdatedBy";
                 int exec = cn.Execute(sql, new { value.PassingID, value.PassingDetailID, value.UpdatedBy, value.UpdatedDate, id, value.MemberID });
 
                 cn.Close();

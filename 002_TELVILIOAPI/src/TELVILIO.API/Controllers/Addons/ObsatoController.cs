@@ -913,7 +913,7 @@ namespace TELVILIO.API.Controllers.Addons
                 var current = CustomAuthorize.GetCurrentUser(this.ActionContext);
                 value.UpdatedBy = current.UserID;
                 value.UpdatedDate = DateTimeExtension.GetUTC();
-                var sql = "update TryoutKuPassing set PassingID=@PassingID,PassingDetailID=@PassingDetailID,UpdatedBy=@UpdatedBy,UpdatedDate=@UpdatedDate where TryoutKuPassingID=@TryoutKuPassingID";
+                var sql = "update TryoutKuPassing set PassingID=@PassingID,PassingDetailID=@PassingDetailID,UpdatedBy=@UpdatedBy,UpdatedDate=@UpdatedDate where TryoutKuPassingID=@TryoutKuPassingID and CreatedBy=@UpdatedBy";
                 var parameters = new DynamicParameters(value);
                 parameters.Add("TryoutKuPassingID", id);
                 var statusUpdate = await Task.Run(() => cn.Execute(sql, parameters));
