@@ -24,6 +24,11 @@ namespace TELVILIO.Tests.Jobs
 
             var peserta = Api.Call(HttpMethod.Get, "/api/global/kelasonline/peserta?PageIndex=1&PageSize=10&Keyword=" + pembeli.UserName)["data"]["records"].Single();
             Assert.Equal(new[] { pembeli.Nama, "Live " + nama }, new[] { (string)peserta["nama"], (string)peserta["judul"] });
+
+            // a free-only session ahead of it leaves no gap in the regular buyer's page, and the total counts the whole list
+            Pembeli.Global("insert into PaketProgramStreaming (PaketProgramID, JadwalStreamingID, Seq, IniGratis, IniReguler, IniPremium, MemberID) select PaketProgramID, JadwalStreamingID, 0, 1, 0, 0, MemberID from PaketProgramStreaming where PaketProgramID=@id", paketId);
+            var halaman = Api.Call(HttpMethod.Get, "/api/global/kelasonline/list?TryoutKuID=" + id + "&PageIndex=1&PageSize=1", null, pembeli.Login)["data"];
+            Assert.Equal(new[] { "Live " + nama, "1" }, new[] { (string)halaman["records"].Single()["judul"], (string)halaman["totalRecords"] });
         }
     }
 }

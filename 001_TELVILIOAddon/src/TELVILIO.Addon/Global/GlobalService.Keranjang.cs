@@ -51,10 +51,10 @@ namespace TELVILIO.Addon.Global
 
                 var sql = "SELECT pps.*,js.Judul,js.TanggalMulai,js.TanggalSelesai,js.Link,js.NeedAbsensi FROM PaketProgramStreaming (nolock) pps";
                 sql = sql + " inner join " + dbName + ".dbo.JadwalStreaming (nolock) js on pps.JadwalStreamingID=js.JadwalStreamingID ";
-                sql = sql + " " + query + " ORDER BY row_number() OVER (ORDER BY [Seq] Asc)  OFFSET @Skip ROWS FETCH NEXT @PageSize ROWS ONLY ";
+                sql = sql + " " + query + " ORDER BY row_number() OVER (ORDER BY [Seq] Asc) ";
 
                 if (tryoutKu != null)
-                    paketProgramStreamingViews = conn.Query<PaketProgramStreamingView>(sql, new { PaketProgramID = tryoutKu.PaketProgramID, Skip = value.Skip, PageSize = value.PageSize, keyword = key }).ToList();
+                    paketProgramStreamingViews = conn.Query<PaketProgramStreamingView>(sql, new { PaketProgramID = tryoutKu.PaketProgramID, keyword = key }).ToList();
 
                 if (paketProgramStreamingViews.Any())
                 {
@@ -70,6 +70,10 @@ namespace TELVILIO.Addon.Global
                             paketProgramStreamingViews = paketProgramStreamingViews.Where(x => x.IniPremium || (!x.IniGratis && !x.IniReguler && !x.IniPremium)).ToList();
                             break;
                     }
+
+                    totalResultsCount = paketProgramStreamingViews.Count();
+                    filteredResultsCount = totalResultsCount;
+                    paketProgramStreamingViews = paketProgramStreamingViews.Skip(value.Skip).Take(value.PageSize).ToList();
 
                     foreach (var item in paketProgramStreamingViews)
                     {
@@ -87,9 +91,6 @@ namespace TELVILIO.Addon.Global
                        
 
                     }
-
-                    totalResultsCount = paketProgramStreamingViews.Count();
-                    filteredResultsCount = totalResultsCount;
 
                 }
 
