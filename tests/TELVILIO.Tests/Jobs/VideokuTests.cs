@@ -24,6 +24,11 @@ namespace TELVILIO.Tests.Jobs
             Assert.Equal(videoId, (int)Api.Call(HttpMethod.Get, "/api/global/videoku/seq?id=" + paketId + "&seq=1", null, pembeli.Login)["data"]["paketProgramVideoID"]);
             Assert.Null(Api.Call(HttpMethod.Get, "/api/global/videoku/seq?id=" + paketId + "&seq=1", null, new Pembeli().Login)["data"]);   // not a student who does not own it
             Assert.Equal("https://materi.example/1", (string)Api.Call(HttpMethod.Get, "/api/global/videoku/materi/" + videoId, null, pembeli.Login)["data"].Single()["link"]);
+
+            // a free-only video ahead of it leaves no gap in the regular buyer's page, and the total counts the whole list
+            Pembeli.Global("insert into PaketProgramVideo (PaketProgramID, Nama, Url, Seq, IniGratis, IniReguler, IniPremium, MemberID) select PaketProgramID, 'Video 0', Url, 0, 1, 0, 0, MemberID from PaketProgramVideo where PaketProgramID=@id", paketId);
+            var halaman = Api.Call(HttpMethod.Get, "/api/global/videoku/list?TryoutKuID=" + id + "&PageIndex=1&PageSize=1", null, pembeli.Login)["data"];
+            Assert.Equal(new[] { "Video 1", "1" }, new[] { (string)halaman["records"].Single()["nama"], (string)halaman["totalRecords"] });
         }
     }
 }

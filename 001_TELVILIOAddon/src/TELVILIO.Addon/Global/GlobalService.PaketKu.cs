@@ -186,8 +186,8 @@ namespace TELVILIO.Addon.Global
                     keyword = ExpressionExtension.EncodeForLike(value.Keyword);
                     criteria += " and Nama like @keyword ";
                 }
-                var q = await connection.GetListPagedAsync<PaketProgramVideo>(
-                    value.PageIndex, value.PageSize, criteria, orderBy,
+                var q = await connection.GetListAsync<PaketProgramVideo>(
+                    criteria + " order by " + orderBy,
                     new { PaketProgramID = tryoutKu.PaketProgramID, Seq = videoKu.Seq, keyword = keyword });
                 if (q.Any())
                 {
@@ -204,6 +204,8 @@ namespace TELVILIO.Addon.Global
                     {
                         q = q.Where(x => x.IniPremium || (!x.IniGratis && !x.IniReguler && !x.IniPremium)).ToList();
                     }
+                    totalRecords = q.Count();
+                    q = q.Skip(value.Skip).Take(value.PageSize).ToList();
 
                     var config = new MapperConfiguration(cfg =>
                     {
@@ -212,7 +214,6 @@ namespace TELVILIO.Addon.Global
 
                     var mapper = config.CreateMapper();
                     records = mapper.Map<List<PaketProgramVideoView>>(q.ToList());
-                    totalRecords = records.Count;
                     totalRecordsFiltered = totalRecords;
 
                     if (value.IncSummaryPaket)
