@@ -4,7 +4,7 @@ using Xunit;
 
 namespace TELVILIO.Tests.Jobs
 {
-    // J66 passing goals: the student picks a university and major for a try-out; it becomes the goal of the try-out and of the student
+    // J66 passing goals: the student picks a university and major for a try-out; it becomes the goal of the try-out and of the student (Global and Obsato)
     public class PassingTests
     {
         [Fact]
@@ -23,8 +23,13 @@ namespace TELVILIO.Tests.Jobs
             Api.Call(HttpMethod.Post, "/api/global/tryoutku/passing-multiple", new { TryoutKuID = id, PaketProgramDetailID = detailId, Smptn1 = passingId, SmptnJurusan1 = jurusanId }, pembeli.Login);
             var tujuan = Api.Call(HttpMethod.Get, "/api/global/tryoutku/passing/bytryoutkuid/" + id, null, pembeli.Login)["data"].Single();
             Assert.Equal(new[] { univ, "Kedokteran" }, new[] { (string)tujuan["namaUniversitas"], (string)tujuan["jurusan"] });
-            Api.Call(HttpMethod.Put, "/api/global/tryoutku/passing?id=" + (int)tujuan["tryoutKuPassingID"], new { PassingID = 1, PassingDetailID = 1 }, new Pembeli().Login);   // not another student's
+            var lain = new Pembeli().Login;   // another student changes no one's goal
+            Api.Call(HttpMethod.Put, "/api/global/tryoutku/passing?id=" + (int)tujuan["tryoutKuPassingID"], new { PassingID = 1, PassingDetailID = 1 }, lain);
             Assert.Equal(univ, (string)Api.Call(HttpMethod.Get, "/api/global/tryoutku/passing/" + (int)tujuan["tryoutKuPassingID"], null, pembeli.Login)["data"]["smptn1Name"]);
+            Api.Call(HttpMethod.Post, "/api/obsato/tryoutku/passing", new { TryoutKuID = id, PaketProgramDetailID = detailId, PassingID = passingId, PassingDetailID = jurusanId }, pembeli.Login);
+            int obsatoId = (int)Pembeli.Global("select max(TryoutKuPassingID) from TELVILIO_ADDON_OBSATO.dbo.TryoutKuPassing where PassingID=@id", passingId);
+            Api.Call(HttpMethod.Put, "/api/obsato/tryoutku/passing?id=" + obsatoId, new { PassingID = 1, PassingDetailID = 1 }, lain);
+            Assert.Equal("Kedokteran", (string)Api.Call(HttpMethod.Get, "/api/obsato/tryoutku/passing/" + obsatoId, null, pembeli.Login)["data"]["jurusan"]);
             var saya = Api.Call(HttpMethod.Get, "/api/user/passing", null, pembeli.Login)["data"];
             Assert.Equal(new[] { univ, "Kedokteran" }, new[] { (string)saya["smptn1Name"], (string)saya["smptnJurusan1Name"] });
         }
