@@ -403,7 +403,7 @@ namespace TELVILIO.API.Handler
         public void DeletePaketProgram(int paketProgramID, int memberID)
         {
             var cache = GetDatabase();
-            var cacheKey = $"{CacheEnum.PaketProgram}:{2}:{paketProgramID}";
+            var cacheKey = $"{CacheEnum.PaketProgram}:{memberID}:{paketProgramID}";
             cache.KeyDelete(cacheKey);
         }
 

@@ -352,7 +352,7 @@ namespace TELVILIO.API.Controllers.Addons
             var manager = new PaketProgramManager(connectionString);
             var redisService = new RedisService();
             await manager.Update(value, current);
-            redisService.DeletePaketProgram(value.PaketProgramID, current.MemberID);
+            redisService.DeletePaketProgram(value.PaketProgramID, 2);
             resp.StatusCode = 200;
             resp.Message = "Success";
             return new IDEActionResult<ApiResponse<PaketProgramUpdate>>(this.Request, resp, System.Net.HttpStatusCode.OK);
@@ -372,7 +372,7 @@ namespace TELVILIO.API.Controllers.Addons
             var manager = new PaketProgramManager(connectionString);
             var redisService = new RedisService();
             await manager.Delete(id);
-            redisService.DeletePaketProgram(id, current.MemberID);
+            redisService.DeletePaketProgram(id, 2);
             resp.StatusCode = 200;
             resp.Message = "Success";
             return new IDEActionResult<ApiResponse<PaketProgramDTO>>(this.Request, resp, System.Net.HttpStatusCode.OK);
